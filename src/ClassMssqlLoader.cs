@@ -1,0 +1,324 @@
+using Microsoft.Data.SqlClient;
+using System.Collections.Generic;
+using System.Data;
+using System.Linq;
+using System.Windows.Forms;
+
+namespace LanneVia.Sync.WinForms
+{
+    #region MSSQL LOADER****************************************
+
+    /// <summary>
+    /// Fonctions :
+    /// eg_combo_load_sql(*combo, sql_query_script, connectionstring)
+    /// sql_to_dataset(tablename, sql_query_script, connectionstring) 
+    /// </summary>
+    internal class ClassMssqlLoader
+    {
+        public bool debug = false;
+
+        public bool TestSqlConnection(string connect)
+        {
+            bool co = false;
+
+            try
+            {
+                using (SqlConnection conn = new SqlConnection(connect))
+                {
+                    try
+                    {
+                        conn.Open();
+                        if (conn.State == System.Data.ConnectionState.Open)
+                        {
+                            co = true;
+                        }
+                        else
+                        {
+                            co = false;
+                        }
+                    }
+                    catch (SqlException ex)
+                    {
+                        if(debug) MessageBox.Show(ex.ToString());
+                        co = false;
+                    }
+                }
+            }
+            catch
+            {
+                co = false;
+            }
+
+            return co;
+        }
+
+        /// <summary>  
+        /// ****   versep    requete sql recueillie dans la combobox **input 
+        /// <param name="nomducombo">combobox nom**input</param>
+        /// <param name="sqlqueryscript">requete sql**Input</param>
+        /// <param name="connect">connectionstring**Input</param>
+        /// </summary>
+        public void eg_combo_load_sql(ComboBox nomducombo, string sqlqueryscript, string connect)
+        {
+            nomducombo.Items.Clear();
+            nomducombo.Items.Add(new ClassComboItems("%", "TOUTES LES VALEURS"));
+
+            if (sqlqueryscript != "" && sqlqueryscript != null)
+            {
+                using (SqlConnection myconn = new SqlConnection(connect))
+                {
+                    try
+                    {
+                        myconn.Open();
+
+                        using (SqlCommand Dcommand = new SqlCommand(sqlqueryscript, myconn))
+                        {
+                            Dcommand.CommandTimeout = 0;
+                            using (SqlDataReader data = Dcommand.ExecuteReader())
+                            {
+                                while (data.Read())
+                                {
+                                    nomducombo.Items.Add(new ClassComboItems(data["CODE"].ToString(), data["VALUE"].ToString()));
+                                }
+                            }
+                            myconn.Close();
+                        }
+                    }
+                    catch (SqlException ex)
+                    {
+                        if (debug) MessageBox.Show(ex.ToString());
+                    }               
+
+                }
+            }
+            nomducombo.SelectedIndex = 0;
+        }
+
+        public DataSet sql_to_dataset(string tablename, string sqlquery, string connect)
+        {
+            // Initialize new data set
+            DataSet data_set_temp = new DataSet();
+
+            // Specify a connection string.
+            using (SqlConnection conn = new SqlConnection(connect))
+            {
+                // Create a SqlCommand
+                using (SqlCommand cmd_select_adsearch = new SqlCommand(sqlquery, conn))
+                {
+                    cmd_select_adsearch.CommandTimeout = 0;
+
+                    try
+                    {
+                        // Open the connection.
+                        conn.Open();
+
+                        // 1. Instantiate a new DataAdapter.
+                        SqlDataAdapter da = new SqlDataAdapter(cmd_select_adsearch);
+                        // 2. Instantiate a new command builder
+                        SqlCommandBuilder cb = new SqlCommandBuilder(da);
+                        // 3. adds rows in the dataset "data_set_temp"
+                        da.Fill(data_set_temp, tablename);
+                        // Close the connection.
+                        conn.Close();
+                    }
+                    catch (SqlException ex)
+                    {
+                        if (debug) MessageBox.Show(ex.ToString());
+                    }
+
+                }
+            }
+            return data_set_temp;
+        }
+
+        /// <summary>  
+        /// ****   Get Dataset from SQL query  
+        /// <param name="tablename">nom de la table**input</param>
+        /// <param name="sqlquery">requete sql**Input</param>
+        /// <param name="connect">connectionstring**Input</param>
+        /// </summary>
+        public DataSet sql_to_dataset_with_params(string tablename, string sqlquery, string connect, SqlParameter[] parameters, CommandType commandType = CommandType.Text)
+        {
+            // Initialize new data set
+            DataSet data_set_temp = new DataSet();
+
+            // Specify a connection string.
+            using (SqlConnection conn = new SqlConnection(connect))
+            {
+                // Create a SqlCommand
+                using (SqlCommand cmd_select_adsearch = new SqlCommand(sqlquery, conn))
+                {
+                    cmd_select_adsearch.CommandTimeout = 0;
+                    cmd_select_adsearch.CommandType = commandType; // Ajout du type de commande
+
+                    // Ajout des paramètres
+                    if (parameters != null)
+                    {
+                        cmd_select_adsearch.Parameters.AddRange(parameters);
+                    }
+
+                    try
+                    {
+                        // Open the connection.
+                        conn.Open();
+
+                        // 1. Instantiate a new DataAdapter.
+                        SqlDataAdapter da = new SqlDataAdapter(cmd_select_adsearch);
+                        // 2. Instantiate a new command builder
+                        SqlCommandBuilder cb = new SqlCommandBuilder(da);
+                        // 3. adds rows in the dataset "data_set_temp"
+                        da.Fill(data_set_temp, tablename);
+                        // Close the connection.
+                        conn.Close();
+                    }
+                    catch (SqlException ex)
+                    {
+                        if (debug) MessageBox.Show(ex.ToString());
+                    }
+
+                }
+            }
+            return data_set_temp;
+        }
+
+        /// <summary>  
+        /// ****   versep    requete sql recueillie dans la listbox **input 
+        /// <param name="nomdulistbox">listbox nom**input</param>
+        /// <param name="sqlqueryscript">requete sql**Input</param>
+        /// <param name="connect">connectionstring**Input</param>
+        /// </summary>   
+        public void eg_listbox_load_sql(Control nomdulistbox, string sqlqueryscript, string connect)
+        {
+            if (nomdulistbox is CheckedListBox)
+            {
+                CheckedListBox listBox = (CheckedListBox)nomdulistbox;              
+
+                listBox.Items.Clear();
+                listBox.Items.Add(new ClassComboItems("%", "TOUTES LES VALEURS"));
+
+                if (sqlqueryscript != "" && sqlqueryscript != null)
+                {
+                    using (SqlConnection myconn = new SqlConnection(connect))
+                    {
+                        try
+                        {
+                            myconn.Open();
+
+                            using (SqlCommand Dcommand = new SqlCommand(sqlqueryscript, myconn))
+                            {
+                                Dcommand.CommandTimeout = 0;
+
+                                using (SqlDataReader data = Dcommand.ExecuteReader())
+                                {
+                                    while (data.Read())
+                                    {
+                                        listBox.Items.Add(new ClassComboItems(data["CODE"].ToString(), data["VALUE"].ToString()));
+                                    }
+                                }
+                                myconn.Close();
+                            }
+                        }
+                        catch (SqlException ex)
+                        {
+                            if (debug) MessageBox.Show(ex.ToString());
+                        }
+
+                    }
+                }
+
+                listBox.SelectedIndex = 0;
+                return;
+            }
+
+            if (nomdulistbox is ListBox)
+            {
+                ListBox listbox = (ListBox)nomdulistbox;
+
+                listbox.Items.Clear();
+                listbox.Items.Add(new ClassComboItems("%", "TOUTES LES VALEURS"));
+
+                if (sqlqueryscript != "" && sqlqueryscript != null)
+                {
+                    using (SqlConnection myconn = new SqlConnection(connect))
+                    {
+                        try
+                        {
+                            myconn.Open();
+                            using (SqlCommand Dcommand = new SqlCommand(sqlqueryscript, myconn))
+                            {
+                                Dcommand.CommandTimeout = 0;
+
+                                using (SqlDataReader data = Dcommand.ExecuteReader())
+                                {
+                                    while (data.Read())
+                                    {
+                                        listbox.Items.Add(new ClassComboItems(data["CODE"].ToString(), data["VALUE"].ToString()));
+                                    }
+                                }
+                            }
+                            myconn.Close();
+                        }
+
+                        catch (SqlException ex)
+                        {
+                            if (debug) MessageBox.Show(ex.ToString());
+                        }
+                    }
+                }
+
+                listbox.SelectedIndex = 0;
+            }
+        }
+
+        /// <summary>  
+        /// ****   versep    requete sql recueillie dans la combobox de la grille **input 
+        /// <param name="comboBoxColumn">combobox nom**input</param>
+        /// <param name="sqlqueryscript">requete sql**Input</param>
+        /// <param name="connect">connectionstring**Input</param>
+        /// <param name="keycolumn">colonne clé**Input</param>
+        /// </summary>   
+        public void eg_datagridcombo_load_sql(DataGridViewComboBoxColumn comboBoxColumn, string sqlqueryscript, string connect, DataGridViewColumn keycolumn, List<KeyValuePair<string, string>> comboItems = null)
+        {
+            if (comboItems == null)
+            {
+                comboItems = new List<KeyValuePair<string, string>>();
+                comboItems.Add(new KeyValuePair<string, string>("", null));
+            };
+
+            using (SqlConnection myconn = new SqlConnection(connect))
+            {
+                try
+                {
+                    myconn.Open();
+                    using (SqlCommand Dcommand = new SqlCommand(sqlqueryscript, myconn))
+                    {
+                        Dcommand.CommandTimeout = 0;
+
+                        using (SqlDataReader data = Dcommand.ExecuteReader())
+                        {
+
+                            while (data.Read())
+                            {
+                                comboItems.Add(new KeyValuePair<string, string>(data["CODE"].ToString(), data["VALUE"].ToString()));
+                            }
+                        }
+                    };
+
+                    myconn.Close();
+                }
+
+                catch (SqlException)
+                {
+                }
+            }
+
+            comboBoxColumn.DataSource = comboItems;
+            comboBoxColumn.ValueMember = "Key";
+            comboBoxColumn.DisplayMember = "Value";
+
+            comboBoxColumn.ReadOnly = false;
+        }
+    }
+
+    #endregion 
+}

@@ -1,0 +1,281 @@
+using System;
+using System.Collections.Generic;
+using System.Configuration;
+using System.Data;
+using System.Drawing;
+using System.Net.Mail;
+using System.Windows.Forms;
+using Microsoft.Data.SqlClient;
+
+namespace LanneVia.Sync.WinForms.Sections.Administration
+{
+    /// <summary>
+    /// Office settings screen: lists Setting.Entities and edits code, name and currency through
+    /// Setting.sp_Entities_upd.
+    /// </summary>
+    class JobOffice
+    {
+        private TextBox textBoxCode;
+        private TextBox textBoxName;
+        private ComboBox comboBoxCurrency;
+        private int dec = 2;
+        public Control parent;
+
+        private Button buttonShow;
+
+        private ContextMenuStrip LeftClicMenu = new ContextMenuStrip();
+        private DataGridView dataGridResult;
+        private DataTable dataTable;
+        private DataSet dataSet;
+        private BindingSource bindingSource;
+        private ClassEGControls eGControls;
+        private ClassMssqlLoader mssqlLoader;
+        private ClassFormStandard EGFormClass;
+
+
+        public void BuildForm()
+        {
+            eGControls		= new ClassEGControls();
+            mssqlLoader		= new ClassMssqlLoader();
+            EGFormClass     = new ClassFormStandard();
+
+            Panel panelFiltre                        = this.panelFiltre();
+            parent.Controls.Add(panelFiltre);
+            parent.Controls.Add(this.panelResult(panelFiltre));
+
+            Show();
+        }
+
+        public Panel panelFiltre()
+        {
+            //Locations
+            var X = parent.Width - 266;
+
+            //Apply
+            var Panel_pan1          = new Panel();
+            Panel_pan1.Anchor       = AnchorStyles.Top | AnchorStyles.Left | AnchorStyles.Right;
+            Panel_pan1.BackColor    = SystemColors.ActiveCaption;
+            Panel_pan1.Location     = new Point(263, 3);
+            Panel_pan1.Size         = new Size(X, 105);
+            Panel_pan1.Font         = new Font("Segoe UI", 10F, FontStyle.Regular, GraphicsUnit.Point, 0);
+
+            //for placement
+            var labelTop = 10;
+            var labelLeft = 10;
+            var ecart = 10;
+
+            var LabelHoldProfilTitle = new Label();
+            LabelHoldProfilTitle.Location = new Point(labelLeft, labelTop + 2);
+            LabelHoldProfilTitle.Font = new Font(LabelHoldProfilTitle.Font, FontStyle.Bold);
+            LabelHoldProfilTitle.Text = "Paramétrage des Bureaux";
+            LabelHoldProfilTitle.AutoSize = true;
+            LabelHoldProfilTitle.Width = 200;
+            Panel_pan1.Controls.Add(LabelHoldProfilTitle);
+            labelTop = labelTop + LabelHoldProfilTitle.Height + ecart;
+
+
+            labelLeft = 10;
+            this.textBoxCode = new TextBox();
+            // Code is limited to 10 characters and name to 100 by the text boxes, not by this
+            // form's logic.
+            labelTop = this.M_TextBox(Panel_pan1, this.textBoxCode, "Code Bureau (XXXX) :", 10, labelTop, labelLeft);
+
+            this.textBoxName = new TextBox();
+            labelTop = this.M_TextBox(Panel_pan1, this.textBoxName, "Bureau :", 100, labelTop, labelLeft);
+
+            this.comboBoxCurrency = new ComboBox();
+            var q = StaticVar.queryComboCurrency;
+
+            // Currency items must be loaded before the combo is placed, so a row can be selected
+            // later through ComboSetValue.
+            mssqlLoader.eg_combo_load_sql(this.comboBoxCurrency, q, StaticVar.sqlConnectionString);
+            labelTop = EGFormClass.EGSetControlPlace(Panel_pan1, this.comboBoxCurrency, "Devise :", 100, labelTop, labelLeft);
+
+            this.buttonShow = new Button();
+            this.buttonShow.Location = new Point(labelLeft, labelTop-1);
+            this.buttonShow.Size = new Size(120, 27);
+            this.buttonShow.Text = "Mettre à jour";
+            this.buttonShow.UseVisualStyleBackColor = true;
+            this.buttonShow.TabIndex = 6;
+            this.buttonShow.Click += new EventHandler(this.buttonShow_Click);
+            labelLeft = labelLeft + buttonShow.Width + ecart;
+            Panel_pan1.Controls.Add(this.buttonShow);
+
+            //added space for validate button
+            Panel_pan1.Height = labelTop + buttonShow.Height + 10;
+            labelTop = Panel_pan1.Top + Panel_pan1.Height + ecart;
+            return Panel_pan1;
+        }
+
+        private int M_TextBox(Control parent, TextBox textBox, string label, int maxlen, int top, int left)
+        {
+            var espaceX = 10;
+
+            var LabelFirstName          = new Label();
+            LabelFirstName.Location     = new Point(left, top + 2);
+            LabelFirstName.Text         = label;
+            LabelFirstName.AutoSize     = true;
+            LabelFirstName.Width        = 200;
+            left                        = left + LabelFirstName.Width + espaceX;
+
+            textBox.Location            = new Point(left, top);
+            textBox.AutoSize            = true;
+            textBox.Width               = 400;
+            textBox.MaxLength           = maxlen;
+
+            parent.Controls.Add(LabelFirstName);
+            parent.Controls.Add(textBox);
+
+            // Returns the next row's top: text box bottom plus 10 px.
+            return top = textBox.Top + textBox.Height + espaceX;
+        }
+
+        public Panel panelResult(Control predecesseur)
+        {
+            // Same swapped naming as the other screen: "left" holds the vertical offset below the
+            // filter panel.
+            var top         = predecesseur.Left;
+            var left        = predecesseur.Top + predecesseur.Height + 10;
+            var width       = predecesseur.Width;
+            var height      = parent.Height - left - 10;
+            var hauteurBtn  = 30;
+
+            //Apply
+            var Panel_pan1          = new Panel();
+            Panel_pan1.Anchor       = AnchorStyles.Top | AnchorStyles.Bottom | AnchorStyles.Left | AnchorStyles.Right;
+            Panel_pan1.BackColor    = SystemColors.ActiveCaption;
+            Panel_pan1.Location     = new Point(top, left);
+            Panel_pan1.Size         = new Size(width, height);
+            Panel_pan1.Font         = new Font("Segoe UI", 10F, FontStyle.Regular, GraphicsUnit.Point, 0);
+
+
+            left                                    = 5;
+            top                                     = 5;
+            dataGridResult                          = new DataGridView();
+            dataGridResult.Anchor                   = (AnchorStyles.Top | AnchorStyles.Bottom | AnchorStyles.Left | AnchorStyles.Right);
+            dataGridResult.AutoSizeColumnsMode      = DataGridViewAutoSizeColumnsMode.Fill;
+            dataGridResult.BackgroundColor          = System.Drawing.SystemColors.Control;
+            dataGridResult.ColumnHeadersHeightSizeMode = DataGridViewColumnHeadersHeightSizeMode.AutoSize;
+            dataGridResult.ReadOnly                 = true;
+            dataGridResult.AllowUserToAddRows       = false;
+            dataGridResult.Location                 = new System.Drawing.Point(left, top);
+            dataGridResult.Size                     = new System.Drawing.Size(Panel_pan1.Width - left * 2, Panel_pan1.Height - top * 2 - 5 - hauteurBtn);
+            // Right-click selection is bound to CellMouseDown despite the handler's name, so the
+            // current cell moves before the menu opens.
+            dataGridResult.CellMouseDown            += new DataGridViewCellMouseEventHandler(dataGridView_MouseUp);
+            Panel_pan1.Controls.Add(dataGridResult);
+
+            var exportBtn = new PictureBox();
+            var EGFormClass = new ClassFormStandard();
+            EGFormClass.AddExportTool(exportBtn, Panel_pan1, dataGridResult);
+            exportBtn.Click += buttonExport_Click;
+
+            return Panel_pan1;
+        }
+
+		public void Show()
+		{
+            System.Windows.Forms.Cursor.Current = System.Windows.Forms.Cursors.WaitCursor;
+
+            string SQL          = "select * from [Setting].[Entities]";
+            ClassMssqlLoader mssqlLoader = new ClassMssqlLoader();
+            dataSet             = mssqlLoader.sql_to_dataset("Bureaux", SQL, StaticVar.sqlConnectionString);
+            dataTable           = dataSet.Tables["Bureaux"];
+
+            bindingSource       = new BindingSource();
+            bindingSource.DataSource = dataTable;
+
+            //Append to grid
+            ClassDatagridviewTools DGVTools = new ClassDatagridviewTools();
+            DGVTools.bindingsource_to_advanceddatagridview(dataGridResult, bindingSource, dec);
+            //size columns to their content
+            dataGridResult.AutoSizeColumnsMode      = DataGridViewAutoSizeColumnsMode.AllCells;
+            dataGridResult.AllowUserToOrderColumns  = true;
+            dataGridResult.AllowUserToResizeColumns = true;
+
+            System.Windows.Forms.Cursor.Current = System.Windows.Forms.Cursors.Default;
+        }
+
+
+        private void buttonExport_Click(object sender, EventArgs e)
+        {
+            ClassExport exp = new ClassExport();
+            exp.datatable_to_xlsx(dataTable);
+        }
+
+        private void ClicDroit_Click(object sender, EventArgs e)
+        {
+            // Copies the right-clicked row into the edit fields. Code is disabled so an edit
+            // cannot change the key the procedure uses.
+            var line = dataGridResult.CurrentCell.RowIndex;
+            if (line >= 0)
+            {
+                // Relies on the Setting.Entities columns named Code, Name and CurrencyCode; a null
+                // cell throws here.
+                var code                = dataGridResult.Rows[line].Cells["Code"].Value.ToString();
+                var name                = dataGridResult.Rows[line].Cells["Name"].Value.ToString();
+                var currency            = dataGridResult.Rows[line].Cells["CurrencyCode"].Value.ToString();
+
+                this.textBoxCode.Text   = code;
+                this.textBoxName.Text   = name;
+                this.eGControls.ComboSetValue(this.comboBoxCurrency, currency);
+
+                this.textBoxCode.Enabled= false;
+            }
+        }
+
+        private void dataGridView_MouseUp(object sender, DataGridViewCellMouseEventArgs e)
+        {
+            if (e.Button == MouseButtons.Right &&
+                e.RowIndex >= 0 && e.ColumnIndex >= 0)
+            {
+                try
+                {
+                    // The menu is rebuilt on each right-click so ClicDroit_Click is attached only
+                    // once.
+                    LeftClicMenu.Items.Clear();
+                    LeftClicMenu.Items.Add("Modifier cette ligne", null, new EventHandler(ClicDroit_Click));
+
+                    (sender as DataGridView).CurrentCell = (sender as DataGridView).Rows[e.RowIndex].Cells[e.ColumnIndex];
+                    LeftClicMenu.Show(Cursor.Position);
+                }
+                catch (Exception)
+                {
+                }
+            }
+        }
+
+        /// <summary>
+        /// Sends the fields to the stored procedure, then clears and re-enables them and reloads
+        /// the grid. With no currency selected, SelectedItem is null and the Key access throws.
+        /// </summary>
+        private void buttonShow_Click(object sender, EventArgs e)
+        {
+            System.Windows.Forms.Cursor.Current = System.Windows.Forms.Cursors.WaitCursor;
+
+            var paramtocks = new List<SqlParameter>();
+            paramtocks.Add(new SqlParameter("@code", this.textBoxCode.Text));
+            paramtocks.Add(new SqlParameter("@name", this.textBoxName.Text));
+            paramtocks.Add(new SqlParameter("@currencyCode", (this.comboBoxCurrency.SelectedItem as ClassComboItems).Key));
+            string storedprocedure = "Setting.sp_Entities_upd";
+
+            ClassSqlHelper sqlHelper = new ClassSqlHelper();
+            // The reader is opened only to run the procedure and is disposed at once; no result is
+            // read.
+            using (sqlHelper.ExecuteReader(StaticVar.sqlConnectionString, storedprocedure, System.Data.CommandType.StoredProcedure, paramtocks.ToArray()))
+            { }
+            this.textBoxCode.Clear();
+            this.textBoxCode.Enabled = true;
+            this.textBoxName.Clear();
+            // Resets the currency combo using the "%" key.
+            this.eGControls.ComboSetValue(this.comboBoxCurrency, "%");
+
+
+            // Reloading rebinds the grid to a fresh table so the edited row shows its stored
+            // values.
+            Show();
+            System.Windows.Forms.Cursor.Current = System.Windows.Forms.Cursors.Default;
+        }
+
+    }
+}

@@ -102,6 +102,17 @@ namespace LanneVia.Sync.WinForms.Configuration
                     ShowInToolbar = true,
                     ShowInHomeTab = true,
                     Tooltip = "Consulter les journaux d'activité"
+                },
+                new MenuItem
+                {
+                    Name = "Administration",
+                    Text = "Administration",
+                    Icon = Properties.Resources.parametre,
+                    BackColor = Color.SlateGray,
+                    ClickAction = (sender, e) => OpenAdministration(),
+                    ShowInToolbar = true,
+                    ShowInHomeTab = true,
+                    Tooltip = "Paramétrage, mapping, employés et sauvegarde des scripts"
                 }
             };
         }

@@ -304,7 +304,7 @@ namespace LanneVia.Sync.WinForms.Sections.Administration
             {
                 // The external name is read from the current cell's row, which the click has just
                 // moved to the clicked row, and it prefills the new insurer form.
-                FormCieNew newcie = new FormCieNew(dataGridResult.Rows[dataGridResult.CurrentCell.RowIndex].Cells["NomExterne"].Value?.ToString() ?? "");
+                Apporteurs.FormAppNew newcie = new Apporteurs.FormAppNew(dataGridResult.Rows[dataGridResult.CurrentCell.RowIndex].Cells["NomExterne"].Value?.ToString() ?? "");
                 if (newcie.ShowDialog() == DialogResult.OK)
                 {
                     string code = newcie.Code;

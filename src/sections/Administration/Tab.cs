@@ -284,13 +284,13 @@ namespace LanneVia.Sync.WinForms.Sections.Administration
             }
             if (e.Node.Name == "map_employee_office")
             {
-                JobEmployeeOffice jb = new JobEmployeeOffice();
+                JobMapAgentsOffices jb = new JobMapAgentsOffices();
                 jb.parent = StaticVar.tabpageActive;
                 jb.BuildForm();
             }
             if (e.Node.Name == "map_employee")
             {
-                JobEmployee jb = new JobEmployee();
+                Synchronisation.JobImportEmployee jb = new Synchronisation.JobImportEmployee();
                 jb.parent = StaticVar.tabpageActive;
                 jb.BuildForm();
             }

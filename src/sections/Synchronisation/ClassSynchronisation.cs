@@ -388,17 +388,16 @@ where CONSTRAINT_TYPE = 'UNIQUE'
                 }
             }
 
-            // The row updated here is keyed by id_log_lot, the batch header id, not by this
-            // table's log id.
-            if (id_log_lot != "0")
+            // Stamps the end of this table's own log row.
+            if (id_log != "0")
             {
                 string sqlupdate = "update [Spy].SyncTables set EndDate = getdate() where id = @log_id";
                 ClassSqlHelper sql = new ClassSqlHelper();
                 sql.debug = false;
                 List<SqlParameter> sqlparameters = new List<SqlParameter>();
-                // int.Parse throws if id_log_lot is null or not numeric; from syncdata's catch
+                // int.Parse throws if id_log is null or not numeric; from syncdata's catch
                 // that exception is then swallowed by TryFinalizeLog.
-                sqlparameters.Add(new SqlParameter("@log_id", int.Parse(id_log_lot)));
+                sqlparameters.Add(new SqlParameter("@log_id", int.Parse(id_log)));
                 
                 using (var reader = sql.ExecuteReader(StaticVar.sqlConnectionString, sqlupdate, CommandType.Text, sqlparameters.ToArray()))
                 {

@@ -655,8 +655,7 @@ CREATE PROCEDURE Spy.sp_SyncTableFinish
 	@log_nbr_error int = null
 AS
 update Spy.SyncTables
-set EndDate = getdate(),
-	NbDestination = @log_nbr_destination,
+set NbDestination = @log_nbr_destination,
 	NbSource = @log_nbr_source,
 	NbAdd = @log_nbr_add,
 	NbEdit = @log_nbr_edit,

@@ -28,9 +28,9 @@ namespace LanneVia.Sync.WinForms.Tests
         [Fact]
         public void UnreachableDatabaseFailsTheStartCheck()
         {
-            var builder = new Microsoft.Data.SqlClient.SqlConnectionStringBuilder(StaticVar.sqlConnectionString) { DataSource = "127.0.0.1,1" };
+            var builder = new Microsoft.Data.SqlClient.SqlConnectionStringBuilder(Ui.ConnectionString) { DataSource = "127.0.0.1,1" };
 
-            Assert.True(new ClassDatabaseTester().CanConnectToSql(StaticVar.sqlConnectionString, 5));
+            Assert.True(new ClassDatabaseTester().CanConnectToSql(Ui.ConnectionString, 5));
             Assert.False(new ClassDatabaseTester().CanConnectToSql(builder.ConnectionString, 5));
         }
     }

@@ -1,11 +1,28 @@
+using System.Data;
+using System.Reflection;
+using Microsoft.Data.SqlClient;
+
 namespace LanneVia.Sync.WinForms.Tests
 {
     /// <summary>
-    /// Drives the program's windows as a user would: opens the main window, answers modal
-    /// dialogs while an action runs.
+    /// Drives the program as a user would: opens the main window and a module's screen, answers
+    /// the modal windows (message boxes, file dialogs) that open while an action runs, and reads
+    /// the database the program writes.
     /// </summary>
     static class Ui
     {
+        /// <summary>
+        /// Under Mono the test host's settings come from its own exe config, not from the
+        /// program's App.config that the test assembly carries; this hands the program that
+        /// setting as it would read it.
+        /// </summary>
+        static Ui()
+        {
+            StaticVar.sqlConnectionString = System.Configuration.ConfigurationManager.ConnectionStrings["LanneVia.Sync.WinForms.Properties.Settings.ProdSqlString"].ConnectionString;
+        }
+
+        public static string ConnectionString => StaticVar.sqlConnectionString;
+
         public static MainForm OpenMainForm()
         {
             StaticVar.tabpageActive = null;
@@ -16,28 +33,72 @@ namespace LanneVia.Sync.WinForms.Tests
         }
 
         /// <summary>
-        /// Runs action; each modal window that opens meanwhile is handed to answer, which closes it.
+        /// Clicks the home button of a module, then the node of that text in its tree; returns the
+        /// page the screen was built in.
         /// </summary>
-        public static void Answering(Action action, Action<Form> answer)
+        public static TabPage OpenScreen(string module, string node)
         {
+            TabPage home = MainForm.tabControl.TabPages[0];
+            All(home).OfType<Button>().First(b => b.Text == module).PerformClick();
+            TreeView tree = StaticVar.tabpageActive.Controls.OfType<TreeView>().First();
+            TreeNode treeNode = Nodes(tree.Nodes).First(n => n.Text == node);
+            MethodInfo click = typeof(TreeView).GetMethod("OnNodeMouseClick", BindingFlags.Instance | BindingFlags.NonPublic);
+            click.Invoke(tree, new object[] { new TreeNodeMouseClickEventArgs(treeNode, MouseButtons.Left, 1, 0, 0) });
+            Application.DoEvents();
+            return StaticVar.tabpageActive;
+        }
+
+        /// <summary>
+        /// Runs action; each modal window that opens meanwhile is handed to answer, which closes
+        /// it. Returns the texts of the windows answered.
+        /// </summary>
+        public static List<string> Answering(Action action, Action<Form> answer)
+        {
+            var seen = new List<string>();
             var timer = new System.Windows.Forms.Timer { Interval = 200 };
             timer.Tick += (s, e) =>
             {
-                foreach (Form f in Application.OpenForms.Cast<Form>().Where(f => f.Modal).ToList())
+                foreach (Form f in Application.OpenForms.Cast<Form>().Where(f => f.Modal && f.Visible).ToList())
                 {
+                    seen.Add(f.Text + ": " + string.Join(" ", All(f).OfType<Label>().Select(l => l.Text)));
                     answer(f);
                 }
             };
             timer.Start();
             try { action(); } finally { timer.Stop(); }
+            return seen;
         }
 
         /// <summary>
-        /// Clicks the button of that text in a modal window (a message box's "Yes", "OK").
+        /// Clicks the button of that text in a window (a message box's "Yes", "OK").
         /// </summary>
         public static void Click(Form form, string text)
         {
             All(form).OfType<Button>().First(b => b.Text.Replace("&", "") == text).PerformClick();
+        }
+
+        /// <summary>
+        /// Answers a save dialog with that file, a folder dialog with that folder, any other
+        /// window with its "OK", "Yes" or "Oui" button.
+        /// </summary>
+        public static void Choose(Form form, string path)
+        {
+            Control tree = All(form).FirstOrDefault(c => c.GetType().Name == "FolderBrowserTreeView");
+            if (tree != null)
+            {
+                var dialog = (FolderBrowserDialog)tree.GetType().GetField("parentDialog", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(tree);
+                dialog.SelectedPath = path;
+                Click(form, "OK");
+            }
+            else if (All(form).OfType<Button>().Any(b => b.Text == "Save"))
+            {
+                All(form).OfType<ComboBox>().First(c => c.Text != "" && c.GetType() == typeof(ComboBox)).Text = path;
+                Click(form, "Save");
+            }
+            else
+            {
+                All(form).OfType<Button>().First(b => new[] { "OK", "Yes", "Oui" }.Contains(b.Text.Replace("&", ""))).PerformClick();
+            }
         }
 
         public static IEnumerable<Control> All(Control parent)
@@ -47,6 +108,28 @@ namespace LanneVia.Sync.WinForms.Tests
                 yield return c;
                 foreach (Control child in All(c)) yield return child;
             }
+        }
+
+        static IEnumerable<TreeNode> Nodes(TreeNodeCollection nodes)
+        {
+            foreach (TreeNode n in nodes)
+            {
+                yield return n;
+                foreach (TreeNode child in Nodes(n.Nodes)) yield return child;
+            }
+        }
+
+        /// <summary>
+        /// The rows of a query on the program's database (or another database of the stand-in).
+        /// </summary>
+        public static DataTable Query(string sql, string database = null)
+        {
+            var builder = new SqlConnectionStringBuilder(ConnectionString);
+            if (database != null) builder.InitialCatalog = database;
+            using var adapter = new SqlDataAdapter(sql, builder.ConnectionString);
+            var table = new DataTable();
+            adapter.Fill(table);
+            return table;
         }
     }
 }

@@ -1,26 +1,14 @@
 using Microsoft.Data.SqlClient;
-using System;
-using System.Collections.Generic;
-using System.Data;
-using System.Drawing;
-using System.Windows.Forms;
 using LanneVia.Sync.WinForms.Shared;
 
 namespace LanneVia.Sync.WinForms.Sections.Administration
 {
-    class JobScript
+    class JobScript : GridScreen
     {
-        public Control parent;
-        private FormBuilder formBuilder;
-        private PanelResult panelResult;
         private TextBox textBoxScript;
-        private object id;
-        private ContextMenuStrip LeftClicMenu = new ContextMenuStrip();
 
-        public void BuildForm()
+        public override void BuildForm()
         {
-            id = DBNull.Value;
-            formBuilder = new FormBuilder();
             List<FormFieldDefinition> fields = new List<FormFieldDefinition>
             {
                 new FormFieldDefinition { Name = "EntitySoftwareId", Label = "Logiciel par bureau :", Type = FieldType.ComboBox, DataSource = StaticVar.queryComboOfficeSoftware },
@@ -29,8 +17,14 @@ namespace LanneVia.Sync.WinForms.Sections.Administration
                 new FormFieldDefinition { Name = "IsNotToUpdate", Label = "Pas de mise à jour :", Type = FieldType.CheckBox },
                 new FormFieldDefinition { Name = "IsActive", Label = "Actif :", Type = FieldType.CheckBox },
             };
-            var panelFiltre = formBuilder.BuildFilterPanel(parent, "Paramétrage des Scripts", fields);
+            Build("Paramétrage des Scripts", fields, "scripts", "select * from Setting.SyncScripts", "Modifier cette ligne", EditRow);
+        }
 
+        /// <summary>
+        /// The multi-line script box under the fields, then the "Mettre à jour" button under it.
+        /// </summary>
+        protected override void CompleteFilterPanel(Panel panelFiltre)
+        {
             textBoxScript = new TextBox { Multiline = true, ScrollBars = ScrollBars.Vertical, Height = 150 };
             int top = new ClassFormStandard().EGSetControlPlace(panelFiltre, textBoxScript, "Script :", 0, panelFiltre.Height - 10, 10);
 
@@ -42,39 +36,11 @@ namespace LanneVia.Sync.WinForms.Sections.Administration
             buttonShow.Click += new EventHandler(buttonShow_Click);
             panelFiltre.Controls.Add(buttonShow);
             panelFiltre.Height = top + buttonShow.Height + 10;
-
-            parent.Controls.Add(panelFiltre);
-            panelResult = new PanelResult();
-            parent.Controls.Add(panelResult.PanelStandard(parent, panelFiltre));
-            panelResult.dataGrid.CellMouseDown += new DataGridViewCellMouseEventHandler(dataGridView_MouseUp);
-
-            Show();
         }
 
-        public void Show()
-        {
-            Cursor.Current = Cursors.WaitCursor;
-
-            ClassMssqlLoader mssqlLoader = new ClassMssqlLoader();
-            DataSet dataSet = mssqlLoader.sql_to_dataset("scripts", "select * from Setting.SyncScripts", StaticVar.sqlConnectionString);
-            panelResult.dataTable = dataSet.Tables["scripts"];
-
-            BindingSource bindingSource = new BindingSource();
-            bindingSource.DataSource = panelResult.dataTable;
-
-            ClassDatagridviewTools classDatagridviewTools = new ClassDatagridviewTools();
-            classDatagridviewTools.bindingsource_to_advanceddatagridview(panelResult.dataGrid, bindingSource, 2);
-            panelResult.dataGrid.AutoSizeColumnsMode = DataGridViewAutoSizeColumnsMode.AllCells;
-            panelResult.dataGrid.AllowUserToOrderColumns = true;
-            panelResult.dataGrid.AllowUserToResizeColumns = true;
-
-            Cursor.Current = Cursors.Default;
-        }
-
-        private void ClicDroit_Click(object sender, EventArgs e)
+        private void EditRow(DataGridViewRow row)
         {
             ClassEGControls eGControls = new ClassEGControls();
-            DataGridViewRow row = panelResult.dataGrid.Rows[panelResult.dataGrid.CurrentCell.RowIndex];
             id = row.Cells["Id"].Value;
             eGControls.ComboSetValue(formBuilder.GetControl<ComboBox>("EntitySoftwareId"), row.Cells["EntitySoftwareId"].Value.ToString());
             eGControls.ComboSetValue(formBuilder.GetControl<ComboBox>("TableId"), row.Cells["TableId"].Value.ToString());
@@ -84,43 +50,17 @@ namespace LanneVia.Sync.WinForms.Sections.Administration
             formBuilder.GetControl<CheckBox>("IsActive").Checked = row.Cells["IsActive"].Value.ToString() == "True";
         }
 
-        private void dataGridView_MouseUp(object sender, DataGridViewCellMouseEventArgs e)
-        {
-            if (e.Button == MouseButtons.Right && e.RowIndex >= 0 && e.ColumnIndex >= 0)
-            {
-                try
-                {
-                    LeftClicMenu.Items.Clear();
-                    LeftClicMenu.Items.Add("Modifier cette ligne", null, new EventHandler(ClicDroit_Click));
-                    (sender as DataGridView).CurrentCell = (sender as DataGridView).Rows[e.RowIndex].Cells[e.ColumnIndex];
-                    LeftClicMenu.Show(Cursor.Position);
-                }
-                catch (Exception) { }
-            }
-        }
-
         private void buttonShow_Click(object sender, EventArgs e)
         {
-            Cursor.Current = Cursors.WaitCursor;
-
             var values = formBuilder.GetValues();
-            List<SqlParameter> parameters = new List<SqlParameter>();
-            parameters.Add(new SqlParameter("@Id", id));
-            parameters.Add(new SqlParameter("@EntitySoftwareId", values["EntitySoftwareId"]));
-            parameters.Add(new SqlParameter("@TableId", values["TableId"]));
-            parameters.Add(new SqlParameter("@Script", textBoxScript.Text));
-            parameters.Add(new SqlParameter("@IsActive", values["IsActive"]));
-            parameters.Add(new SqlParameter("@IsTemporel", values["IsTemporel"]));
-            parameters.Add(new SqlParameter("@IsNotToUpdate", values["IsNotToUpdate"]));
-
-            ClassSqlHelper SqlHelper1 = new ClassSqlHelper();
-            using (var reader = SqlHelper1.ExecuteReader(StaticVar.sqlConnectionString, "Setting.sp_SyncScripts_upd", CommandType.StoredProcedure, parameters.ToArray()))
-            {
-            }
-
-            new ClassFormStandard().ClearParent(parent);
-            BuildForm();
-            Cursor.Current = Cursors.Default;
+            Save("Setting.sp_SyncScripts_upd",
+                new SqlParameter("@Id", id),
+                new SqlParameter("@EntitySoftwareId", values["EntitySoftwareId"]),
+                new SqlParameter("@TableId", values["TableId"]),
+                new SqlParameter("@Script", textBoxScript.Text),
+                new SqlParameter("@IsActive", values["IsActive"]),
+                new SqlParameter("@IsTemporel", values["IsTemporel"]),
+                new SqlParameter("@IsNotToUpdate", values["IsNotToUpdate"]));
         }
     }
 }

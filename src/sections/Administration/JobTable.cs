@@ -1,107 +1,42 @@
 using Microsoft.Data.SqlClient;
-using System;
-using System.Collections.Generic;
-using System.Data;
-using System.Windows.Forms;
 using LanneVia.Sync.WinForms.Shared;
 
 namespace LanneVia.Sync.WinForms.Sections.Administration
 {
-    class JobTable
+    class JobTable : GridScreen
     {
-        public Control parent;
-        private FormBuilder formBuilder;
-        private PanelResult panelResult;
-        private object id;
-        private ContextMenuStrip LeftClicMenu = new ContextMenuStrip();
-
-        public void BuildForm()
+        public override void BuildForm()
         {
-            id = DBNull.Value;
-            formBuilder = new FormBuilder();
             List<FormFieldDefinition> fields = new List<FormFieldDefinition>
             {
                 new FormFieldDefinition { Name = "Name", Label = "Table :", Type = FieldType.ComboBox, DataSource = StaticVar.queryComboTablesSyncAll },
                 new FormFieldDefinition { Name = "Order", Label = "Ordre :", Type = FieldType.NumericUpDown },
                 new FormFieldDefinition { Name = "IsActive", Label = "Actif :", Type = FieldType.CheckBox },
             };
-            List<ButtonDefinition> buttons = new List<ButtonDefinition>
-            {
-                new ButtonDefinition { Name = "Update", Text = "Mettre à jour", Width = 120, ClickHandler = buttonShow_Click },
-            };
-            var panelFiltre = formBuilder.BuildFilterPanel(parent, "Paramétrage des Tables", fields, buttons);
+            Build("Paramétrage des Tables", fields, "tables", "select * from Setting.SyncTables", "Modifier cette ligne", EditRow, buttonShow_Click);
+        }
+
+        protected override void CompleteFilterPanel(Panel panelFiltre)
+        {
             formBuilder.GetControl<NumericUpDown>("Order").Maximum = int.MaxValue;
-            parent.Controls.Add(panelFiltre);
-            panelResult = new PanelResult();
-            parent.Controls.Add(panelResult.PanelStandard(parent, panelFiltre));
-            panelResult.dataGrid.CellMouseDown += new DataGridViewCellMouseEventHandler(dataGridView_MouseUp);
-
-            Show();
         }
 
-        public void Show()
+        private void EditRow(DataGridViewRow row)
         {
-            Cursor.Current = Cursors.WaitCursor;
-
-            ClassMssqlLoader mssqlLoader = new ClassMssqlLoader();
-            DataSet dataSet = mssqlLoader.sql_to_dataset("tables", "select * from Setting.SyncTables", StaticVar.sqlConnectionString);
-            panelResult.dataTable = dataSet.Tables["tables"];
-
-            BindingSource bindingSource = new BindingSource();
-            bindingSource.DataSource = panelResult.dataTable;
-
-            ClassDatagridviewTools classDatagridviewTools = new ClassDatagridviewTools();
-            classDatagridviewTools.bindingsource_to_advanceddatagridview(panelResult.dataGrid, bindingSource, 2);
-            panelResult.dataGrid.AutoSizeColumnsMode = DataGridViewAutoSizeColumnsMode.AllCells;
-            panelResult.dataGrid.AllowUserToOrderColumns = true;
-            panelResult.dataGrid.AllowUserToResizeColumns = true;
-
-            Cursor.Current = Cursors.Default;
-        }
-
-        private void ClicDroit_Click(object sender, EventArgs e)
-        {
-            DataGridViewRow row = panelResult.dataGrid.Rows[panelResult.dataGrid.CurrentCell.RowIndex];
             id = row.Cells["Id"].Value;
             new ClassEGControls().ComboSetValue(formBuilder.GetControl<ComboBox>("Name"), row.Cells["Name"].Value.ToString().ToUpper());
             formBuilder.GetControl<NumericUpDown>("Order").Value = Convert.ToDecimal(row.Cells["Order"].Value);
             formBuilder.GetControl<CheckBox>("IsActive").Checked = row.Cells["IsActive"].Value.ToString() == "True";
         }
 
-        private void dataGridView_MouseUp(object sender, DataGridViewCellMouseEventArgs e)
-        {
-            if (e.Button == MouseButtons.Right && e.RowIndex >= 0 && e.ColumnIndex >= 0)
-            {
-                try
-                {
-                    LeftClicMenu.Items.Clear();
-                    LeftClicMenu.Items.Add("Modifier cette ligne", null, new EventHandler(ClicDroit_Click));
-                    (sender as DataGridView).CurrentCell = (sender as DataGridView).Rows[e.RowIndex].Cells[e.ColumnIndex];
-                    LeftClicMenu.Show(Cursor.Position);
-                }
-                catch (Exception) { }
-            }
-        }
-
         private void buttonShow_Click(object sender, EventArgs e)
         {
-            Cursor.Current = Cursors.WaitCursor;
-
             var values = formBuilder.GetValues();
-            List<SqlParameter> parameters = new List<SqlParameter>();
-            parameters.Add(new SqlParameter("@Id", id));
-            parameters.Add(new SqlParameter("@Name", (formBuilder.GetControl<ComboBox>("Name").SelectedItem as ClassComboItems).Value));
-            parameters.Add(new SqlParameter("@Order", Convert.ToInt32(values["Order"])));
-            parameters.Add(new SqlParameter("@IsActive", values["IsActive"]));
-
-            ClassSqlHelper SqlHelper1 = new ClassSqlHelper();
-            using (var reader = SqlHelper1.ExecuteReader(StaticVar.sqlConnectionString, "Setting.sp_SyncTables_upd", CommandType.StoredProcedure, parameters.ToArray()))
-            {
-            }
-
-            new ClassFormStandard().ClearParent(parent);
-            BuildForm();
-            Cursor.Current = Cursors.Default;
+            Save("Setting.sp_SyncTables_upd",
+                new SqlParameter("@Id", id),
+                new SqlParameter("@Name", (formBuilder.GetControl<ComboBox>("Name").SelectedItem as ClassComboItems).Value),
+                new SqlParameter("@Order", Convert.ToInt32(values["Order"])),
+                new SqlParameter("@IsActive", values["IsActive"]));
         }
     }
 }

@@ -18,7 +18,10 @@ namespace LanneVia.Sync.WinForms.Tests
         /// </summary>
         static Ui()
         {
-            StaticVar.sqlConnectionString = System.Configuration.ConfigurationManager.ConnectionStrings["LanneVia.Sync.WinForms.Properties.Settings.ProdSqlString"].ConnectionString;
+            var builder = new SqlConnectionStringBuilder(System.Configuration.ConfigurationManager.ConnectionStrings["LanneVia.Sync.WinForms.Properties.Settings.ProdSqlString"].ConnectionString);
+            // tests/run.sh may start the stand-in on another port of this machine.
+            builder.DataSource = "127.0.0.1," + (Environment.GetEnvironmentVariable("LANNEVIA_TEST_PORT") ?? "1433");
+            StaticVar.sqlConnectionString = builder.ConnectionString;
         }
 
         public static string ConnectionString => StaticVar.sqlConnectionString;

@@ -42,6 +42,8 @@ namespace LanneVia.Sync.WinForms.Tests
         public static TabPage OpenScreen(string module, string node)
         {
             TabPage home = MainForm.tabControl.TabPages[0];
+            // A button of a hidden page does not click under Mono: back to the home tab first.
+            MainForm.tabControl.SelectedTab = home;
             All(home).OfType<Button>().First(b => b.Text == module).PerformClick();
             TreeView tree = StaticVar.tabpageActive.Controls.OfType<TreeView>().First();
             TreeNode treeNode = Nodes(tree.Nodes).First(n => n.Text == node);

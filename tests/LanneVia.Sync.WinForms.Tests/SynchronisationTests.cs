@@ -43,6 +43,67 @@ namespace LanneVia.Sync.WinForms.Tests
             Assert.Equal(new[] { "0 2 2 0 0 0 0 True" }, Rows($"select concat(NbDestination, ' ', NbSource, ' ', NbAdd, ' ', NbEdit, ' ', NbDelete, ' ', NbErrorFk, ' ', NbError, ' ', case when t.EndDate is null then 'False' else 'True' end) from Spy.SyncTables t join Spy.SyncHeader h on h.Id = t.HeaderId where t.SyncScriptId = {scriptId} and h.[Type] = 3 and h.EndDate is not null"));
         }
 
+        [Fact]
+        public void ASecondRunMatchesOnTheUniqueKeyAndUpdatesDeletesAddsOrIgnoresEachRow()
+        {
+            var (sourceId, scriptId) = RegisterScript("SYR1", "Introducers", "select Code = code, Name = nom from Apporteurs");
+            Ui.Query($"insert into [External].Introducers (SourceId, Code, Name) values ({sourceId + 1000}, 'A1', 'Autre source')");
+            RunSync(() => Start(scriptId), scriptId);
+            var ids = Ui.Query($"select Code, Id from [External].Introducers where SourceId = {sourceId}").Rows.Cast<DataRow>().ToDictionary(r => (string)r[0], r => (int)r[1]);
+            Ui.Query("update Apporteurs set nom = 'Cabinet 2' where code = 'A2'; delete from Apporteurs where code = 'A3'; insert into Apporteurs (code, nom) values ('A4', 'Cabinet Quatre')", "Source");
+
+            string counts = RunSync(() => Start(scriptId), scriptId);
+
+            Assert.Equal("3 3 1 1 1 Terminé", counts);
+            Assert.Equal(new[] { $"A1 Cabinet Un {ids["A1"]}", $"A2 Cabinet 2 {ids["A2"]}", "A4 Cabinet Quatre" }, Rows($"select concat(Code, ' ', Name, case when Code = 'A4' then '' else concat(' ', Id) end) from [External].Introducers where SourceId = {sourceId} order by Code"));
+            Assert.Equal(new[] { "Autre source" }, Rows($"select Name from [External].Introducers where SourceId = {sourceId + 1000}"));
+            Assert.Equal(new[] { "0 3 3 0 0 0 0 True", "3 3 1 1 1 0 0 True" }, Rows($"select concat(NbDestination, ' ', NbSource, ' ', NbAdd, ' ', NbEdit, ' ', NbDelete, ' ', NbErrorFk, ' ', NbError, ' ', case when EndDate is null then 'False' else 'True' end) from Spy.SyncTables where SyncScriptId = {scriptId} order by Id"));
+        }
+
+        [Fact]
+        public void ASourceRowThatFailsIsLoggedInSyncErrorsAndTheOthersGoIn()
+        {
+            var (sourceId, scriptId) = RegisterScript("SYR2", "Products", "select Code = code, Name = nom from Assureurs union all select null, 'Sans code'");
+
+            RunSync(() => Start(scriptId), scriptId);
+
+            Assert.Equal(new[] { "ALZ", "AXA" }, Rows($"select Code from [External].Products where SourceId = {sourceId} order by Code"));
+            var log = Ui.Query($"select t.NbError, e.ErrorMessage from Spy.SyncTables t join Spy.SyncErrors e on e.SyncTableId = t.Id where t.SyncScriptId = {scriptId}");
+            Assert.Equal(1, log.Rows[0]["NbError"]);
+            Assert.Contains("NULL", log.Rows.Cast<DataRow>().Single()["ErrorMessage"].ToString());
+        }
+
+        [Fact]
+        public void ATemporalScriptRunsOncePerCalendarYearFrom2016ToToday()
+        {
+            var (sourceId, scriptId) = RegisterScript("SYR3", "Entries", "select Journal = 'AN', ExternalId = year(@datefrom), [Date] = @dateto, Label = 'du ' + convert(varchar(10), @datefrom, 103)", true);
+
+            RunSync(() => Start(scriptId), scriptId);
+
+            var years = Enumerable.Range(2016, DateTime.Today.Year - 2015);
+            Assert.Equal(years.Select(y => $"{y} du 01/01/{y} {(y == DateTime.Today.Year ? DateTime.Today : new DateTime(y, 12, 31)):yyyy-MM-dd}"), Rows($"select concat(ExternalId, ' ', Label, ' ', convert(varchar(10), [Date], 120)) from [External].Entries where SourceId = {sourceId} order by ExternalId"));
+        }
+
+        /// <summary>
+        /// An office, a software, the office-software on the Source database and an active script
+        /// into that External table, through the Setting procedures the screens call; returns the
+        /// office-software (SourceId) and script ids.
+        /// </summary>
+        static (int, int) RegisterScript(string code, string table, string script, bool temporel = false)
+        {
+            Ui.Query($"exec Setting.sp_Currencies_upd @Code = 'SYC', @Name = 'Sync', @Symbol = 'S'; exec Setting.sp_Entities_upd @code = '{code}', @name = '{code}', @currencyCode = 'SYC'; exec Setting.sp_Softwares_upd @Code = '{code}', @Name = '{code}'");
+            Ui.Query($"exec Setting.sp_EntitySoftwares_upd @EntityCode = '{code}', @SoftwareCode = '{code}', @ConnectionString = '{new ClassEdGeEncrypt().Encrypt(SourceConnectionString)}', @IsActive = 1");
+            Ui.Query($"exec Setting.sp_SyncTables_upd @Name = '{table}', @IsActive = 1");
+            int sourceId = Scalar($"select Id from Setting.EntitySoftwares where EntityCode = '{code}'");
+            Ui.Query($"exec Setting.sp_SyncScripts_upd @EntitySoftwareId = {sourceId}, @TableId = {Scalar($"select Id from Setting.SyncTables where Name = '{table}'")}, @Script = '{script.Replace("'", "''")}', @IsActive = 1, @IsTemporel = {(temporel ? 1 : 0)}");
+            return (sourceId, Scalar($"select Id from Setting.SyncScripts where EntitySoftwareId = {sourceId}"));
+        }
+
+        /// <summary>
+        /// The thread Valider starts, for that one script (FormSync type 1).
+        /// </summary>
+        static void Start(int scriptId) => new ClassSyncTheads { type = 1, id = scriptId.ToString() }.run_office();
+
         /// <summary>
         /// Types the values into the named fields of a settings screen (text, combo key, check,
         /// number) and clicks its "Mettre à jour".

@@ -22,3 +22,10 @@ INSERT INTO Ecritures VALUES
 	(N'VT', N'2', '2020-06-01', N'411', N'ALZ', N'Prime 2020', 200, 0),
 	(N'BQ', N'3', '2026-02-10', N'512', N'AXA', N'Règlement', 0, 75.25)
 GO
+CREATE TABLE Apporteurs (
+	code nvarchar(50) not null primary key,
+	nom nvarchar(255) null
+)
+GO
+INSERT INTO Apporteurs (code, nom) VALUES (N'A1', N'Cabinet Un'), (N'A2', N'Cabinet Deux'), (N'A3', N'Cabinet Trois')
+GO

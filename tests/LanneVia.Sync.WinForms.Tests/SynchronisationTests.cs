@@ -125,21 +125,26 @@ namespace LanneVia.Sync.WinForms.Tests
         static void Select(ComboBox combo, string key) => combo.SelectedItem = combo.Items.Cast<ClassComboItems>().First(i => i.Key == key);
 
         /// <summary>
-        /// Starts a synchronisation, waits (pumping this thread's messages) for the end of the
-        /// Spy.SyncHeader it writes, closes the FormSync window on its own thread and returns the
+        /// Starts a synchronisation, waits (pumping this thread's messages, answering the message
+        /// boxes of the sync thread) for the end of the Spy.SyncHeader it writes, closes the FormSync window on its own thread and returns the
         /// grid's counts of that script: destination, source, add, edit, delete, status.
         /// </summary>
         static string RunSync(Action start, int scriptId)
         {
             int last = Scalar("select isnull(max(Id), 0) from Spy.SyncHeader");
-            start();
             var until = DateTime.Now.AddSeconds(60);
-            while (Scalar($"select count(*) from Spy.SyncHeader where Id > {last} and EndDate is not null") == 0)
+            // Valider runs every active script of the shared database: a message about another
+            // test's source is answered.
+            Ui.Answering(() =>
             {
-                Assert.True(DateTime.Now < until, "the synchronisation did not end");
-                Application.DoEvents();
-                Thread.Sleep(100);
-            }
+                start();
+                while (Scalar($"select count(*) from Spy.SyncHeader where Id > {last} and EndDate is not null") == 0)
+                {
+                    Assert.True(DateTime.Now < until, "the synchronisation did not end");
+                    Application.DoEvents();
+                    Thread.Sleep(100);
+                }
+            }, f => Ui.Choose(f, null));
             FormSync formSync = Application.OpenForms.OfType<FormSync>().Single();
             DataGridViewRow row = Ui.All(formSync).OfType<DataGridView>().Single().Rows.Cast<DataGridViewRow>().Single(r => r.Cells["SyncScriptId"].Value.ToString() == scriptId.ToString());
             string counts = string.Join(" ", new[] { "nb_destination", "nb_source", "nb_add", "nb_edit", "nb_delete", "status" }.Select(c => row.Cells[c].Value));

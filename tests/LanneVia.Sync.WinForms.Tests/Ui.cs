@@ -36,15 +36,15 @@ namespace LanneVia.Sync.WinForms.Tests
         }
 
         /// <summary>
-        /// Clicks the home button of a module, then the node of that text in its tree; returns the
-        /// page the screen was built in.
+        /// Clicks the home button of a module, then the leaf node of that text in its tree (a group
+        /// may bear the same text); returns the page the screen was built in.
         /// </summary>
         public static TabPage OpenScreen(string module, string node)
         {
             TabPage home = MainForm.tabControl.TabPages[0];
             All(home).OfType<Button>().First(b => b.Text == module).PerformClick();
             TreeView tree = StaticVar.tabpageActive.Controls.OfType<TreeView>().First();
-            TreeNode treeNode = Nodes(tree.Nodes).First(n => n.Text == node);
+            TreeNode treeNode = Nodes(tree.Nodes).First(n => n.Text == node && n.Nodes.Count == 0);
             MethodInfo click = typeof(TreeView).GetMethod("OnNodeMouseClick", BindingFlags.Instance | BindingFlags.NonPublic);
             click.Invoke(tree, new object[] { new TreeNodeMouseClickEventArgs(treeNode, MouseButtons.Left, 1, 0, 0) });
             Application.DoEvents();
@@ -81,7 +81,7 @@ namespace LanneVia.Sync.WinForms.Tests
         }
 
         /// <summary>
-        /// Answers a save dialog with that file, a folder dialog with that folder, any other
+        /// Answers a save or open dialog with that file, a folder dialog with that folder, any other
         /// window with its "OK", "Yes" or "Oui" button.
         /// </summary>
         public static void Choose(Form form, string path)
@@ -97,6 +97,11 @@ namespace LanneVia.Sync.WinForms.Tests
             {
                 All(form).OfType<ComboBox>().First(c => c.Text != "" && c.GetType() == typeof(ComboBox)).Text = path;
                 Click(form, "Save");
+            }
+            else if (All(form).OfType<Button>().Any(b => b.Text == "Open"))
+            {
+                All(form).OfType<ComboBox>().First(c => c.DropDownStyle == ComboBoxStyle.DropDown).Text = path;
+                Click(form, "Open");
             }
             else
             {

@@ -348,7 +348,7 @@ namespace LanneVia.Sync.WinForms.Sections.Synchronisation
                     sql.debug = checkBoxDebug.Checked;
                     // Each row is its own call with no transaction around the loop, so an
                     // exception stops the import and leaves earlier rows stored.
-                    _ = sql.ExecuteReader(StaticVar.sqlConnectionString, "sp_employees", CommandType.StoredProcedure, sql_parameters.ToArray());
+                    sql.ExecuteReader(StaticVar.sqlConnectionString, "sp_employees", CommandType.StoredProcedure, sql_parameters.ToArray())?.Dispose();
                 }
             }
         }

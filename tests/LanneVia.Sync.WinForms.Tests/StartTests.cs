@@ -33,5 +33,22 @@ namespace LanneVia.Sync.WinForms.Tests
             Assert.True(new ClassDatabaseTester().CanConnectToSql(Ui.ConnectionString, 5));
             Assert.False(new ClassDatabaseTester().CanConnectToSql(builder.ConnectionString, 5));
         }
+
+        [Fact]
+        public void FichierQuitterAsksAndClosesOnlyOnYes()
+        {
+            var form = Ui.OpenMainForm();
+            ToolStripMenuItem fichier = Ui.All(form).OfType<MenuStrip>().First().Items.OfType<ToolStripMenuItem>().First(i => i.Text == "Fichier");
+            ToolStripItem quitter = fichier.DropDownItems.OfType<ToolStripItem>().First(i => i.Text == "Quitter");
+            var asked = new List<string>();
+
+            Ui.Answering(quitter.PerformClick, f => { asked.Add(Ui.Message(f)); Ui.Click(f, "No"); });
+            Assert.Equal(new[] { "Êtes vous sur de vouloir quitter ?" }, asked);
+            Assert.True(form.Visible);
+
+            Ui.Answering(quitter.PerformClick, f => { asked.Add(Ui.Message(f)); Ui.Click(f, "Yes"); });
+            Assert.Equal(2, asked.Count);
+            Assert.True(form.IsDisposed);
+        }
     }
 }

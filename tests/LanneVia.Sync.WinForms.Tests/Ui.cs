@@ -109,6 +109,14 @@ namespace LanneVia.Sync.WinForms.Tests
             }
         }
 
+        /// <summary>
+        /// The text of a message box: Mono's MessageBoxForm draws it, no Label holds it.
+        /// </summary>
+        public static string Message(Form form)
+        {
+            return (string)form.GetType().GetField("msgbox_text", BindingFlags.Instance | BindingFlags.NonPublic)?.GetValue(form);
+        }
+
         public static IEnumerable<Control> All(Control parent)
         {
             foreach (Control c in parent.Controls)

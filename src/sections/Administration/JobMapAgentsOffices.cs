@@ -244,7 +244,8 @@ namespace LanneVia.Sync.WinForms.Sections.Administration
                     try
                     {
                         DataGridViewComboBoxCell cell_combo = (DataGridViewComboBoxCell)dataGridResult.Rows[row.Index].Cells[new_clumn_name];
-                        foreach (KeyValuePair<string, string> cle in comboBoxColumn.Items)
+                        // The loader fills the column's DataSource; its Items collection stays empty.
+                        foreach (KeyValuePair<string, string> cle in (List<KeyValuePair<string, string>>)comboBoxColumn.DataSource)
                         {
                             // On la Selectione
                             if (cle.Key.ToString() == product_code)

@@ -95,13 +95,28 @@ namespace LanneVia.Sync.WinForms.Tests
             }
             else if (All(form).OfType<Button>().Any(b => b.Text == "Save"))
             {
-                All(form).OfType<ComboBox>().First(c => c.Text != "" && c.GetType() == typeof(ComboBox)).Text = path;
+                // The file name box is the editable one; the file type box beside it is a drop-down list.
+                All(form).OfType<ComboBox>().First(c => c.DropDownStyle == ComboBoxStyle.DropDown && c.GetType() == typeof(ComboBox)).Text = path;
                 Click(form, "Save");
             }
             else
             {
                 All(form).OfType<Button>().First(b => new[] { "OK", "Yes", "Oui" }.Contains(b.Text.Replace("&", ""))).PerformClick();
             }
+        }
+
+        /// <summary>
+        /// Right-clicks a cell of the grid's row, then clicks that item of the context menu the
+        /// right-click opened (found among Mono's tool strips).
+        /// </summary>
+        public static void RightClick(DataGridView grid, int row, string item)
+        {
+            var mouse = new MouseEventArgs(MouseButtons.Right, 1, 0, 0, 0);
+            typeof(DataGridView).GetMethod("OnCellMouseDown", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(grid, new object[] { new DataGridViewCellMouseEventArgs(0, row, 0, 0, mouse) });
+            var strips = (List<WeakReference>)typeof(ToolStripManager).GetField("toolstrips", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null);
+            ContextMenuStrip menu = strips.Select(w => w.Target).OfType<ContextMenuStrip>().Last(m => m.Visible);
+            menu.Items.Cast<ToolStripItem>().First(i => i.Text == item).PerformClick();
+            menu.Close();
         }
 
         public static IEnumerable<Control> All(Control parent)

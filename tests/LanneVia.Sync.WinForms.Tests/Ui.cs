@@ -42,6 +42,8 @@ namespace LanneVia.Sync.WinForms.Tests
         public static TabPage OpenScreen(string module, string node)
         {
             TabPage home = MainForm.tabControl.TabPages[0];
+            // Its buttons only take a click while the home page shows.
+            MainForm.tabControl.SelectedTab = home;
             All(home).OfType<Button>().First(b => b.Text == module).PerformClick();
             TreeView tree = StaticVar.tabpageActive.Controls.OfType<TreeView>().First();
             TreeNode treeNode = Nodes(tree.Nodes).First(n => n.Text == node);

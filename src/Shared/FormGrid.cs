@@ -47,8 +47,10 @@ namespace LanneVia.Sync.WinForms.Shared
 
             ClassDatagridviewTools datagridParam = new ClassDatagridviewTools();
             datagridParam.bindingsource_to_advanceddatagridview(dataGridResult, bindingSource, dec);
-            // Set after binding. AllCells measures every row, so very large results slow down.
-            dataGridResult.AutoSizeColumnsMode = DataGridViewAutoSizeColumnsMode.AllCells;
+            // Set once shown: Mono binds the columns when the grid's handle is created and, in
+            // AllCells, measures each column before its cells exist. AllCells measures every row,
+            // so very large results slow down.
+            Shown += (s, e) => dataGridResult.AutoSizeColumnsMode = DataGridViewAutoSizeColumnsMode.AllCells;
 
 
         }

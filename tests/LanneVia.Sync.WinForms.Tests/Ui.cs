@@ -63,7 +63,9 @@ namespace LanneVia.Sync.WinForms.Tests
             {
                 foreach (Form f in Application.OpenForms.Cast<Form>().Where(f => f.Modal && f.Visible).ToList())
                 {
-                    seen.Add(f.Text + ": " + string.Join(" ", All(f).OfType<Label>().Select(l => l.Text)));
+                    // Mono's message box draws its text (field msgbox_text) instead of holding a Label.
+                    object text = f.GetType().GetField("msgbox_text", BindingFlags.Instance | BindingFlags.NonPublic)?.GetValue(f);
+                    seen.Add(f.Text + ": " + (text ?? string.Join(" ", All(f).OfType<Label>().Select(l => l.Text))));
                     answer(f);
                 }
             };

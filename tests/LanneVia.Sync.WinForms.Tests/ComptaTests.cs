@@ -60,23 +60,6 @@ namespace LanneVia.Sync.WinForms.Tests
         /// Right-clicks a grid row and clicks the item of that text in the menu the screen opens
         /// (the menu is found in a field of the screen that handles the grid's CellMouseDown).
         /// </summary>
-        static void RightClick(DataGridView grid, int row, string item)
-        {
-            typeof(DataGridView).GetMethod("OnCellMouseDown", BindingFlags.Instance | BindingFlags.NonPublic)
-                .Invoke(grid, new object[] { new DataGridViewCellMouseEventArgs(0, row, 0, 0, new MouseEventArgs(MouseButtons.Right, 1, 0, 0, 0)) });
-            var key = typeof(DataGridView).GetFields(BindingFlags.Static | BindingFlags.NonPublic)
-                .First(f => f.Name.IndexOf("CellMouseDown", StringComparison.OrdinalIgnoreCase) >= 0).GetValue(null);
-            var events = (EventHandlerList)typeof(Component).GetProperty("Events", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(grid);
-            var owners = events[key].GetInvocationList().Select(d => d.Target).ToList();
-            owners.AddRange(owners.SelectMany(o => o.GetType().GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).Select(f => f.GetValue(o))).Where(o => o != null).ToList());
-            var menu = owners.SelectMany(o => AllFields(o.GetType()).Select(f => f.GetValue(o))).OfType<ContextMenuStrip>().First(m => m.Items.Count > 0);
-            menu.Items.Cast<ToolStripItem>().First(i => i.Text == item).PerformClick();
-            Application.DoEvents();
-        }
-
-        static IEnumerable<FieldInfo> AllFields(Type type) =>
-            type == null ? Enumerable.Empty<FieldInfo>() : type.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly).Concat(AllFields(type.BaseType));
-
         [Fact]
         public void NewExportPreviewsTheMonthThenValiderRecordsIt()
         {
@@ -125,7 +108,7 @@ namespace LanneVia.Sync.WinForms.Tests
         {
             TabPage page = Ui.OpenScreen("Comptabilité", "Historique des exports");
             DataGridView grid = Grid(page);
-            RightClick(grid, Column(grid, "Id").IndexOf(id.ToString()), "Afficher cet export");
+            Ui.RightClick(grid, Column(grid, "Id").IndexOf(id.ToString()), "Afficher cet export");
             return page;
         }
 
@@ -144,7 +127,7 @@ namespace LanneVia.Sync.WinForms.Tests
             int row = grid.Rows.Cast<DataGridViewRow>().First(r => r.Cells["SourceId"].Value.Equals(source) && ((DateTime)r.Cells["Date"].Value).Month == 6).Index;
             Assert.Equal(150m, Convert.ToDecimal(grid.Rows[row].Cells["Balance"].Value));
             var detail = new List<string>();
-            var seen = Ui.Answering(() => RightClick(grid, row, "Voir le détail"), f =>
+            var seen = Ui.Answering(() => Ui.RightClick(grid, row, "Voir le détail"), f =>
             {
                 detail.AddRange(Column(Ui.All(f).OfType<DataGridView>().Single(), "ExternalId"));
                 f.Close();

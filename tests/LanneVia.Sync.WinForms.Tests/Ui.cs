@@ -65,9 +65,7 @@ namespace LanneVia.Sync.WinForms.Tests
             {
                 foreach (Form f in Application.OpenForms.Cast<Form>().Where(f => f.Modal && f.Visible).ToList())
                 {
-                    // Mono's message box draws its text (field msgbox_text) instead of holding a Label.
-                    object text = f.GetType().GetField("msgbox_text", BindingFlags.Instance | BindingFlags.NonPublic)?.GetValue(f);
-                    seen.Add(f.Text + ": " + (text ?? string.Join(" ", All(f).OfType<Label>().Select(l => l.Text))));
+                    seen.Add(f.Text + ": " + (Message(f) ?? string.Join(" ", All(f).OfType<Label>().Select(l => l.Text))));
                     answer(f);
                 }
             };

@@ -17,7 +17,7 @@ namespace LanneVia.Sync.WinForms
         public void RunBackqgroundQuery()
         {
             ClassSqlHelper SH = new ClassSqlHelper() { debug = true };
-            SH.ExecuteReader(StaticVar.sqlConnectionString, commandText, commandType, parameters.ToArray());     
+            SH.ExecuteReader(StaticVar.sqlConnectionString, commandText, commandType, parameters.ToArray())?.Dispose();
         }
     }
     #endregion

@@ -109,8 +109,6 @@ namespace LanneVia.Sync.WinForms
             ClassDatagridviewTools rr = new ClassDatagridviewTools();
             rr.bindingsource_to_advanceddatagridview(dataGridResult, bindingSource, 2);
 
-            dataGridResult.AutoSizeColumnsMode=DataGridViewAutoSizeColumnsMode.AllCells;
-
             //Cellules de renseignée
             dataGridResult.ReadOnly = false;
             // The grid is made editable with a new-row line so values can be entered and sent to
@@ -212,6 +210,9 @@ namespace LanneVia.Sync.WinForms
 
         private void FormList_Load(object sender, EventArgs e)
         {
+            // Set once the grid has its handle: Mono's grid fails to size its columns when it
+            // binds them at handle creation with this mode and the new-row line.
+            dataGridResult.AutoSizeColumnsMode = DataGridViewAutoSizeColumnsMode.AllCells;
         }
 
         protected override void Dispose(bool disposing)

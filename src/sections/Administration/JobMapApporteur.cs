@@ -135,8 +135,8 @@ namespace LanneVia.Sync.WinForms.Sections.Administration
         }
 
         /// <summary>
-        /// Also called again after an introducer is created; each call adds another combo column,
-        /// another button column and another CellClick handler to the same grid.
+        /// Also called again after an introducer is created; each call rebuilds the columns, then
+        /// adds the combo and button columns again.
         /// </summary>
         public void Show()
         {
@@ -191,6 +191,8 @@ namespace LanneVia.Sync.WinForms.Sections.Administration
             buttonColumnApporteur.UseColumnTextForButtonValue = true;
             dataGridResult.Columns.Add(buttonColumnApporteur);
 
+            // Removed first, so that a repeat call to Show does not open the form twice per click.
+            dataGridResult.CellClick -= dataGridView1_CellClick;
             dataGridResult.CellClick += new DataGridViewCellEventHandler(dataGridView1_CellClick);
 
             Cursor.Current = Cursors.Default;
@@ -228,7 +230,8 @@ namespace LanneVia.Sync.WinForms.Sections.Administration
                     try
                     {
                         DataGridViewComboBoxCell cell_combo = (DataGridViewComboBoxCell)dataGridResult.Rows[row.Index].Cells[new_clumn_name];
-                        foreach (KeyValuePair<string, string> cle in comboBoxColumn.Items)
+                        // The loader fills the column's DataSource; its Items collection stays empty.
+                        foreach (KeyValuePair<string, string> cle in (List<KeyValuePair<string, string>>)comboBoxColumn.DataSource)
                         {
                             // On la Selectione
                             if (cle.Key.ToString() == value)
@@ -283,7 +286,7 @@ namespace LanneVia.Sync.WinForms.Sections.Administration
                         commandText = "[Core].[sp_IntroducerExternalMapsWithCode]",
                         parameters = {
                             new SqlParameter("@IntroducerCode", code_combo),
-                            new SqlParameter("@externalSourceId", dataGridResult.Rows[e.RowIndex].Cells["SourceId"].Value.ToString()),
+                            new SqlParameter("@externalSourceId", Convert.ToInt32(dataGridResult.Rows[e.RowIndex].Cells["SourceId"].Value)),
                             new SqlParameter("@externalId", dataGridResult.Rows[e.RowIndex].Cells["CodeExterne"].Value.ToString())
                         },
                         commandType = CommandType.StoredProcedure,

@@ -214,10 +214,8 @@ namespace LanneVia.Sync.WinForms.Sections.Administration
                     try
                     {
                         DataGridViewComboBoxCell cell = (DataGridViewComboBoxCell)dataGridResult.Rows[row.Index].Cells[new_clumn_name];
-                        // Items are cast to string key pairs, so the loader must fill the column
-                        // with KeyValuePair<string, string>; any other item type throws, and the
-                        // catch then skips that row.
-                        foreach (KeyValuePair<string, string> item in comboBoxColumn.Items)
+                        // The loader fills the column's DataSource; its Items collection stays empty.
+                        foreach (KeyValuePair<string, string> item in (List<KeyValuePair<string, string>>)comboBoxColumn.DataSource)
                         {
                             if (item.Key.ToString() == value)
                             {
@@ -276,7 +274,7 @@ namespace LanneVia.Sync.WinForms.Sections.Administration
                         parameters =
                         {
                             new SqlParameter("@insurerCode", new_code),
-                            new SqlParameter("@externalSourceId", dataGridResult.Rows[e.RowIndex].Cells["SourceId"].Value?.ToString() ?? ""),
+                            new SqlParameter("@externalSourceId", Convert.ToInt32(dataGridResult.Rows[e.RowIndex].Cells["SourceId"].Value)),
                             new SqlParameter("@externalId", dataGridResult.Rows[e.RowIndex].Cells["CodeExterne"].Value?.ToString() ?? "")
                         },
                         commandType = CommandType.StoredProcedure

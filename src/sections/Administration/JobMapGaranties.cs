@@ -198,9 +198,8 @@ namespace LanneVia.Sync.WinForms.Sections.Administration
                     try
                     {
                         DataGridViewComboBoxCell cell = (DataGridViewComboBoxCell)dataGridResult.Rows[row.Index].Cells[new_clumn_name];
-                        // Items must be KeyValuePair<string, string>; any other item type throws,
-                        // and the catch then skips that row.
-                        foreach (KeyValuePair<string, string> item in comboBoxColumn.Items)
+                        // The loader fills the column's DataSource; its Items collection stays empty.
+                        foreach (KeyValuePair<string, string> item in (List<KeyValuePair<string, string>>)comboBoxColumn.DataSource)
                         {
                             if (item.Key.ToString() == value)
                             {

@@ -221,9 +221,9 @@ order by
                     try
                     {
                         var item = (DataGridViewComboBoxCell)dataGridResult.Rows[row.Index].Cells[new_clumn_name];
-                        // The combo items are expected to be string key/value pairs; a cell is
+                        // The loader fills the column's DataSource (its Items stay empty); a cell is
                         // selected only when its key equals the existing produit_code.
-                        foreach (KeyValuePair<string, string> element in combocolumn.Items)
+                        foreach (KeyValuePair<string, string> element in (List<KeyValuePair<string, string>>)combocolumn.DataSource)
                         {
                             if (element.Key.ToString() == oldvalue)
                             {

@@ -1,0 +1,196 @@
+using System.Data;
+using System.Reflection;
+using LanneVia.Sync.WinForms.Sections.Apporteurs;
+using Xunit;
+
+namespace LanneVia.Sync.WinForms.Tests
+{
+    /// <summary>
+    /// The mapping screens: insurers, products, covers, introducers and the external introducers
+    /// still to map. External rows are inserted as the synchronisation would (SourceId 90).
+    /// </summary>
+    public class MappingTests
+    {
+        [Theory]
+        [InlineData("Administration", "Compagnies", "Insurer", "compagnie_code_combo", "AddItemCompagnie")]
+        [InlineData("Apporteurs", "Mapping", "Introducer", "Apporteur_code_combo", "AddItemApporteur")]
+        public void ComboSavesTheMappingAndAjouterCreatesAndMapsAPartner(string module, string node, string kind, string combo, string button)
+        {
+            string code = kind.Substring(0, 3).ToUpper();
+            string mapped = $"select i.Code + '|' + i.Name + '|' + isnull(i.CountryCode, '') from Core.{kind}ExternalMaps m join Core.{kind}s i on i.Id = m.{kind}Id where m.ExternalSourceId = 90 and m.ExternalId = ";
+            Ui.Query($"insert into Core.{kind}s (Code, Name) values ('M{code}1', 'Interne');" +
+                     $"insert into [External].{kind}s (SourceId, Code, Name) values (90, 'X{code}1', 'Ext 1'), (90, 'X{code}2', 'Ext 2')");
+            using var form = Ui.OpenMainForm();
+            DataGridView grid = Grid(Ui.OpenScreen(module, node));
+
+            Row(grid, "CodeExterne", $"X{code}1").Cells[combo].Value = $"M{code}1";
+            Assert.Equal($"M{code}1|Interne|", WaitFor(mapped + $"'X{code}1'"));
+
+            var seen = Ui.Answering(() => ClickCell(grid, Row(grid, "CodeExterne", $"X{code}2"), button), AnswerAppNew($"N{code}2", "FRA"));
+
+            Assert.Contains(seen, s => s.StartsWith("Nouvelle Apporteur"));
+            Assert.Equal($"N{code}2|Ext 2|FRA", WaitFor(mapped + $"'X{code}2'"));
+            Assert.Equal($"N{code}2", Row(grid, "CodeExterne", $"X{code}2").Cells[combo].Value);
+            // The screen reloaded: the next "Ajouter" still opens the form once.
+            Assert.Single(Ui.Answering(() => ClickCell(grid, Row(grid, "CodeExterne", $"X{code}1"), button), f => f.Close()));
+        }
+
+        [Theory]
+        [InlineData("Produits", "Products", "produit_code_combo", "AddItemProduit", "select mprd_code from produit_map where mprd_source_id = {0}", "select Name from Setting.InsuranceProducts where Code = '{0}'")]
+        [InlineData("garanties", "Coverages", "garantie_code_combo", "AddItemGarantie", "select mgar_code from garantie_map where mgar_source_id = {0}", "select Name from Setting.InsuranceCoverages where Code = '{0}'")]
+        public void AjouterSavesANewListRowThatTheComboThenMaps(string node, string external, string combo, string button, string mapSql, string listSql)
+        {
+            string code = "N" + external.ToUpper().Substring(0, 3) + "1";
+            string name = "Ext " + external + " 1";
+            Ui.Query($"insert into [External].{external} (SourceId, Code, Name) values (90, 'X{code}', '{name}')");
+            object id = Ui.Query($"select Id from [External].{external} where Code = 'X{code}'").Rows[0][0];
+            using var form = Ui.OpenMainForm();
+            DataGridView grid = Grid(Ui.OpenScreen("Administration", node));
+
+            bool filled = false;
+            var messages = new List<string>();
+            var seen = Ui.Answering(() => ClickCell(grid, Row(grid, 0, name), button), f =>
+            {
+                if (!(f is FormList list)) { messages.Add(Ui.Message(f)); Ui.Choose(f, null); return; }
+                if (filled) return;
+                filled = true;
+                // Outside the timer's tick, so that the tick answers the confirmation meanwhile.
+                list.BeginInvoke((Action)(() =>
+                {
+                    DataGridView rows = Grid(list);
+                    Type(rows, rows.NewRowIndex, 0, code);
+                    Type(rows, Row(rows, 0, code).Index, 1, "Nouveau " + external);
+                    list.Close();
+                }));
+            });
+
+            Assert.Contains(seen, s => s.StartsWith("Liste des "));
+            Assert.Equal(new[] { "Voullez vous confirmer la validation ?" }, messages);
+            Assert.Equal("Nouveau " + external, WaitFor(string.Format(listSql, code)));
+            Row(grid, 0, name).Cells[combo].Value = code;
+            Assert.Equal(code, WaitFor(string.Format(mapSql, id)));
+        }
+
+        [Fact]
+        public void RightClickOnAnIntroducerToMapCreatesAndMapsIt()
+        {
+            Ui.Query("insert into [External].Introducers (SourceId, Code, Name) values (90, 'XAPP3', 'App ext 3')");
+            using var form = Ui.OpenMainForm();
+            Ui.OpenScreen("Apporteurs", "Apporteurs à mapper");
+            using FormExternalAppToMap toMap = Application.OpenForms.OfType<FormExternalAppToMap>().Last();
+            DataGridView grid = Grid(toMap);
+            DataGridViewRow row = Row(grid, "CodeApporteur", "XAPP3");
+
+            typeof(DataGridView).GetMethod("OnCellMouseDown", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(grid,
+                new object[] { new DataGridViewCellMouseEventArgs(0, row.Index, 0, 0, new MouseEventArgs(MouseButtons.Right, 1, 0, 0, 0)) });
+            var menu = (ContextMenuStrip)typeof(FormExternalAppToMap).GetField("LeftClicMenu", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(toMap);
+            var messages = new List<string>();
+            Ui.Answering(() => menu.Items[0].PerformClick(), AnswerAppNew("NAPP3", "CHE", messages));
+            menu.Close();
+
+            Assert.Equal(new[] { "Mapping créé pour la Apporteur externe : XAPP3 (SourceId : 90)" }, messages);
+            Assert.Equal("NAPP3|App ext 3", WaitFor("select i.Code + '|' + i.Name from Core.IntroducerExternalMaps m join Core.Introducers i on i.Id = m.IntroducerId where m.ExternalSourceId = 90 and m.ExternalId = 'XAPP3'"));
+            Assert.Empty(Ui.Query("select * from Core.vw_IntroducerExternalToMap where CodeApporteur = 'XAPP3'").Rows);
+        }
+
+        [Fact]
+        public void NewInsurerFormRefusesAnEmptyCodeOrNoCountryAndSavesNothing()
+        {
+            Ui.Query("insert into [External].Insurers (SourceId, Code, Name) values (90, 'XCIE3', 'Cie ext 3')");
+            using var form = Ui.OpenMainForm();
+            DataGridView grid = Grid(Ui.OpenScreen("Compagnies", "Mapping"));
+            int tries = 0;
+            bool busy = false;
+            var messages = new List<string>();
+
+            var seen = Ui.Answering(() => ClickCell(grid, Row(grid, "CodeExterne", "XCIE3"), "AddItemCompagnie"), f =>
+            {
+                if (!(f is FormAppNew app)) { messages.Add(Ui.Message(f)); Ui.Choose(f, null); return; }
+                if (busy) return;
+                busy = true;
+                app.BeginInvoke((Action)(() =>
+                {
+                    tries++;
+                    if (tries == 1) Fill(app, "", "FRA");
+                    else if (tries == 2) Fill(app, "NCIE3", "%");
+                    else app.Close();
+                    busy = false;
+                }));
+            });
+
+            Assert.Contains(seen, s => s.StartsWith("Nouvelle Apporteur"));
+            Assert.Equal(2, messages.Count(m => m.Contains("sont obligatoires")));
+            Assert.Empty(Ui.Query("select * from Core.Insurers where Code in ('', 'NCIE3') or Name = 'Cie ext 3'").Rows);
+            Assert.Empty(Ui.Query("select * from Core.InsurerExternalMaps where ExternalSourceId = 90 and ExternalId = 'XCIE3'").Rows);
+        }
+
+        /// <summary>
+        /// Answers FormAppNew once with that code and country (the name stays the one it offers),
+        /// and every other window with OK / Yes.
+        /// </summary>
+        static Action<Form> AnswerAppNew(string code, string country, List<string> messages = null)
+        {
+            bool done = false;
+            return f =>
+            {
+                if (!(f is FormAppNew app)) { messages?.Add(Ui.Message(f)); Ui.Choose(f, null); }
+                else if (!done) { done = true; Fill(app, code, country); }
+            };
+        }
+
+        /// <summary>
+        /// Types the code, picks the country (by its code, "%" for none), types an auxiliary code
+        /// and clicks "Valider".
+        /// </summary>
+        static void Fill(FormAppNew app, string code, string country)
+        {
+            var boxes = Ui.All(app).OfType<TextBox>().ToList();
+            boxes[0].Text = code;
+            boxes[boxes.Count - 1].Text = "411" + code;
+            ComboBox countries = Ui.All(app).OfType<ComboBox>().First();
+            countries.SelectedItem = countries.Items.Cast<ClassComboItems>().First(i => i.Key == country);
+            Ui.Click(app, "Valider");
+        }
+
+        static DataGridView Grid(Control parent) => Ui.All(parent).OfType<DataGridView>().First();
+
+        static DataGridViewRow Row(DataGridView grid, object column, string value) =>
+            grid.Rows.Cast<DataGridViewRow>().First(r => (column is int i ? r.Cells[i] : r.Cells[(string)column]).Value?.ToString() == value);
+
+        /// <summary>
+        /// Clicks a cell as the mouse does: it becomes the current cell, then CellClick.
+        /// </summary>
+        static void ClickCell(DataGridView grid, DataGridViewRow row, string column)
+        {
+            grid.CurrentCell = row.Cells[column];
+            typeof(DataGridView).GetMethod("OnCellClick", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(grid,
+                new object[] { new DataGridViewCellEventArgs(grid.Columns[column].Index, row.Index) });
+        }
+
+        /// <summary>
+        /// Types a value in a cell through its editing control, as a user does.
+        /// </summary>
+        static void Type(DataGridView grid, int row, int column, string text)
+        {
+            grid.CurrentCell = grid.Rows[row].Cells[column];
+            grid.BeginEdit(false);
+            grid.EditingControl.Text = text;
+            grid.EndEdit();
+        }
+
+        /// <summary>
+        /// The first value of a query, waited for (the mappings are saved on a background thread).
+        /// </summary>
+        static string WaitFor(string sql)
+        {
+            for (int i = 0; i < 50; i++)
+            {
+                DataTable table = Ui.Query(sql);
+                if (table.Rows.Count > 0) return table.Rows[0][0].ToString();
+                Thread.Sleep(100);
+                Application.DoEvents();
+            }
+            return null;
+        }
+    }
+}

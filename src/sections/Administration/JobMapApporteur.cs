@@ -286,7 +286,7 @@ namespace LanneVia.Sync.WinForms.Sections.Administration
                         commandText = "[Core].[sp_IntroducerExternalMapsWithCode]",
                         parameters = {
                             new SqlParameter("@IntroducerCode", code_combo),
-                            new SqlParameter("@externalSourceId", Convert.ToInt32(dataGridResult.Rows[e.RowIndex].Cells["SourceId"].Value)),
+                            new SqlParameter("@externalSourceId", dataGridResult.Rows[e.RowIndex].Cells["SourceId"].Value.ToString()),
                             new SqlParameter("@externalId", dataGridResult.Rows[e.RowIndex].Cells["CodeExterne"].Value.ToString())
                         },
                         commandType = CommandType.StoredProcedure,

@@ -274,7 +274,7 @@ namespace LanneVia.Sync.WinForms.Sections.Administration
                         parameters =
                         {
                             new SqlParameter("@insurerCode", new_code),
-                            new SqlParameter("@externalSourceId", Convert.ToInt32(dataGridResult.Rows[e.RowIndex].Cells["SourceId"].Value)),
+                            new SqlParameter("@externalSourceId", dataGridResult.Rows[e.RowIndex].Cells["SourceId"].Value?.ToString() ?? ""),
                             new SqlParameter("@externalId", dataGridResult.Rows[e.RowIndex].Cells["CodeExterne"].Value?.ToString() ?? "")
                         },
                         commandType = CommandType.StoredProcedure

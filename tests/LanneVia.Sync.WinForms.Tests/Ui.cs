@@ -88,18 +88,20 @@ namespace LanneVia.Sync.WinForms.Tests
         /// </summary>
         public static void Choose(Form form, string path)
         {
-            Control tree = All(form).FirstOrDefault(c => c.GetType().Name == "FolderBrowserTreeView");
-            if (tree != null)
+            // Mono's common dialogs are forms whose field "owner" is the dialog object.
+            object dialog = form.GetType().GetField("owner", BindingFlags.Instance | BindingFlags.NonPublic)?.GetValue(form);
+            if (dialog is FolderBrowserDialog folder)
             {
-                var dialog = (FolderBrowserDialog)tree.GetType().GetField("parentDialog", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(tree);
-                dialog.SelectedPath = path;
+                folder.SelectedPath = path;
                 Click(form, "OK");
             }
-            else if (All(form).OfType<Button>().FirstOrDefault(b => b.Text == "Save" || b.Text == "Open") is Button button)
+            else if (dialog is FileDialog file)
             {
-                // The file name box is the editable one; the file type box beside it is a drop-down list.
-                All(form).OfType<ComboBox>().First(c => c.DropDownStyle == ComboBoxStyle.DropDown && c.GetType() == typeof(ComboBox)).Text = path;
-                button.PerformClick();
+                // Closed with OK as its Save / Open button does, without the file view's checks
+                // (they raced with the view still filling itself).
+                file.FileName = path;
+                typeof(FileDialog).GetField("disable_form_closed_event", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(file, true);
+                form.DialogResult = DialogResult.OK;
             }
             else
             {

@@ -29,6 +29,9 @@ namespace LanneVia.Sync.WinForms.Tests
         public static MainForm OpenMainForm()
         {
             StaticVar.tabpageActive = null;
+            // The UI thread's context, as Application.Run gives the program, in place of xunit's:
+            // an async handler's continuation (the employee import) then comes back to this thread.
+            SynchronizationContext.SetSynchronizationContext(new WindowsFormsSynchronizationContext());
             var form = new MainForm();
             form.Show();
             Application.DoEvents();

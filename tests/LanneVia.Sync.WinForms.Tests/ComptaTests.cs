@@ -1,6 +1,4 @@
-using System.ComponentModel;
 using System.Data;
-using System.Reflection;
 using Xunit;
 
 namespace LanneVia.Sync.WinForms.Tests

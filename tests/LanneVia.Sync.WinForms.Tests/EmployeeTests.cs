@@ -26,10 +26,7 @@ namespace LanneVia.Sync.WinForms.Tests
             return Ui.Answering(() =>
             {
                 Ui.All(page).OfType<Button>().First(b => b.Text == "Importer").PerformClick();
-                // No painting while the worker reads the workbook (System.Drawing is not thread-safe
-                // under Mono): first wait for its last row in the database, then let it finish.
                 var wait = System.Diagnostics.Stopwatch.StartNew();
-                while (!page.Enabled && wait.Elapsed.TotalSeconds < 60 && Ui.Query($"select code from employees where code = '{rows.Last()[0]}' and fonction = '{rows.Last().ElementAtOrDefault(4)}'").Rows.Count == 0) Thread.Sleep(50);
                 while (!page.Enabled && wait.Elapsed.TotalSeconds < 60) Application.DoEvents();
             }, f => Ui.Choose(f, path));
         }

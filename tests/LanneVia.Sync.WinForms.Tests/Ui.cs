@@ -22,9 +22,10 @@ namespace LanneVia.Sync.WinForms.Tests
             // tests/run.sh may start the stand-in on another port of this machine.
             builder.DataSource = "127.0.0.1," + (Environment.GetEnvironmentVariable("LANNEVIA_TEST_PORT") ?? "1433");
             StaticVar.sqlConnectionString = builder.ConnectionString;
-            // On a 2-core machine Mono's pool starts with 2 threads, which the client's socket
-            // reads can hold while a screen's Task.Run (the employee import) waits its turn.
-            ThreadPool.SetMinThreads(16, 16);
+            // Mono's WindowsFormsSynchronizationContext posts through one control made on the thread
+            // that first uses the class; made here, on the tests' thread, before a test opens FormSync
+            // on the synchronisation's own thread (the program makes MainForm first on its UI thread).
+            System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(WindowsFormsSynchronizationContext).TypeHandle);
         }
 
         public static string ConnectionString => StaticVar.sqlConnectionString;

@@ -356,13 +356,13 @@ select
 	e.SourceId,
 	e.TiersCode,
 	Compagnie = isnull(i.Name, ''),
-	e.[Date],
+	[Date] = dateadd(month, datediff(month, 0, e.[Date]), 0),
 	Debit = sum(isnull(e.Debit, 0)),
 	Credit = sum(isnull(e.Credit, 0)),
 	Balance = sum(isnull(e.Debit, 0)) - sum(isnull(e.Credit, 0))
 from [External].Entries e
 	left join [External].Insurers i on i.SourceId = e.SourceId and i.Code = e.TiersCode
-group by e.SourceId, e.TiersCode, i.Name, e.[Date]
+group by e.SourceId, e.TiersCode, i.Name, dateadd(month, datediff(month, 0, e.[Date]), 0)
 GO
 CREATE VIEW produits
 AS
@@ -638,7 +638,7 @@ select e.Id, e.SourceId, e.Journal, e.ExternalId, e.[Date], e.Account, e.TiersCo
 from [External].Entries e
 where e.SourceId = @source_id
 	and e.TiersCode = @cie_id
-	and e.[Date] = @date
+	and dateadd(month, datediff(month, 0, e.[Date]), 0) = dateadd(month, datediff(month, 0, @date), 0)
 order by e.Journal, e.ExternalId;
 GO
 

@@ -23,9 +23,9 @@ namespace LanneVia.Sync.WinForms.Tests
         /// <summary>
         /// One entry as the synchronisation brings it, on journal VT.
         /// </summary>
-        static void Entry(int sourceId, string externalId, string date, string tiers = "CIE", decimal debit = 10)
+        static void Entry(int sourceId, string externalId, string date, string tiers = "CIE", decimal debit = 10, decimal credit = 0)
         {
-            Ui.Query($"insert into [External].Entries (SourceId, Journal, ExternalId, [Date], Account, TiersCode, Label, Debit, Credit) values ({sourceId}, 'VT', '{externalId}', '{date}', '411', '{tiers}', 'Ligne {externalId}', {debit}, 0)");
+            Ui.Query($"insert into [External].Entries (SourceId, Journal, ExternalId, [Date], Account, TiersCode, Label, Debit, Credit) values ({sourceId}, 'VT', '{externalId}', '{date}', '411', '{tiers}', 'Ligne {externalId}', {debit}, {credit})");
         }
 
         static void Pick(TabPage page, string combo, string key)
@@ -114,16 +114,19 @@ namespace LanneVia.Sync.WinForms.Tests
         public void BalanceRowOpensItsDetailInFormGrid()
         {
             int source = Office("CPBAL");
-            Entry(source, "B1", "2030-06-30", "CIEBAL", 100);
-            Entry(source, "B2", "2030-06-30", "CIEBAL", 50);
+            Entry(source, "B1", "2030-06-02", "CIEBAL", 30, 10);
+            Entry(source, "B2", "2030-06-28", "CIEBAL", 5);
             Entry(source, "B3", "2030-07-31", "CIEBAL", 7);
             using var form = Ui.OpenMainForm();
             TabPage page = Ui.OpenScreen("Comptabilité", "Balance par compagnie");
 
             Pick(page, "", "Book.vw_ExternalBalanceCie");
             DataGridView grid = Grid(page);
-            int row = grid.Rows.Cast<DataGridViewRow>().First(r => r.Cells["SourceId"].Value.Equals(source) && ((DateTime)r.Cells["Date"].Value).Month == 6).Index;
-            Assert.Equal(150m, Convert.ToDecimal(grid.Rows[row].Cells["Balance"].Value));
+            // One row for the insurer's month, dated its first day.
+            DataGridViewRow june = grid.Rows.Cast<DataGridViewRow>().Single(r => r.Cells["SourceId"].Value.Equals(source) && ((DateTime)r.Cells["Date"].Value).Month == 6);
+            Assert.Equal(new DateTime(2030, 6, 1), june.Cells["Date"].Value);
+            Assert.Equal(new[] { 35m, 10m, 25m }, new[] { "Debit", "Credit", "Balance" }.Select(c => Convert.ToDecimal(june.Cells[c].Value)));
+            int row = june.Index;
             var detail = new List<string>();
             var seen = Ui.Answering(() => Ui.RightClick(grid, row, "Voir le détail"), f =>
             {

@@ -1,5 +1,6 @@
 using Microsoft.Data.SqlClient;
 using System.Collections.Generic;
+using System.ComponentModel;
 using System.Data;
 using System.Linq;
 using System.Windows.Forms;
@@ -282,7 +283,8 @@ namespace LanneVia.Sync.WinForms
             if (comboItems == null)
             {
                 comboItems = new List<KeyValuePair<string, string>>();
-                comboItems.Add(new KeyValuePair<string, string>("", null));
+                // An empty name, not null: Mono's combo shows the pair itself for a null name.
+                comboItems.Add(new KeyValuePair<string, string>("", ""));
             };
 
             using (SqlConnection myconn = new SqlConnection(connect))
@@ -312,11 +314,53 @@ namespace LanneVia.Sync.WinForms
                 }
             }
 
+            // Mono 6.8 sets these on the column's template cell only, not on the cells of the rows
+            // already in the grid, and its cells neither show nor read a value through them:
+            // each of those cells becomes a copy of a ClassKeyComboBoxCell template.
+            comboBoxColumn.CellTemplate = new ClassKeyComboBoxCell();
             comboBoxColumn.DataSource = comboItems;
             comboBoxColumn.ValueMember = "Key";
             comboBoxColumn.DisplayMember = "Value";
+            if (comboBoxColumn.DataGridView != null)
+            {
+                foreach (DataGridViewRow row in comboBoxColumn.DataGridView.Rows)
+                {
+                    row.Cells[comboBoxColumn.Index] = (DataGridViewCell)comboBoxColumn.CellTemplate.Clone();
+                }
+            }
 
             comboBoxColumn.ReadOnly = false;
+        }
+    }
+
+    /// <summary>
+    /// Combo cell of eg_datagridcombo_load_sql: shows the name of its value's item, reads the
+    /// chosen name back as that item's key and opens on its own item, as .NET's cell already
+    /// does and Mono 6.8's does not.
+    /// </summary>
+    internal class ClassKeyComboBoxCell : DataGridViewComboBoxCell
+    {
+        private List<KeyValuePair<string, string>> Pairs => DataSource as List<KeyValuePair<string, string>> ?? new List<KeyValuePair<string, string>>();
+
+        protected override object GetFormattedValue(object value, int rowIndex, ref DataGridViewCellStyle cellStyle, TypeConverter valueTypeConverter, TypeConverter formattedValueTypeConverter, DataGridViewDataErrorContexts context)
+        {
+            object shown = base.GetFormattedValue(value, rowIndex, ref cellStyle, valueTypeConverter, formattedValueTypeConverter, context);
+            KeyValuePair<string, string> item = Pairs.FirstOrDefault(i => i.Key == value?.ToString());
+            return item.Key != null && Equals(shown, value) ? item.Value : shown;
+        }
+
+        public override object ParseFormattedValue(object formattedValue, DataGridViewCellStyle cellStyle, TypeConverter formattedValueTypeConverter, TypeConverter valueTypeConverter)
+        {
+            object value = base.ParseFormattedValue(formattedValue, cellStyle, formattedValueTypeConverter, valueTypeConverter);
+            if (Pairs.Any(i => i.Key == value?.ToString())) return value;
+            KeyValuePair<string, string> item = Pairs.FirstOrDefault(i => i.Value == value?.ToString());
+            return item.Key ?? value;
+        }
+
+        public override void InitializeEditingControl(int rowIndex, object initialFormattedValue, DataGridViewCellStyle dataGridViewCellStyle)
+        {
+            base.InitializeEditingControl(rowIndex, initialFormattedValue, dataGridViewCellStyle);
+            if (DataGridView.EditingControl is ComboBox combo && GetValue(rowIndex) != null) combo.SelectedValue = GetValue(rowIndex);
         }
     }
 

@@ -89,7 +89,7 @@ namespace LanneVia.Sync.WinForms.Tests
             DataGridView grid = Ui.All(page).OfType<DataGridView>().First();
             DataGridViewRow row = grid.Rows.Cast<DataGridViewRow>().Single(r => (string)r.Cells["prd_nom"].Value == "Habitation ext bureaux");
 
-            row.Cells["produit_code_combo"].Value = "EBU-P1";
+            Ui.Pick(grid, row, "produit_code_combo", "Habitation bureaux");
 
             string query = "select m.mprd_code from produit_map m join [External].Products p on p.Id = m.mprd_source_id where p.Code = 'EBU-X1'";
             for (var wait = System.Diagnostics.Stopwatch.StartNew(); Ui.Query(query).Rows.Count == 0 && wait.Elapsed.TotalSeconds < 10;) Thread.Sleep(100);

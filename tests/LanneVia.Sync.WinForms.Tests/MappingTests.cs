@@ -23,7 +23,7 @@ namespace LanneVia.Sync.WinForms.Tests
             using var form = Ui.OpenMainForm();
             DataGridView grid = Grid(Ui.OpenScreen(module, node));
 
-            Row(grid, "CodeExterne", $"X{code}1").Cells[combo].Value = $"M{code}1";
+            Ui.Pick(grid, Row(grid, "CodeExterne", $"X{code}1"), combo, "Interne");
             Assert.Equal($"M{code}1|Interne|", WaitFor(mapped + $"'X{code}1'"));
 
             var seen = Ui.Answering(() => ClickCell(grid, Row(grid, "CodeExterne", $"X{code}2"), button), AnswerAppNew($"N{code}2", "FRA"));
@@ -31,6 +31,8 @@ namespace LanneVia.Sync.WinForms.Tests
             Assert.Contains(seen, s => s.StartsWith("Nouvelle Apporteur"));
             Assert.Equal($"N{code}2|Ext 2|FRA", WaitFor(mapped + $"'X{code}2'"));
             Assert.Equal($"N{code}2", Row(grid, "CodeExterne", $"X{code}2").Cells[combo].Value);
+            // The reloaded screen shows each saved choice by its name.
+            Assert.Equal("Interne", Row(grid, "CodeExterne", $"X{code}1").Cells[combo].FormattedValue);
             // The screen reloaded: the next "Ajouter" still opens the form once.
             Assert.Single(Ui.Answering(() => ClickCell(grid, Row(grid, "CodeExterne", $"X{code}1"), button), f => f.Close()));
         }
@@ -58,8 +60,8 @@ namespace LanneVia.Sync.WinForms.Tests
                 list.BeginInvoke((Action)(() =>
                 {
                     DataGridView rows = Grid(list);
-                    Type(rows, rows.NewRowIndex, 0, code);
-                    Type(rows, Row(rows, 0, code).Index, 1, "Nouveau " + external);
+                    Ui.ClickCell(rows, 0, rows.NewRowIndex);
+                    Ui.Type(rows, code + "\tNouveau " + external + "\r");
                     list.Close();
                 }));
             });
@@ -67,7 +69,7 @@ namespace LanneVia.Sync.WinForms.Tests
             Assert.Contains(seen, s => s.StartsWith("Liste des "));
             Assert.Equal(new[] { "Voullez vous confirmer la validation ?" }, messages);
             Assert.Equal("Nouveau " + external, WaitFor(string.Format(listSql, code)));
-            Row(grid, 0, name).Cells[combo].Value = code;
+            Ui.Pick(grid, Row(grid, 0, name), combo, "Nouveau " + external);
             Assert.Equal(code, WaitFor(string.Format(mapSql, id)));
         }
 
@@ -165,17 +167,6 @@ namespace LanneVia.Sync.WinForms.Tests
             grid.CurrentCell = row.Cells[column];
             typeof(DataGridView).GetMethod("OnCellClick", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(grid,
                 new object[] { new DataGridViewCellEventArgs(grid.Columns[column].Index, row.Index) });
-        }
-
-        /// <summary>
-        /// Types a value in a cell through its editing control, as a user does.
-        /// </summary>
-        static void Type(DataGridView grid, int row, int column, string text)
-        {
-            grid.CurrentCell = grid.Rows[row].Cells[column];
-            grid.BeginEdit(false);
-            grid.EditingControl.Text = text;
-            grid.EndEdit();
         }
 
         /// <summary>

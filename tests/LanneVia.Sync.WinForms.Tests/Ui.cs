@@ -1,3 +1,4 @@
+using System.Drawing;
 using System.Data;
 using System.Reflection;
 using Microsoft.Data.SqlClient;
@@ -136,6 +137,51 @@ namespace LanneVia.Sync.WinForms.Tests
             ContextMenuStrip menu = strips.Select(w => w.Target).OfType<ContextMenuStrip>().Last(m => m.Visible);
             menu.Items.Cast<ToolStripItem>().First(i => i.Text == item).PerformClick();
             menu.Close();
+        }
+
+        /// <summary>
+        /// Enters the row's combo cell, picks the item of that name in the cell's editing control
+        /// and ends the edit, as a user does; fails when the list does not hold that name.
+        /// </summary>
+        public static void Pick(DataGridView grid, DataGridViewRow row, string combo, string name)
+        {
+            grid.CurrentCell = row.Cells[combo];
+            var box = (ComboBox)grid.EditingControl;
+            box.SelectedItem = box.Items.Cast<KeyValuePair<string, string>>().First(i => i.Value == name);
+            grid.EndEdit();
+        }
+
+        /// <summary>
+        /// Types the text into the control as the keyboard does: key down, character and key up
+        /// messages, each first offered to its key preprocessing ("\t" Tab, "\r" Enter).
+        /// </summary>
+        public static void Type(Control control, string text)
+        {
+            MethodInfo wndProc = typeof(Control).GetMethod("WndProc", BindingFlags.Instance | BindingFlags.NonPublic);
+            foreach (char c in text)
+            {
+                Keys key = c == '\t' ? Keys.Tab : c == '\r' ? Keys.Enter : c == ' ' ? Keys.Space : (Keys)char.ToUpperInvariant(c);
+                foreach (var (msg, param) in new[] { (0x100, (int)key), (0x102, (int)c), (0x101, (int)key) })
+                {
+                    if (msg == 0x102 && char.IsControl(c)) continue;
+                    var m = System.Windows.Forms.Message.Create(control.Handle, msg, (IntPtr)param, IntPtr.Zero);
+                    if (!control.PreProcessMessage(ref m)) wndProc.Invoke(control, new object[] { m });
+                }
+                Application.DoEvents();
+            }
+        }
+
+        /// <summary>
+        /// Clicks a grid cell as the mouse does: button down and up at its middle.
+        /// </summary>
+        public static void ClickCell(DataGridView grid, int column, int row)
+        {
+            MethodInfo wndProc = typeof(Control).GetMethod("WndProc", BindingFlags.Instance | BindingFlags.NonPublic);
+            Rectangle r = grid.GetCellDisplayRectangle(column, row, false);
+            IntPtr at = (IntPtr)((r.Top + r.Height / 2) << 16 | (r.Left + r.Width / 2));
+            foreach (int msg in new[] { 0x201, 0x202 })
+                wndProc.Invoke(grid, new object[] { System.Windows.Forms.Message.Create(grid.Handle, msg, msg == 0x201 ? (IntPtr)1 : IntPtr.Zero, at) });
+            Application.DoEvents();
         }
 
         public static IEnumerable<Control> All(Control parent)

@@ -33,6 +33,14 @@ namespace LanneVia.Sync.WinForms.Tests
             Assert.Equal($"N{code}2", Row(grid, "CodeExterne", $"X{code}2").Cells[combo].Value);
             // The reloaded screen shows each saved choice by its name.
             Assert.Equal("Interne", Row(grid, "CodeExterne", $"X{code}1").Cells[combo].FormattedValue);
+            // Entering a mapped cell and leaving it keeps its choice.
+            grid.CurrentCell = Row(grid, "CodeExterne", $"X{code}1").Cells[combo];
+            grid.CurrentCell = Row(grid, "CodeExterne", $"X{code}1").Cells["CodeExterne"];
+            Assert.Equal($"M{code}1", Row(grid, "CodeExterne", $"X{code}1").Cells[combo].Value);
+            // The empty item takes the mapping away.
+            Ui.Pick(grid, Row(grid, "CodeExterne", $"X{code}1"), combo, "");
+            for (int i = 0; i < 50 && Ui.Query(mapped + $"'X{code}1'").Rows.Count > 0; i++) Thread.Sleep(100);
+            Assert.Empty(Ui.Query(mapped + $"'X{code}1'").Rows);
             // The screen reloaded: the next "Ajouter" still opens the form once.
             Assert.Single(Ui.Answering(() => ClickCell(grid, Row(grid, "CodeExterne", $"X{code}1"), button), f => f.Close()));
         }

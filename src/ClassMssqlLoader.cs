@@ -315,19 +315,17 @@ namespace LanneVia.Sync.WinForms
             }
 
             // Mono 6.8 sets these on the column's template cell only, not on the cells of the rows
-            // already in the grid, and its cells neither show nor read a value through them:
-            // each of those cells becomes a copy of a ClassKeyComboBoxCell template.
+            // already in the grid, and its cells neither show nor read a value through them: the
+            // column leaves the grid while it takes a ClassKeyComboBoxCell template, and comes back
+            // at its place with a copy of it in every row (Mono inserts a cell set by index).
+            DataGridView grid = comboBoxColumn.DataGridView;
+            int index = comboBoxColumn.Index;
+            grid?.Columns.Remove(comboBoxColumn);
             comboBoxColumn.CellTemplate = new ClassKeyComboBoxCell();
             comboBoxColumn.DataSource = comboItems;
             comboBoxColumn.ValueMember = "Key";
             comboBoxColumn.DisplayMember = "Value";
-            if (comboBoxColumn.DataGridView != null)
-            {
-                foreach (DataGridViewRow row in comboBoxColumn.DataGridView.Rows)
-                {
-                    row.Cells[comboBoxColumn.Index] = (DataGridViewCell)comboBoxColumn.CellTemplate.Clone();
-                }
-            }
+            grid?.Columns.Insert(index, comboBoxColumn);
 
             comboBoxColumn.ReadOnly = false;
         }
@@ -360,7 +358,8 @@ namespace LanneVia.Sync.WinForms
         public override void InitializeEditingControl(int rowIndex, object initialFormattedValue, DataGridViewCellStyle dataGridViewCellStyle)
         {
             base.InitializeEditingControl(rowIndex, initialFormattedValue, dataGridViewCellStyle);
-            if (DataGridView.EditingControl is ComboBox combo && GetValue(rowIndex) != null) combo.SelectedValue = GetValue(rowIndex);
+            object value = GetValue(rowIndex);
+            if (DataGridView.EditingControl is ComboBox combo && value != null) combo.SelectedValue = value;
         }
     }
 

@@ -26,7 +26,7 @@ namespace LanneVia.Sync.WinForms.Tests
             Ui.Pick(grid, Row(grid, "CodeExterne", $"X{code}1"), combo, "Interne");
             Assert.Equal($"M{code}1|Interne|", WaitFor(mapped + $"'X{code}1'"));
 
-            var seen = Ui.Answering(() => ClickCell(grid, Row(grid, "CodeExterne", $"X{code}2"), button), AnswerAppNew($"N{code}2", "FRA"));
+            var seen = Ui.Answering(() => Ui.ClickCell(grid, grid.Columns[button].Index, Row(grid, "CodeExterne", $"X{code}2").Index), AnswerAppNew($"N{code}2", "FRA"));
 
             Assert.Contains(seen, s => s.StartsWith("Nouvelle Apporteur"));
             Assert.Equal($"N{code}2|Ext 2|FRA", WaitFor(mapped + $"'X{code}2'"));
@@ -42,7 +42,7 @@ namespace LanneVia.Sync.WinForms.Tests
             for (int i = 0; i < 50 && Ui.Query(mapped + $"'X{code}1'").Rows.Count > 0; i++) Thread.Sleep(100);
             Assert.Empty(Ui.Query(mapped + $"'X{code}1'").Rows);
             // The screen reloaded: the next "Ajouter" still opens the form once.
-            Assert.Single(Ui.Answering(() => ClickCell(grid, Row(grid, "CodeExterne", $"X{code}1"), button), f => f.Close()));
+            Assert.Single(Ui.Answering(() => Ui.ClickCell(grid, grid.Columns[button].Index, Row(grid, "CodeExterne", $"X{code}1").Index), f => f.Close()));
         }
 
         [Theory]
@@ -59,7 +59,7 @@ namespace LanneVia.Sync.WinForms.Tests
 
             bool filled = false;
             var messages = new List<string>();
-            var seen = Ui.Answering(() => ClickCell(grid, Row(grid, 0, name), button), f =>
+            var seen = Ui.Answering(() => Ui.ClickCell(grid, grid.Columns[button].Index, Row(grid, 0, name).Index), f =>
             {
                 if (!(f is FormList list)) { messages.Add(Ui.Message(f)); Ui.Choose(f, null); return; }
                 if (filled) return;
@@ -113,7 +113,7 @@ namespace LanneVia.Sync.WinForms.Tests
             bool busy = false;
             var messages = new List<string>();
 
-            var seen = Ui.Answering(() => ClickCell(grid, Row(grid, "CodeExterne", "XCIE3"), "AddItemCompagnie"), f =>
+            var seen = Ui.Answering(() => Ui.ClickCell(grid, grid.Columns["AddItemCompagnie"].Index, Row(grid, "CodeExterne", "XCIE3").Index), f =>
             {
                 if (!(f is FormAppNew app)) { messages.Add(Ui.Message(f)); Ui.Choose(f, null); return; }
                 if (busy) return;
@@ -166,16 +166,6 @@ namespace LanneVia.Sync.WinForms.Tests
 
         static DataGridViewRow Row(DataGridView grid, object column, string value) =>
             grid.Rows.Cast<DataGridViewRow>().First(r => (column is int i ? r.Cells[i] : r.Cells[(string)column]).Value?.ToString() == value);
-
-        /// <summary>
-        /// Clicks a cell as the mouse does: it becomes the current cell, then CellClick.
-        /// </summary>
-        static void ClickCell(DataGridView grid, DataGridViewRow row, string column)
-        {
-            grid.CurrentCell = row.Cells[column];
-            typeof(DataGridView).GetMethod("OnCellClick", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(grid,
-                new object[] { new DataGridViewCellEventArgs(grid.Columns[column].Index, row.Index) });
-        }
 
         /// <summary>
         /// The first value of a query, waited for (the mappings are saved on a background thread).

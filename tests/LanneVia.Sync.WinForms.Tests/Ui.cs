@@ -152,12 +152,16 @@ namespace LanneVia.Sync.WinForms.Tests
         }
 
         /// <summary>
+        /// Where a control takes the messages of the keyboard and the mouse.
+        /// </summary>
+        static readonly MethodInfo WndProc = typeof(Control).GetMethod("WndProc", BindingFlags.Instance | BindingFlags.NonPublic);
+
+        /// <summary>
         /// Types the text into the control as the keyboard does: key down, character and key up
         /// messages, each first offered to its key preprocessing ("\t" Tab, "\r" Enter).
         /// </summary>
         public static void Type(Control control, string text)
         {
-            MethodInfo wndProc = typeof(Control).GetMethod("WndProc", BindingFlags.Instance | BindingFlags.NonPublic);
             foreach (char c in text)
             {
                 Keys key = c == '\t' ? Keys.Tab : c == '\r' ? Keys.Enter : c == ' ' ? Keys.Space : (Keys)char.ToUpperInvariant(c);
@@ -165,7 +169,7 @@ namespace LanneVia.Sync.WinForms.Tests
                 {
                     if (msg == 0x102 && char.IsControl(c)) continue;
                     var m = System.Windows.Forms.Message.Create(control.Handle, msg, (IntPtr)param, IntPtr.Zero);
-                    if (!control.PreProcessMessage(ref m)) wndProc.Invoke(control, new object[] { m });
+                    if (!control.PreProcessMessage(ref m)) WndProc.Invoke(control, new object[] { m });
                 }
                 Application.DoEvents();
             }
@@ -176,11 +180,10 @@ namespace LanneVia.Sync.WinForms.Tests
         /// </summary>
         public static void ClickCell(DataGridView grid, int column, int row)
         {
-            MethodInfo wndProc = typeof(Control).GetMethod("WndProc", BindingFlags.Instance | BindingFlags.NonPublic);
             Rectangle r = grid.GetCellDisplayRectangle(column, row, false);
             IntPtr at = (IntPtr)((r.Top + r.Height / 2) << 16 | (r.Left + r.Width / 2));
             foreach (int msg in new[] { 0x201, 0x202 })
-                wndProc.Invoke(grid, new object[] { System.Windows.Forms.Message.Create(grid.Handle, msg, msg == 0x201 ? (IntPtr)1 : IntPtr.Zero, at) });
+                WndProc.Invoke(grid, new object[] { System.Windows.Forms.Message.Create(grid.Handle, msg, msg == 0x201 ? (IntPtr)1 : IntPtr.Zero, at) });
             Application.DoEvents();
         }
 

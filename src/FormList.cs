@@ -114,6 +114,10 @@ namespace LanneVia.Sync.WinForms
             // The grid is made editable with a new-row line so values can be entered and sent to
             // the procedure.
             dataGridResult.AllowUserToAddRows=true;
+            // Mono's grid takes the row that entering the new-row line adds to the list for that
+            // line itself (its last row), so ending a cell's edit there drops the row being typed.
+            // Committing each edit to the table gives the new-row line back under it.
+            dataGridResult.CellEndEdit += (sender, e) => bindingSource.EndEdit();
 
             //Permet l'aquisation sur un critère précis
             if(Mystoredprocedure != null){

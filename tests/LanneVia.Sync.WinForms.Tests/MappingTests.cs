@@ -52,7 +52,8 @@ namespace LanneVia.Sync.WinForms.Tests
         {
             string code = "N" + external.ToUpper().Substring(0, 3) + "1";
             string name = "Ext " + external + " 1";
-            Ui.Query($"insert into [External].{external} (SourceId, Code, Name) values (90, 'X{code}', '{name}')");
+            Ui.Query($"insert into [External].{external} (SourceId, Code, Name) values (90, 'X{code}', '{name}');" +
+                     $"insert into Setting.Insurance{external} (Code, Name) values ('A{code}', 'Liste 1'), ('B{code}', 'Liste 2')");
             object id = Ui.Query($"select Id from [External].{external} where Code = 'X{code}'").Rows[0][0];
             using var form = Ui.OpenMainForm();
             DataGridView grid = Grid(Ui.OpenScreen("Administration", node));
@@ -67,10 +68,13 @@ namespace LanneVia.Sync.WinForms.Tests
                 // Outside the timer's tick, so that the tick answers the confirmation meanwhile.
                 list.BeginInvoke((Action)(() =>
                 {
-                    DataGridView rows = Grid(list);
-                    Ui.ClickCell(rows, 0, rows.NewRowIndex);
-                    Ui.Type(rows, code + "\tNouveau " + external + "\r");
-                    list.Close();
+                    try
+                    {
+                        DataGridView rows = Grid(list);
+                        Ui.ClickCell(rows, 0, rows.NewRowIndex);
+                        Ui.Type(rows, code + "\tNouveau " + external + "\r");
+                    }
+                    finally { list.Close(); } // even when a key fails, so that the test ends
                 }));
             });
 

@@ -158,7 +158,8 @@ namespace LanneVia.Sync.WinForms.Tests
 
         /// <summary>
         /// Types the text into the control as the keyboard does: key down, character and key up
-        /// messages, each first offered to its key preprocessing ("\t" Tab, "\r" Enter).
+        /// messages, each sent to the control or to its child that has the focus (a grid's cell
+        /// editor) and first offered to its key preprocessing ("\t" Tab, "\r" Enter).
         /// </summary>
         public static void Type(Control control, string text)
         {
@@ -168,8 +169,9 @@ namespace LanneVia.Sync.WinForms.Tests
                 foreach (var (msg, param) in new[] { (0x100, (int)key), (0x102, (int)c), (0x101, (int)key) })
                 {
                     if (msg == 0x102 && char.IsControl(c)) continue;
-                    var m = System.Windows.Forms.Message.Create(control.Handle, msg, (IntPtr)param, IntPtr.Zero);
-                    if (!control.PreProcessMessage(ref m)) WndProc.Invoke(control, new object[] { m });
+                    Control focused = All(control).FirstOrDefault(f => f.Focused) ?? control;
+                    var m = System.Windows.Forms.Message.Create(focused.Handle, msg, (IntPtr)param, IntPtr.Zero);
+                    if (!focused.PreProcessMessage(ref m)) WndProc.Invoke(focused, new object[] { m });
                 }
                 Application.DoEvents();
             }

@@ -57,6 +57,8 @@ namespace LanneVia.Sync.WinForms
         }
         public void bindingsource_to_datagridview(DataGridView dataGridView, BindingSource grille, int dec = 2)
         {
+            // A bound grid refuses Rows.Clear, so the previous source is let go first.
+            dataGridView.DataSource = null;
             dataGridView.Columns.Clear();
             dataGridView.Rows.Clear();
             dataGridView.DataSource = grille;

@@ -87,7 +87,7 @@ namespace LanneVia.Sync.WinForms
                     }
                     catch (SqlException ex)
                     {
-                        if (debug) MessageBox.Show(ex.ToString());
+                        MessageBox.Show(debug ? ex.ToString() : ex.Message);
                     }               
 
                 }
@@ -124,7 +124,7 @@ namespace LanneVia.Sync.WinForms
                     }
                     catch (SqlException ex)
                     {
-                        if (debug) MessageBox.Show(ex.ToString());
+                        MessageBox.Show(debug ? ex.ToString() : ex.Message);
                     }
 
                 }
@@ -174,7 +174,7 @@ namespace LanneVia.Sync.WinForms
                     }
                     catch (SqlException ex)
                     {
-                        if (debug) MessageBox.Show(ex.ToString());
+                        MessageBox.Show(debug ? ex.ToString() : ex.Message);
                     }
 
                 }
@@ -221,7 +221,7 @@ namespace LanneVia.Sync.WinForms
                         }
                         catch (SqlException ex)
                         {
-                            if (debug) MessageBox.Show(ex.ToString());
+                            MessageBox.Show(debug ? ex.ToString() : ex.Message);
                         }
 
                     }
@@ -262,7 +262,7 @@ namespace LanneVia.Sync.WinForms
 
                         catch (SqlException ex)
                         {
-                            if (debug) MessageBox.Show(ex.ToString());
+                            MessageBox.Show(debug ? ex.ToString() : ex.Message);
                         }
                     }
                 }
@@ -309,8 +309,9 @@ namespace LanneVia.Sync.WinForms
                     myconn.Close();
                 }
 
-                catch (SqlException)
+                catch (SqlException ex)
                 {
+                    MessageBox.Show(debug ? ex.ToString() : ex.Message);
                 }
             }
 

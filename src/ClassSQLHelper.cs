@@ -126,7 +126,15 @@ namespace LanneVia.Sync.WinForms
                 cmd.CommandType = commandType;
                 if (parameters != null) cmd.Parameters.AddRange(parameters);
                 conn.Open();
-                return cmd.ExecuteReader(System.Data.CommandBehavior.CloseConnection);
+                try
+                {
+                    return cmd.ExecuteReader(System.Data.CommandBehavior.CloseConnection);
+                }
+                catch
+                {
+                    conn.Dispose();
+                    throw;
+                }
             }
         }
 
@@ -162,6 +170,8 @@ namespace LanneVia.Sync.WinForms
                 {
                     if (debug) MessageBox.Show(ex.ToString(), "Erreur", MessageBoxButtons.OK, MessageBoxIcon.Error);
                     error = ex.ToString();
+                    // No reader holds the connection, so it goes back to the pool here.
+                    conn.Dispose();
                 }
                 return reader;
             }

@@ -50,6 +50,7 @@ namespace LanneVia.Sync.WinForms
                         Thread.Sleep(100);
                         Application.DoEvents();
                     }
+                    if (!form.IsDisposed) form.Close();
                 }
             }
             catch (OperationCanceledException)
@@ -62,7 +63,7 @@ namespace LanneVia.Sync.WinForms
             }
             catch (Exception ex)
             {
-                if (debug) Console.WriteLine($"Erreur dans OpenFormSync: {ex.Message}");
+                MessageBox.Show($"Erreur dans OpenFormSync: {ex.Message}");
             }
         }
 

@@ -8,10 +8,10 @@ namespace LanneVia.Sync.WinForms
 {
     public class FormList : Form
     {
-        private static DataSet dataSet = new DataSet();
-        private static DataTable dataTable = null;
-        private static BindingSource bindingSource = null;
-        private static DataGridView dataGridResult = null;
+        private DataSet dataSet = new DataSet();
+        private DataTable dataTable = null;
+        private BindingSource bindingSource = null;
+        private DataGridView dataGridResult = null;
         bool debug = false;
         private string Mystoredprocedure = null;
         private System.ComponentModel.IContainer components = null;
@@ -197,10 +197,10 @@ namespace LanneVia.Sync.WinForms
 
 
         /// <summary>
-        /// This handler is static and exports the static dataTable. Edits made through the grid are
-        /// written to that table by the binding source.
+        /// This handler exports this window's dataTable. Edits made through the grid are written to
+        /// that table by the binding source.
         /// </summary>
-        static private void B_excel_Click(object sender, EventArgs e)
+        private void B_excel_Click(object sender, EventArgs e)
         {
             //https://github.com/ClosedXML/ClosedXML/tree/main
             //https://github.com/ClosedXML/ClosedXML/wiki/Using-The-ClosedXML-API

@@ -8,10 +8,10 @@ namespace LanneVia.Sync.WinForms
 {
     public class FormSync : Form
     {
-        private static DataSet dataSet = new DataSet();
-        private static DataTable dataTable = null;
-        private static BindingSource bindingSource = null;
-        private static DataGridView dataGridResult = null;
+        private DataSet dataSet = new DataSet();
+        private DataTable dataTable = null;
+        private BindingSource bindingSource = null;
+        private DataGridView dataGridResult = null;
         private DataGridViewTextBoxColumn column_nb_destination;
         private DataGridViewTextBoxColumn column_nb_source;
         private DataGridViewTextBoxColumn column_nb_add;
@@ -144,7 +144,7 @@ order by
 
             //Button Valider
             Button buttonSubmit = new Button();
-            buttonSubmit.Location = this.Location = new System.Drawing.Point(left, top - 1);
+            buttonSubmit.Location = new System.Drawing.Point(left, top - 1);
             buttonSubmit.Size = new System.Drawing.Size(120, 27);
             buttonSubmit.Text = "Valider";
             buttonSubmit.UseVisualStyleBackColor = true;
@@ -381,10 +381,10 @@ order by
         }
 
         /// <summary>
-        /// The export uses the static dataTable, so the result columns added only to the grid are
+        /// The export uses this window's dataTable, so the result columns added only to the grid are
         /// not in the file.
         /// </summary>
-        static private void B_excel_Click(object sender, EventArgs e)
+        private void B_excel_Click(object sender, EventArgs e)
         {
             //https://github.com/ClosedXML/ClosedXML/tree/main
             //https://github.com/ClosedXML/ClosedXML/wiki/Using-The-ClosedXML-API

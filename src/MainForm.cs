@@ -160,6 +160,7 @@ public partial class MainForm : Form
 				Console.WriteLine($"Erreur lors de la fermeture: {ex.Message}");
 			}
 		}
+		base.OnFormClosing(e);
 	}
 
 	#region Gestion des sections

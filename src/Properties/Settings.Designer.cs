@@ -28,7 +28,7 @@ namespace LanneVia.Sync.WinForms.Properties {
         [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
         [global::System.Configuration.SpecialSettingAttribute(global::System.Configuration.SpecialSetting.ConnectionString)]
         [global::System.Configuration.DefaultSettingValueAttribute("Server=prod-sql.example; Database=LanneVia; user id =DB_USER" +
-            "; password=DB_PASSWORD; TrustServerCertificate=true; Encrypt=false; C" +
+            "; password=DB_PASSWORD; TrustServerCertificate=false; Encrypt=true; C" +
             "onnection Timeout=30;")]
         public string ProdSqlString {
             get {

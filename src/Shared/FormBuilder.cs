@@ -182,14 +182,17 @@ namespace LanneVia.Sync.WinForms.Shared
         private void ConfigureShortcut(Panel panel, Button button, Keys shortcutKey)
         {
             // Only KeyCode is compared, so modifiers are ignored: Ctrl+F and F both click a button
-            // bound to F. The handler stays attached for the life of the panel.
-            panel.KeyDown += (sender, e) =>
+            // bound to F. The handler stays attached for the life of the panel. A panel takes no
+            // focus, so the handler also goes on the fields and buttons already on it.
+            KeyEventHandler shortcut = (sender, e) =>
             {
                 if (e.KeyCode == shortcutKey)
                 {
                     button.PerformClick();
                 }
             };
+            panel.KeyDown += shortcut;
+            foreach (Control control in panel.Controls) control.KeyDown += shortcut;
         }
 
         /// <summary>
@@ -250,6 +253,15 @@ namespace LanneVia.Sync.WinForms.Shared
                         Name = field.Name,
                         MaxLength = field.MaxLength,
                         Width = field.Width
+                    };
+
+                case FieldType.MultilineText:
+                    return new TextBox
+                    {
+                        Name = field.Name,
+                        MaxLength = field.MaxLength,
+                        Width = field.Width,
+                        Multiline = true
                     };
 
                 case FieldType.ComboBox:

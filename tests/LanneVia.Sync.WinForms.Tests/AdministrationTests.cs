@@ -27,6 +27,10 @@ namespace LanneVia.Sync.WinForms.Tests
         {
             using var form = Ui.OpenMainForm();
             TabPage page = Ui.OpenScreen("Administration", "Devises");
+            // A right-click on a node and a click on a group node keep the open screen.
+            TreeView tree = page.Controls.OfType<TreeView>().First();
+            Ui.ClickNode(tree, Ui.Nodes(tree.Nodes).First(n => n.Text == "Bureaux"), MouseButtons.Right);
+            Ui.ClickNode(tree, Ui.Nodes(tree.Nodes).First(n => n.Nodes.Count > 0), MouseButtons.Left);
             Field(page, "Code").Text = "T1C";
             Field(page, "Name").Text = "Devise T1";
             Field(page, "Symbol").Text = "t1";
@@ -45,12 +49,20 @@ namespace LanneVia.Sync.WinForms.Tests
             Assert.Equal("Bureau T1", boxes[1].Text);
             boxes[1].Text = "Bureau changé";
             Update(page);
+            // A currency typed that the list does not hold: the office is kept without one.
+            boxes[0].Text = "T1N";
+            boxes[1].Text = "Bureau sans devise";
+            ComboBox currencies = Ui.All(page).OfType<ComboBox>().First();
+            currencies.Focus();
+            Ui.Type(currencies, "ZZ");
+            Update(page);
 
             DataRow currency = Ui.Query("select * from Setting.Currencies where Code = 'T1C'").Rows.Cast<DataRow>().Single();
             Assert.Equal(new object[] { "Devise changée", "t1" }, new[] { currency["Name"], currency["Symbol"] });
             DataRow office = Ui.Query("select * from Setting.Entities where Code = 'T1B'").Rows.Cast<DataRow>().Single();
             Assert.Equal(new object[] { "Bureau changé", "T1C" }, new[] { office["Name"], office["CurrencyCode"] });
             Assert.Equal("Bureau changé", Grid(page).Rows[Row(Grid(page), "Code", "T1B")].Cells["Name"].Value);
+            Assert.Equal(DBNull.Value, Ui.Query("select CurrencyCode from Setting.Entities where Code = 'T1N'").Rows[0][0]);
         }
 
         [Fact]

@@ -158,11 +158,19 @@ namespace LanneVia.Sync.WinForms.Tests
             // One office, one month: neither the other month nor the other office.
             (page, var shown) = Preview("CPRA", "09/2030");
             Assert.Equal(new[] { "RA1" }, shown);
+            // Valider records what was previewed, even when a combo changed since.
+            Pick(page, "Periode", "10/2030");
             Press(page, "Valider");
             Assert.Equal(new[] { "RA1" }, Ui.Query("select l.ExternalId from Book.ExportLines l join Book.ExportHeaders h on h.Id = l.HeaderId where h.Entitie = 'CPRA'").Rows.Cast<DataRow>().Select(r => r[0].ToString()));
 
-            // "%": every office of that month still to export.
-            Assert.Equal(new[] { "RB1" }, Preview("%", "09/2030").Item2);
+            // "%": every office of that month still to export, shown by F5 in a field.
+            page = Ui.OpenScreen("Comptabilité", "Nouvel export");
+            Pick(page, "OfficeCode", "%");
+            Pick(page, "Periode", "09/2030");
+            ComboBox periode = Ui.All(page).OfType<ComboBox>().First(c => c.Name == "Periode");
+            periode.Focus();
+            Ui.Press(periode, Keys.F5);
+            Assert.Equal(new[] { "RB1" }, Column(Grid(page), "ExternalId"));
         }
     }
 }

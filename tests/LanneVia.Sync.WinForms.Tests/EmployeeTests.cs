@@ -40,8 +40,8 @@ namespace LanneVia.Sync.WinForms.Tests
             TabPage page = Ui.OpenScreen("Administration", "Employés");
 
             var seen = Import(page,
-                new object[] { "EMP-A1", "Durand", "Anne", "anne@lannevia.fr", "Courtière", new DateTime(1980, 5, 17), new DateTime(2015, 9, 1), "", "Actif" },
-                new object[] { "EMP-A2", "Martin", "Paul", "paul@lannevia.fr", "Gestionnaire", new DateTime(1975, 1, 2), new DateTime(2010, 3, 4), new DateTime(2020, 6, 30), "Inactif" });
+                new object[] { "EMP-A1", "Anne", "Durand", "anne@lannevia.fr", "Courtière", new DateTime(1980, 5, 17), new DateTime(2015, 9, 1), "", "Actif" },
+                new object[] { "EMP-A2", "Paul", "Martin", "paul@lannevia.fr", "Gestionnaire", new DateTime(1975, 1, 2), new DateTime(2010, 3, 4), new DateTime(2020, 6, 30), "Inactif" });
 
             Assert.StartsWith("Succès", seen.Last());
             DataRow anne = Employee("EMP-A1"), paul = Employee("EMP-A2");
@@ -61,11 +61,11 @@ namespace LanneVia.Sync.WinForms.Tests
             using var form = Ui.OpenMainForm();
             TabPage page = Ui.OpenScreen("Administration", "Employés");
 
-            Import(page, new object[] { "EMP-B1", "Petit", "Luc", "luc@lannevia.fr", "Stagiaire", "", "", "", "Actif" });
-            Import(page, new object[] { "EMP-B1", "Petit", "Luc", "luc@lannevia.fr", "Courtier", "", "", "", "Sorti" });
+            Import(page, new object[] { "EMP-B1", "Luc", "Petit", "luc@lannevia.fr", "Stagiaire", "", "", "", "Actif" });
+            Import(page, new object[] { "EMP-B1", "Luc", "Petit", "luc@lannevia.fr", "Courtier", "", "", "", "Sorti" });
 
             Assert.Single(Ui.Query("select * from employees where code = 'EMP-B1'").Rows);
-            Assert.Equal(new object[] { "Courtier", "Sorti" }, new[] { Employee("EMP-B1")["fonction"], Employee("EMP-B1")["actif"] });
+            Assert.Equal(new object[] { "Petit", "Courtier", "Sorti" }, new[] { Employee("EMP-B1")["nom"], Employee("EMP-B1")["fonction"], Employee("EMP-B1")["actif"] });
         }
 
         [Fact]
@@ -89,10 +89,14 @@ namespace LanneVia.Sync.WinForms.Tests
             DataGridView grid = Ui.All(page).OfType<DataGridView>().First();
             DataGridViewRow row = grid.Rows.Cast<DataGridViewRow>().Single(r => (string)r.Cells["prd_nom"].Value == "Habitation ext bureaux");
 
-            Ui.Pick(grid, row, "produit_code_combo", "Habitation bureaux");
-
             string query = "select m.mprd_code from produit_map m join [External].Products p on p.Id = m.mprd_source_id where p.Code = 'EBU-X1'";
-            for (var wait = System.Diagnostics.Stopwatch.StartNew(); Ui.Query(query).Rows.Count == 0 && wait.Elapsed.TotalSeconds < 10;) Thread.Sleep(100);
+            // Mapped, back to the empty choice it was loaded with (unmapped), then mapped again.
+            foreach (var (choice, rows) in new[] { ("Habitation bureaux", 1), ("", 0), ("Habitation bureaux", 1) })
+            {
+                Ui.Pick(grid, row, "produit_code_combo", choice);
+                for (var wait = System.Diagnostics.Stopwatch.StartNew(); Ui.Query(query).Rows.Count != rows && wait.Elapsed.TotalSeconds < 10;) Thread.Sleep(100);
+                Assert.Equal(rows, Ui.Query(query).Rows.Count);
+            }
             Assert.Equal("EBU-P1", Ui.Query(query).Rows[0][0]);
             grid = Ui.All(Ui.OpenScreen("Administration", "Employés bureaux")).OfType<DataGridView>().First();
             row = grid.Rows.Cast<DataGridViewRow>().Single(r => (string)r.Cells["prd_nom"].Value == "Habitation ext bureaux");

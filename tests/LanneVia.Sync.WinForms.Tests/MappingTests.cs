@@ -41,6 +41,9 @@ namespace LanneVia.Sync.WinForms.Tests
             Ui.Pick(grid, Row(grid, "CodeExterne", $"X{code}1"), combo, "");
             for (int i = 0; i < 50 && Ui.Query(mapped + $"'X{code}1'").Rows.Count > 0; i++) Thread.Sleep(100);
             Assert.Empty(Ui.Query(mapped + $"'X{code}1'").Rows);
+            // Back to the choice the screen was loaded with: saved again.
+            Ui.Pick(grid, Row(grid, "CodeExterne", $"X{code}1"), combo, "Interne");
+            Assert.Equal($"M{code}1|Interne|", WaitFor(mapped + $"'X{code}1'"));
             // The screen reloaded: the next "Ajouter" still opens the form once.
             Assert.Single(Ui.Answering(() => Ui.ClickCell(grid, grid.Columns[button].Index, Row(grid, "CodeExterne", $"X{code}1").Index), f => f.Close()));
         }
@@ -57,6 +60,8 @@ namespace LanneVia.Sync.WinForms.Tests
             object id = Ui.Query($"select Id from [External].{external} where Code = 'X{code}'").Rows[0][0];
             using var form = Ui.OpenMainForm();
             DataGridView grid = Grid(Ui.OpenScreen("Administration", node));
+            Ui.Pick(grid, Row(grid, 0, name), combo, "Liste 1");
+            Assert.Equal("A" + code, WaitFor(string.Format(mapSql, id)));
 
             bool filled = false;
             var messages = new List<string>();
@@ -81,8 +86,14 @@ namespace LanneVia.Sync.WinForms.Tests
             Assert.Contains(seen, s => s.StartsWith("Liste des "));
             Assert.Equal(new[] { "Voullez vous confirmer la validation ?" }, messages);
             Assert.Equal("Nouveau " + external, WaitFor(string.Format(listSql, code)));
+            // The combos reloaded after the list show the mapping saved before it.
+            Assert.Equal("A" + code, Row(grid, 0, name).Cells[combo].Value);
             Ui.Pick(grid, Row(grid, 0, name), combo, "Nouveau " + external);
             Assert.Equal(code, WaitFor(string.Format(mapSql, id)));
+            // Back to the empty choice the screen was loaded with: the mapping goes.
+            Ui.Pick(grid, Row(grid, 0, name), combo, "");
+            for (int i = 0; i < 50 && Ui.Query(string.Format(mapSql, id)).Rows.Count > 0; i++) Thread.Sleep(100);
+            Assert.Empty(Ui.Query(string.Format(mapSql, id)).Rows);
         }
 
         [Fact]
@@ -127,13 +138,14 @@ namespace LanneVia.Sync.WinForms.Tests
                     tries++;
                     if (tries == 1) Fill(app, "", "FRA");
                     else if (tries == 2) Fill(app, "NCIE3", "%");
+                    else if (tries == 3) Fill(app, "NCIE3", null);
                     else app.Close();
                     busy = false;
                 }));
             });
 
             Assert.Contains(seen, s => s.StartsWith("Nouvelle Apporteur"));
-            Assert.Equal(2, messages.Count(m => m.Contains("sont obligatoires")));
+            Assert.Equal(3, messages.Count(m => m.Contains("sont obligatoires")));
             Assert.Empty(Ui.Query("select * from Core.Insurers where Code in ('', 'NCIE3') or Name = 'Cie ext 3'").Rows);
             Assert.Empty(Ui.Query("select * from Core.InsurerExternalMaps where ExternalSourceId = 90 and ExternalId = 'XCIE3'").Rows);
         }
@@ -153,8 +165,8 @@ namespace LanneVia.Sync.WinForms.Tests
         }
 
         /// <summary>
-        /// Types the code, picks the country (by its code, "%" for none), types an auxiliary code
-        /// and clicks "Valider".
+        /// Types the code, picks the country (by its code, "%" for none, null types a country the
+        /// list does not hold), types an auxiliary code and clicks "Valider".
         /// </summary>
         static void Fill(FormAppNew app, string code, string country)
         {
@@ -162,7 +174,12 @@ namespace LanneVia.Sync.WinForms.Tests
             boxes[0].Text = code;
             boxes[boxes.Count - 1].Text = "411" + code;
             ComboBox countries = Ui.All(app).OfType<ComboBox>().First();
-            countries.SelectedItem = countries.Items.Cast<ClassComboItems>().First(i => i.Key == country);
+            if (country == null)
+            {
+                countries.Focus();
+                Ui.Type(countries, "Nulle part");
+            }
+            else countries.SelectedItem = countries.Items.Cast<ClassComboItems>().First(i => i.Key == country);
             Ui.Click(app, "Valider");
         }
 

@@ -34,7 +34,11 @@ namespace LanneVia.Sync.WinForms.Tests
             int scriptId = Scalar($"select Id from Setting.SyncScripts where EntitySoftwareId = {sourceId}");
 
             TabPage sync = Ui.OpenScreen("Synchronisation", "Synchronisation globale");
-            var counts = RunSync(() => Ui.All(sync).OfType<Button>().First(b => b.Text == "Valider").PerformClick(), scriptId);
+            Button valider = Ui.All(sync).OfType<Button>().First(b => b.Text == "Valider");
+            // Valider waits, disabled, for the end of the synchronisation it started.
+            var counts = RunSync(() => { valider.PerformClick(); Assert.False(valider.Enabled); }, scriptId);
+            for (var wait = System.Diagnostics.Stopwatch.StartNew(); !valider.Enabled && wait.Elapsed.TotalSeconds < 10;) Application.DoEvents();
+            Assert.True(valider.Enabled);
 
             Assert.Single(answered);
             Assert.NotEqual(SourceConnectionString, Ui.Query($"select ConnectionString from Setting.EntitySoftwares where Id = {sourceId}").Rows[0][0]);
@@ -74,14 +78,35 @@ namespace LanneVia.Sync.WinForms.Tests
         }
 
         [Fact]
+        public void AnUnreachableSourceIsNamedWithoutItsCredentials()
+        {
+            string unreachable = new SqlConnectionStringBuilder(SourceConnectionString) { DataSource = "127.0.0.1,1", Password = "Secret-SYR4", ConnectTimeout = 5 }.ConnectionString;
+            var (sourceId, scriptId) = RegisterScript("SYR4", "Coverages", "select Code = code, Name = nom from Assureurs", source: unreachable);
+            var shown = new List<string>();
+
+            RunSync(() => Start(scriptId), scriptId, shown);
+
+            Assert.Contains("Erreur de connexion: 127.0.0.1,1 / Source", shown);
+            Assert.DoesNotContain(shown, s => s.Contains("Secret-SYR4"));
+        }
+
+        [Fact]
         public void ATemporalScriptRunsOncePerCalendarYearFrom2016ToToday()
         {
-            var (sourceId, scriptId) = RegisterScript("SYR3", "Entries", "select Journal = 'AN', ExternalId = year(@datefrom), [Date] = @dateto, Label = 'du ' + convert(varchar(10), @datefrom, 103)", true);
+            string script = "select Journal = 'AN', ExternalId = year(@datefrom), [Date] = @dateto, Label = 'du ' + convert(varchar(10), @datefrom, 103)";
+            var (sourceId, scriptId) = RegisterScript("SYR3", "Entries", script, true);
 
             RunSync(() => Start(scriptId), scriptId);
 
             var years = Enumerable.Range(2016, DateTime.Today.Year - 2015);
-            Assert.Equal(years.Select(y => $"{y} du 01/01/{y} {(y == DateTime.Today.Year ? DateTime.Today : new DateTime(y, 12, 31)):yyyy-MM-dd}"), Rows($"select concat(ExternalId, ' ', Label, ' ', convert(varchar(10), [Date], 120)) from [External].Entries where SourceId = {sourceId} order by ExternalId"));
+            var expected = years.Select(y => $"{y} du 01/01/{y} {(y == DateTime.Today.Year ? DateTime.Today : new DateTime(y, 12, 31)):yyyy-MM-dd}").ToArray();
+            string entries = $"select concat(ExternalId, ' ', Label, ' ', convert(varchar(10), [Date], 120)) from [External].Entries where SourceId = {sourceId} order by ExternalId";
+            Assert.Equal(expected, Rows(entries));
+            // The load of 2017 fails: no row is deleted, 2017's included.
+            string failing = script + " where convert(int, case when year(@datefrom) = 2017 then 'x' else '1' end) = 1";
+            Ui.Query($"update Setting.SyncScripts set Script = '{failing.Replace("'", "''")}' where Id = {scriptId}");
+            RunSync(() => Start(scriptId), scriptId);
+            Assert.Equal(expected, Rows(entries));
         }
 
         /// <summary>
@@ -89,10 +114,10 @@ namespace LanneVia.Sync.WinForms.Tests
         /// into that External table, through the Setting procedures the screens call; returns the
         /// office-software (SourceId) and script ids.
         /// </summary>
-        static (int, int) RegisterScript(string code, string table, string script, bool temporel = false)
+        static (int, int) RegisterScript(string code, string table, string script, bool temporel = false, string source = null)
         {
             Ui.Query($"exec Setting.sp_Currencies_upd @Code = 'SYC', @Name = 'Sync', @Symbol = 'S'; exec Setting.sp_Entities_upd @code = '{code}', @name = '{code}', @currencyCode = 'SYC'; exec Setting.sp_Softwares_upd @Code = '{code}', @Name = '{code}'");
-            Ui.Query($"exec Setting.sp_EntitySoftwares_upd @EntityCode = '{code}', @SoftwareCode = '{code}', @ConnectionString = '{new ClassEdGeEncrypt().Encrypt(SourceConnectionString)}', @IsActive = 1");
+            Ui.Query($"exec Setting.sp_EntitySoftwares_upd @EntityCode = '{code}', @SoftwareCode = '{code}', @ConnectionString = '{new ClassEdGeEncrypt().Encrypt(source ?? SourceConnectionString)}', @IsActive = 1");
             Ui.Query($"exec Setting.sp_SyncTables_upd @Name = '{table}', @IsActive = 1");
             int sourceId = Scalar($"select Id from Setting.EntitySoftwares where EntityCode = '{code}'");
             Ui.Query($"exec Setting.sp_SyncScripts_upd @EntitySoftwareId = {sourceId}, @TableId = {Scalar($"select Id from Setting.SyncTables where Name = '{table}'")}, @Script = '{script.Replace("'", "''")}', @IsActive = 1, @IsTemporel = {(temporel ? 1 : 0)}");
@@ -126,10 +151,10 @@ namespace LanneVia.Sync.WinForms.Tests
 
         /// <summary>
         /// Starts a synchronisation, waits (pumping this thread's messages, answering the message
-        /// boxes of the sync thread) for the end of the Spy.SyncHeader it writes, closes the FormSync window on its own thread and returns the
+        /// boxes of the sync thread, whose texts go to shown) for the end of the Spy.SyncHeader it writes, closes the FormSync window on its own thread and returns the
         /// grid's counts of that script: destination, source, add, edit, delete, status.
         /// </summary>
-        static string RunSync(Action start, int scriptId)
+        static string RunSync(Action start, int scriptId, List<string> shown = null)
         {
             int last = Scalar("select isnull(max(Id), 0) from Spy.SyncHeader");
             var until = DateTime.Now.AddSeconds(60);
@@ -144,7 +169,11 @@ namespace LanneVia.Sync.WinForms.Tests
                     Application.DoEvents();
                     Thread.Sleep(100);
                 }
-            }, f => Ui.Choose(f, null));
+            }, f =>
+            {
+                shown?.Add(f.Text + ": " + (Ui.Message(f) ?? string.Join(" ", Ui.All(f).OfType<TextBox>().Select(t => t.Text))));
+                Ui.Choose(f, null);
+            });
             FormSync formSync = Application.OpenForms.OfType<FormSync>().Single();
             DataGridViewRow row = Ui.All(formSync).OfType<DataGridView>().Single().Rows.Cast<DataGridViewRow>().Single(r => r.Cells["SyncScriptId"].Value.ToString() == scriptId.ToString());
             string counts = string.Join(" ", new[] { "nb_destination", "nb_source", "nb_add", "nb_edit", "nb_delete", "status" }.Select(c => row.Cells[c].Value));

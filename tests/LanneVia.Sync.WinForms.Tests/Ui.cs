@@ -54,11 +54,18 @@ namespace LanneVia.Sync.WinForms.Tests
             MainForm.tabControl.SelectedTab = home;
             All(home).OfType<Button>().First(b => b.Text == module).PerformClick();
             TreeView tree = StaticVar.tabpageActive.Controls.OfType<TreeView>().First();
-            TreeNode treeNode = Nodes(tree.Nodes).First(n => n.Text == node && n.Nodes.Count == 0);
-            MethodInfo click = typeof(TreeView).GetMethod("OnNodeMouseClick", BindingFlags.Instance | BindingFlags.NonPublic);
-            click.Invoke(tree, new object[] { new TreeNodeMouseClickEventArgs(treeNode, MouseButtons.Left, 1, 0, 0) });
-            Application.DoEvents();
+            ClickNode(tree, Nodes(tree.Nodes).First(n => n.Text == node && n.Nodes.Count == 0), MouseButtons.Left);
             return StaticVar.tabpageActive;
+        }
+
+        /// <summary>
+        /// Clicks a node of the tree with that mouse button.
+        /// </summary>
+        public static void ClickNode(TreeView tree, TreeNode node, MouseButtons button)
+        {
+            MethodInfo click = typeof(TreeView).GetMethod("OnNodeMouseClick", BindingFlags.Instance | BindingFlags.NonPublic);
+            click.Invoke(tree, new object[] { new TreeNodeMouseClickEventArgs(node, button, 1, 0, 0) });
+            Application.DoEvents();
         }
 
         /// <summary>
@@ -146,6 +153,8 @@ namespace LanneVia.Sync.WinForms.Tests
         public static void Pick(DataGridView grid, DataGridViewRow row, string combo, string name)
         {
             grid.CurrentCell = row.Cells[combo];
+            // As a click on the cell does, also when it is already the current cell.
+            grid.BeginEdit(false);
             var box = (ComboBox)grid.EditingControl;
             box.SelectedItem = box.Items.Cast<KeyValuePair<string, string>>().First(i => i.Value == name);
             grid.EndEdit();
@@ -169,12 +178,27 @@ namespace LanneVia.Sync.WinForms.Tests
                 foreach (var (msg, param) in new[] { (0x100, (int)key), (0x102, (int)c), (0x101, (int)key) })
                 {
                     if (msg == 0x102 && char.IsControl(c)) continue;
-                    Control focused = All(control).FirstOrDefault(f => f.Focused) ?? control;
-                    var m = System.Windows.Forms.Message.Create(focused.Handle, msg, (IntPtr)param, IntPtr.Zero);
-                    if (!focused.PreProcessMessage(ref m)) WndProc.Invoke(focused, new object[] { m });
+                    Send(control, msg, param);
                 }
                 Application.DoEvents();
             }
+        }
+
+        /// <summary>
+        /// Presses a key that types no character (F5) in the control, as Type does.
+        /// </summary>
+        public static void Press(Control control, Keys key)
+        {
+            Send(control, 0x100, (int)key);
+            Send(control, 0x101, (int)key);
+            Application.DoEvents();
+        }
+
+        static void Send(Control control, int msg, int param)
+        {
+            Control focused = All(control).FirstOrDefault(f => f.Focused) ?? control;
+            var m = System.Windows.Forms.Message.Create(focused.Handle, msg, (IntPtr)param, IntPtr.Zero);
+            if (!focused.PreProcessMessage(ref m)) WndProc.Invoke(focused, new object[] { m });
         }
 
         /// <summary>
@@ -198,7 +222,7 @@ namespace LanneVia.Sync.WinForms.Tests
             }
         }
 
-        static IEnumerable<TreeNode> Nodes(TreeNodeCollection nodes)
+        public static IEnumerable<TreeNode> Nodes(TreeNodeCollection nodes)
         {
             foreach (TreeNode n in nodes)
             {

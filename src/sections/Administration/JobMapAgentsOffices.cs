@@ -280,7 +280,7 @@ namespace LanneVia.Sync.WinForms.Sections.Administration
             try
             {
                 // The saved code is compared with the chosen one, so an edit that leaves the same
-                // code saves nothing.
+                // code saves nothing. Each save makes the chosen code the saved one.
                 string test = dataGridResult.Rows[e.RowIndex].Cells[old_clumn_name].Value.ToString();
                 string code_combo = "";
                 try
@@ -318,6 +318,8 @@ namespace LanneVia.Sync.WinForms.Sections.Administration
 
                     // Start
                     thread.Start();
+                    // The chosen code is now the saved one, for the next change and the next refresh.
+                    dataGridResult.Rows[e.RowIndex].Cells[old_clumn_name].Value = code_combo;
                 }
             }
             catch
@@ -336,6 +338,7 @@ namespace LanneVia.Sync.WinForms.Sections.Administration
                     // Appel du form de liste
                     FormList formVille = new FormList("Liste des produits", "", "select * from produits", StaticVar.sqlConnectionString, "produits", "sp_produits");
                     formVille.ShowDialog();
+                    formVille.Dispose();
                     // On quitte
                     refreshComboGrid(comboBoxColumn, StaticVar.queryComboProduits);
                 }

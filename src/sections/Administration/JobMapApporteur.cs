@@ -301,6 +301,8 @@ namespace LanneVia.Sync.WinForms.Sections.Administration
 
                     // Start
                     thread.Start();
+                    // The chosen code is now the saved one, for the next change and the next refresh.
+                    dataGridResult.Rows[e.RowIndex].Cells[old_clumn_name].Value = code_combo;
                 }
             }
             catch

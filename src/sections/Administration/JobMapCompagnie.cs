@@ -289,6 +289,8 @@ namespace LanneVia.Sync.WinForms.Sections.Administration
                     StaticVar.threadCollections.Add(threadCollection);
                     //Démarrer le thread
                     thread1.Start();
+                    // The chosen code is now the saved one, for the next change and the next refresh.
+                    dataGridResult.Rows[e.RowIndex].Cells[old_clumn_name].Value = new_code;
                 }
 
             }

@@ -265,6 +265,8 @@ namespace LanneVia.Sync.WinForms.Sections.Administration
                     StaticVar.threadCollections.Add(threadCollection);
                     //Démarrer le thread
                     thread1.Start();
+                    // The chosen code is now the saved one, for the next change and the next refresh.
+                    dataGridResult.Rows[e.RowIndex].Cells[old_clumn_name].Value = new_code;
                 }
 
             }
@@ -281,6 +283,7 @@ namespace LanneVia.Sync.WinForms.Sections.Administration
                 // so the combo is refreshed however the dialog closes.
                 FormList formList = new FormList("Liste des garanties", "", "select * from garanties", StaticVar.sqlConnectionString, "garanties", "sp_garanties");
                 formList.ShowDialog();
+                formList.Dispose();
 
                 // Rafraîchir la colonne combo après la fermeture du FormList
                 refreshComboGrid(comboBoxColumn, StaticVar.queryComboGaranties);

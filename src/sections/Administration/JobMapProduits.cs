@@ -282,6 +282,8 @@ order by
                     tc.thread               = ThreadBase;
                     StaticVar.threadCollections.Add(tc);
                     ThreadBase.Start();
+                    // The chosen code is now the saved one, for the next change and the next refresh.
+                    dataGridResult.Rows[e.RowIndex].Cells[old_clumn_name].Value = newvalue;
                 }
             }
             catch
@@ -298,6 +300,7 @@ order by
             {
                 var popup = new FormList("Liste des produits", "", "select * from produits", StaticVar.sqlConnectionString, "produits", "sp_produits");
                 popup.ShowDialog();
+                popup.Dispose();
                 // Reload after the modal dialog closes so newly added products appear in every
                 // combo.
                 refreshComboGrid(comboBoxColumn, StaticVar.queryComboProduits);

@@ -247,7 +247,7 @@ namespace LanneVia.Sync.WinForms.Sections.Administration
 
         /// <summary>
         /// Sends the fields to the stored procedure, then clears and re-enables them and reloads
-        /// the grid. With no currency selected, SelectedItem is null and the Key access throws.
+        /// the grid. With no currency selected, the office is sent without a currency.
         /// </summary>
         private void buttonShow_Click(object sender, EventArgs e)
         {
@@ -256,7 +256,7 @@ namespace LanneVia.Sync.WinForms.Sections.Administration
             var paramtocks = new List<SqlParameter>();
             paramtocks.Add(new SqlParameter("@code", this.textBoxCode.Text));
             paramtocks.Add(new SqlParameter("@name", this.textBoxName.Text));
-            paramtocks.Add(new SqlParameter("@currencyCode", (this.comboBoxCurrency.SelectedItem as ClassComboItems).Key));
+            paramtocks.Add(new SqlParameter("@currencyCode", (this.comboBoxCurrency.SelectedItem as ClassComboItems)?.Key));
             string storedprocedure = "Setting.sp_Entities_upd";
 
             ClassSqlHelper sqlHelper = new ClassSqlHelper();

@@ -66,6 +66,7 @@ namespace LanneVia.Sync.WinForms.Sections.Administration
            TabControl tab = (TabControl)((PictureBox)sender).Parent.Parent;
 
             tab.TabPages.Remove(this.activeTabpage);
+            this.activeTabpage.Dispose();
         }
 
         public TreeView treeView()
@@ -207,13 +208,16 @@ namespace LanneVia.Sync.WinForms.Sections.Administration
         /// </summary>
         public void treeView_AfterSelect(object sender, TreeNodeMouseClickEventArgs e)
         {
+            // A right-click, or a click on a group node or its expand glyph, opens nothing and
+            // keeps the open screen.
+            if (e.Button != MouseButtons.Left || e.Node.Nodes.Count > 0) return;
+
             // The cursor is reset only at the end of the method, so an exception thrown by
             // BuildForm skips the reset.
             Cursor.Current = Cursors.WaitCursor;
 
             ClassFormStandard CFS = new ClassFormStandard();
-            // The panel is cleared before any name is checked. Clicking a group node therefore
-            // leaves it empty.
+            // The panel is cleared before any name is checked.
             CFS.ClearParent(StaticVar.tabpageActive);
 
             if (e.Node.Name == "backup")

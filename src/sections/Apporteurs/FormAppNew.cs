@@ -88,7 +88,7 @@ namespace LanneVia.Sync.WinForms.Sections.Apporteurs
             // Validate required fields
             if (string.IsNullOrWhiteSpace(textBoxCode.Text) ||
                 string.IsNullOrWhiteSpace(textBoxName.Text) ||
-                (comboBoxCountryCode.SelectedItem as ClassComboItems).Key == "%" ||
+                ((comboBoxCountryCode.SelectedItem as ClassComboItems)?.Key ?? "%") == "%" ||
                 string.IsNullOrWhiteSpace(textBoxAuxiliaryCode.Text))
             {
                 MessageBox.Show("Le code le nom de la Apporteur le Pays et l'Auxiliarisation sont obligatoires.",

@@ -165,6 +165,7 @@ values(@code,@nom,@adresse,@codepostal,@pays,@description,@auxiliarisation)";
                     }
 
                 }
+                formAppNew.Dispose();
             }
         }
         #endregion RightClik

@@ -182,9 +182,9 @@ namespace LanneVia.Sync.WinForms.Sections.Compta
             DialogResult result = MessageBox.Show("Êtes-vous certain de valider la transmission cet export ? (Cette action est définitive)", "Confirmation de transmission", buttons);
             if (result == DialogResult.Yes)
             {
-                // CurrentCell is null when the grid has no current cell, and this line would then
-                // throw; the update itself depends only on exportId.
-                if (panelResult.dataGrid.CurrentCell.RowIndex >= 0)
+                // CurrentCell is null when the grid has no current cell; the update itself depends
+                // only on exportId.
+                if (panelResult.dataGrid.CurrentCell == null || panelResult.dataGrid.CurrentCell.RowIndex >= 0)
                 {
                     // getdate() stamps the server time, and a non-null SentAt is what turns the
                     // status to "Transmis" on every later load.

@@ -53,10 +53,12 @@ order by
         }
 
         private int dec = 2;
+        // The filter values of the last preview, which Valider exports.
+        private Dictionary<string, object>? previewValues;
         private void buttonShow_Click(object? sender, EventArgs e)
         {
             Cursor.Current = Cursors.WaitCursor;
-            var values = formBuilder.GetValues();
+            var values = previewValues = formBuilder.GetValues();
             // Empty combo values pass as null parameters; the procedure decides how it treats
             // them.
             string? office_code = values["OfficeCode"]?.ToString();
@@ -90,8 +92,8 @@ order by
             job.BuildForm();
         }
         /// <summary>
-        /// Submit re-reads the current filter values, not the ones used for the preview, so
-        /// changing a combo after Afficher exports a different set from the one shown.
+        /// Submit exports with the filter values of the preview, so changing a combo after
+        /// Afficher does not change the set exported.
         /// </summary>
         void buttonSubmit_Click(object sender, EventArgs e)
         {
@@ -103,7 +105,7 @@ order by
                 return;
             }
             Cursor.Current = Cursors.WaitCursor;
-            var values = formBuilder.GetValues();
+            var values = previewValues!;
             string? office_code = values["OfficeCode"]?.ToString();
             string? periode = values["Periode"]?.ToString();
             // Reaching the history list below after a success keeps a second Valider from running

@@ -287,6 +287,10 @@ where CONSTRAINT_TYPE = 'UNIQUE'
                     }
                     catch (Exception ex)
                     {
+                        // Nothing of the batch is kept: its rows count as errors, not as written.
+                        nb_row_added -= insertCommands.Count;
+                        nb_row_updated -= updateCommands.Count;
+                        nb_row_error += insertCommands.Count + updateCommands.Count;
                         transaction.Rollback();
                         if (debug)
                             Console.WriteLine("Erreur batch SQL: " + ex.Message);
@@ -315,8 +319,7 @@ where CONSTRAINT_TYPE = 'UNIQUE'
                     ClassSqlHelper sql = new ClassSqlHelper();
                     List<SqlParameter> parameters = new List<SqlParameter>();
                     parameters.Add(new SqlParameter("@log_id", id_log));
-                    // cmd.ToString() gives the type name, not the parameter values.
-                    parameters.Add(new SqlParameter("@log_params", cmd.ToString()));
+                    parameters.Add(new SqlParameter("@log_params", cmd.CommandText + " " + string.Join(", ", cmd.Parameters.Cast<SqlParameter>().Select(p => p.ParameterName + "=" + p.Value))));
                     parameters.Add(new SqlParameter("@log_error", error));
                     
                     // The error is logged on a separate connection, outside the batch transaction,
@@ -663,11 +666,12 @@ where
                     ClassEdGeEncrypt encrypt = new ClassEdGeEncrypt();
                     config.SourceConnectionString = encrypt.Decrypt(rs["SourceConnString"].ToString());
                     ClassMssqlLoader classMssqlLoader = new ClassMssqlLoader();
-                    // A failed connection test only shows a message; loading continues with the
-                    // same connection string.
+                    // A failed connection test only shows a message, naming the server and database
+                    // without the credentials; loading continues with the same connection string.
                     if (!classMssqlLoader.TestSqlConnection(config.SourceConnectionString))
                     {
-                        CopyableMessageBox.Show(config.SourceConnectionString, "Erreur de connexion");
+                        SqlConnectionStringBuilder source = new SqlConnectionStringBuilder(config.SourceConnectionString);
+                        CopyableMessageBox.Show(source.DataSource + " / " + source.InitialCatalog, "Erreur de connexion");
                     }
 
                     // Chargement des clés uniques
@@ -782,6 +786,9 @@ where
             DateTime limit = DateTime.Today;
 
             nb_row_source = 0;
+            // When a period's load fails, its destination rows stay in the lookup, so no row is
+            // deleted.
+            bool loadFailed = false;
 
             // Periods are calendar years from 2016 onward. After the first, datefrom becomes the
             // day after the previous dateto, and the last dateto is capped at today. The source
@@ -803,6 +810,7 @@ where
                     DataTable dt_periode = LoadDataTableWithParams(config.SourceQuery, 
                         config.SourceConnectionString, parameters);
                     
+                    loadFailed |= dt_periode == null;
                     if (dt_periode != null && dt_periode.Rows.Count > 0)
                     {
                         nb_row_source += dt_periode.Rows.Count;
@@ -821,6 +829,7 @@ where
                 }
                 catch (Exception ex)
                 {
+                    loadFailed = true;
                     if (debug)
                         Console.WriteLine($"Erreur période {datefrom:yyyy-MM-dd}: {ex.Message}");
                     // Continuer avec les autres périodes
@@ -835,7 +844,7 @@ where
             }
 
             // Traitement final des suppressions
-            if (AllowDelete && destinationLookup.Count > 0)
+            if (AllowDelete && !loadFailed && destinationLookup.Count > 0)
             {
                 ProcessDeletionsOptimized(destinationLookup.Values, config.DestinationTable);
             }
@@ -880,8 +889,6 @@ where
 
             List<SqlParameter> filterParameters = new List<SqlParameter>();
             string Filter = FilterExpression(row, ChampsCle, filterParameters);
-            // on met a jour le log total
-            nb_row_deleted++;
 
             string sqlscriptdelete = "delete from [External]." + destination_table + " where " + Filter;
             ClassSqlHelper sql2 = new ClassSqlHelper();
@@ -896,6 +903,11 @@ where
                 {
                     nb_row_error++;
                     error = "DELETE";
+                }
+                else
+                {
+                    // on met a jour le log total
+                    nb_row_deleted++;
                 }
 
                 if (sql2.error != "")

@@ -242,7 +242,7 @@ namespace LanneVia.Sync.WinForms.Sections.Synchronisation
             // 1. Sélection du fichier en local
             using (OpenFileDialog ofd = new OpenFileDialog())
             {
-                ofd.Filter = "Fichiers Excel|*.xls;*.xlsx|Fichiers CSV (*.csv)|*.csv";
+                ofd.Filter = "Fichiers Excel|*.xlsx";
                 ofd.Multiselect = false;
 
                 if (ofd.ShowDialog() == DialogResult.OK)
@@ -318,8 +318,8 @@ namespace LanneVia.Sync.WinForms.Sections.Synchronisation
                 foreach (var row in worksheet.RowsUsed().Skip(1))
                 {
                     string MatriculeEmploye = GetVal("EmployeeID", row);
-                    string nomEmploye = GetVal("First Name", row);
-                    string prenomEmploye = GetVal("Last Name", row);
+                    string nomEmploye = GetVal("Last Name", row);
+                    string prenomEmploye = GetVal("First Name", row);
                     string emailEmploye = GetVal("Email ID", row);
                     string fonctionEmploye = GetVal("Job Description", row);
                     string dateNaissance = GetVal("Birth Date", row);

@@ -166,9 +166,8 @@ namespace LanneVia.Sync.WinForms.Sections.Synchronisation
         }
 
         /// <summary>
-        /// Each click starts a new thread without waiting for it and without disabling the button,
-        /// so repeated clicks run several synchronisations at once. The grid is not reloaded
-        /// afterwards.
+        /// The button stays disabled while the synchronisation window is open, so one
+        /// synchronisation runs at a time. The grid is not reloaded afterwards.
         /// </summary>
         private void buttonSubmit_Click(object sender, EventArgs e)
         {
@@ -177,9 +176,15 @@ namespace LanneVia.Sync.WinForms.Sections.Synchronisation
                 type = 3,
                 id = null
             };
-            // The thread is not a background thread, so a running synchronisation keeps the
-            // process alive after the window closes.
-            Thread thread = new Thread(t.run_office);
+            Button button = (Button)sender;
+            button.Enabled = false;
+            // A background thread, so a running synchronisation does not keep the process alive
+            // after the main window closes.
+            Thread thread = new Thread(() =>
+            {
+                t.OpenFormSync();
+                if (!button.IsDisposed) button.BeginInvoke(new Action(() => button.Enabled = true));
+            }) { IsBackground = true };
             thread.Start();
         }
 

@@ -146,6 +146,13 @@ sealed partial class Engine
     };
 
     static string FragText(TSqlFragment f) => string.Concat(Enumerable.Range(f.FirstTokenIndex, f.LastTokenIndex - f.FirstTokenIndex + 1).Select(i => f.ScriptTokenStream[i].Text));
+    /// <summary>Keeps the full definition in sys.sql_modules; returns the first 4000 characters, which
+    /// INFORMATION_SCHEMA shows, as SQL Server does.</summary>
+    string Module(string schema, string name, string definition)
+    {
+        Exec("INSERT INTO \"sys.sql_modules\" (schema_name, name, definition) VALUES (@p0, @p1, @p2)", schema, name, definition);
+        return definition.Length > 4000 ? definition[..4000] : definition;
+    }
     static string Original(TSqlFragment f, string text) => f.StartOffset + f.FragmentLength <= text.Length ? text.Substring(f.StartOffset, f.FragmentLength) : FragText(f);
 
     void CreateView(ViewStatementBody cv, string text)
@@ -158,7 +165,7 @@ sealed partial class Engine
         if (t.Vars.Count > 0) throw new SqlError(137, "A view cannot use variables.");
         Exec($"CREATE VIEW {Q(SqlName(schema, name))} {cols} AS {t.Sql}");
         Exec("INSERT INTO \"INFORMATION_SCHEMA.TABLES\" VALUES (@p0, @p1, @p2, 'VIEW')", Db.Name, schema, name);
-        Exec("INSERT INTO \"INFORMATION_SCHEMA.VIEWS\" VALUES (@p0, @p1, @p2, @p3, 'NONE', 'NO')", Db.Name, schema, name, Original(cv, text));
+        Exec("INSERT INTO \"INFORMATION_SCHEMA.VIEWS\" VALUES (@p0, @p1, @p2, @p3, 'NONE', 'NO')", Db.Name, schema, name, Module(schema, name, Original(cv, text)));
     }
 
     void CreateProc(ProcedureStatementBody cp, string text)
@@ -167,7 +174,7 @@ sealed partial class Engine
         if (cp is CreateProcedureStatement && cp is not CreateOrAlterProcedureStatement && Exists(schema, name))
             throw new SqlError(2714, $"There is already an object named '{name}' in the database.");
         DropObject("PROCEDURE", schema, name);
-        Exec("INSERT INTO \"INFORMATION_SCHEMA.ROUTINES\" VALUES (@p0, @p1, @p2, @p0, @p1, @p2, 'PROCEDURE', 'SQL', @p3)", Db.Name, schema, name, Original(cp, text));
+        Exec("INSERT INTO \"INFORMATION_SCHEMA.ROUTINES\" VALUES (@p0, @p1, @p2, @p0, @p1, @p2, 'PROCEDURE', 'SQL', @p3)", Db.Name, schema, name, Module(schema, name, Original(cp, text)));
         int i = 0;
         foreach (var p in cp.Parameters)
             Exec("INSERT INTO \"INFORMATION_SCHEMA.PARAMETERS\" VALUES (@p0, @p1, @p2, @p3, @p4, @p5, @p6)", Db.Name, schema, name, ++i,
@@ -193,6 +200,7 @@ sealed partial class Engine
 
     bool DropObject(string kind, string schema, string name)
     {
+        Exec("DELETE FROM \"sys.sql_modules\" WHERE schema_name = @p0 AND name = @p1 AND @p2 <> 'TABLE'", schema, name, kind);
         if (kind == "PROCEDURE")
         {
             Exec("DELETE FROM \"INFORMATION_SCHEMA.PARAMETERS\" WHERE SPECIFIC_SCHEMA = @p0 AND SPECIFIC_NAME = @p1", schema, name);

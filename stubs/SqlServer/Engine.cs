@@ -44,6 +44,8 @@ sealed class Db
         e.Exec("PRAGMA journal_mode=WAL");
         foreach (var (t, cols) in Catalog)
             e.Exec($"CREATE TABLE \"INFORMATION_SCHEMA.{t}\" ({string.Join(", ", cols.Split(' ').Select(c => c.EndsWith("#") ? $"\"{c.TrimEnd('#')}\" int" : $"\"{c}\" nvarchar(4000) COLLATE NOCASE"))})");
+        // Full definitions of views and procedures (INFORMATION_SCHEMA keeps their first 4000 characters).
+        e.Exec("CREATE TABLE \"sys.sql_modules\" (object_id integer primary key, schema_name text COLLATE NOCASE, name text COLLATE NOCASE, definition text)");
         foreach (var s in new[] { "dbo", "INFORMATION_SCHEMA", "sys", "guest" })
             e.Exec("INSERT INTO \"INFORMATION_SCHEMA.SCHEMATA\" VALUES (@p0, @p1, 'dbo')", Name, s);
         if (!Program.InitScripts.TryGetValue(Name, out var script)) return;
@@ -94,6 +96,9 @@ sealed partial class Engine : IDisposable
         c.Open();
         Exec("PRAGMA foreign_keys=ON; PRAGMA busy_timeout=30000; PRAGMA synchronous=NORMAL; PRAGMA trusted_schema=ON; PRAGMA case_sensitive_like=OFF");
         Functions.Register(c);
+        c.CreateFunction("object_id", (string n) => n == null ? null : Rows("SELECT object_id FROM \"sys.sql_modules\" WHERE schema_name = @p0 AND name = @p1", SplitName(n).schema, SplitName(n).name).FirstOrDefault()?[0]);
+        c.CreateFunction("object_definition", (object id) => Rows("SELECT definition FROM \"sys.sql_modules\" WHERE object_id = @p0", id).FirstOrDefault()?[0]);
+        c.CreateFunction("quotename", (string s) => s == null ? null : "[" + s.Replace("]", "]]") + "]");
     }
     public void Dispose() => c.Dispose();
 
@@ -324,7 +329,7 @@ sealed partial class Engine : IDisposable
     int CallProc((string schema, string name) n, List<(string name, object value)> args, Output o, int depth)
     {
         if (depth > 32) throw new SqlError(217, "Maximum stored procedure nesting level exceeded (limit 32).");
-        var rows = Rows("SELECT ROUTINE_DEFINITION FROM \"INFORMATION_SCHEMA.ROUTINES\" WHERE ROUTINE_SCHEMA = @p0 AND ROUTINE_NAME = @p1", n.schema, n.name);
+        var rows = Rows("SELECT m.definition FROM \"INFORMATION_SCHEMA.ROUTINES\" r JOIN \"sys.sql_modules\" m ON m.schema_name = r.ROUTINE_SCHEMA AND m.name = r.ROUTINE_NAME WHERE ROUTINE_SCHEMA = @p0 AND ROUTINE_NAME = @p1", n.schema, n.name);
         if (rows.Count == 0) throw new SqlError(2812, $"Could not find stored procedure '{n.schema}.{n.name}'.");
         var p = Parse((string)rows[0][0]);
         var proc = p.Script.Batches.SelectMany(b => b.Statements).OfType<ProcedureStatementBody>().First();
@@ -367,7 +372,7 @@ sealed partial class Engine : IDisposable
     public int CheckProcedures()
     {
         int errors = 0;
-        foreach (var r in Rows("SELECT ROUTINE_SCHEMA, ROUTINE_NAME, ROUTINE_DEFINITION FROM \"INFORMATION_SCHEMA.ROUTINES\""))
+        foreach (var r in Rows("SELECT ROUTINE_SCHEMA, ROUTINE_NAME, m.definition FROM \"INFORMATION_SCHEMA.ROUTINES\" JOIN \"sys.sql_modules\" m ON m.schema_name = ROUTINE_SCHEMA AND m.name = ROUTINE_NAME"))
         {
             var proc = Parse((string)r[2]).Script.Batches.SelectMany(b => b.Statements).OfType<ProcedureStatementBody>().First();
             var v = new Check(); proc.StatementList?.Accept(v);

@@ -99,6 +99,8 @@ namespace LanneVia.Sync.WinForms.Tests
                 + " insert into Setting.SyncTables (Name) values ('T3Table');"
                 + " insert into Setting.EntitySoftwares (EntityCode, SoftwareCode) values ('T3B', 'T3L');"
                 + " insert into Setting.SyncScripts (EntitySoftwareId, TableId, Script) select es.Id, st.Id, 'select 3 as T3' from Setting.EntitySoftwares es, Setting.SyncTables st where es.EntityCode = 'T3B' and st.Name = 'T3Table'");
+            string longProcedure = $"create procedure dbo.sp_T3Long as select '{new string('x', 5000)}' as T3";
+            Ui.Query(longProcedure);
             string folder = Path.Combine(Path.GetTempPath(), "backup-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(folder);
             using var form = Ui.OpenMainForm();
@@ -108,6 +110,8 @@ namespace LanneVia.Sync.WinForms.Tests
             Assert.Contains("Setting.Currencies", File.ReadAllText(Path.Combine(folder, "PROCEDURE", "sp_Currencies_upd.sql")));
             Assert.Contains("Setting.SyncScripts", File.ReadAllText(Path.Combine(folder, "VIEW", "vw_SyncScripts.sql")));
             Assert.Equal("select 3 as T3", File.ReadAllText(Path.Combine(folder, "SYNC", "T3B-T3L", "T3Table.sql")).Trim());
+            // Past 4000 characters too.
+            Assert.Equal(longProcedure, File.ReadAllText(Path.Combine(folder, "PROCEDURE", "sp_T3Long.sql")).Trim());
             Directory.Delete(folder, true);
         }
 

@@ -89,7 +89,7 @@ namespace LanneVia.Sync.WinForms.Tests
             // The combos reloaded after the list show the mapping saved before it.
             Assert.Equal("A" + code, Row(grid, 0, name).Cells[combo].Value);
             Ui.Pick(grid, Row(grid, 0, name), combo, "Nouveau " + external);
-            Assert.Equal(code, WaitFor(string.Format(mapSql, id)));
+            Assert.Equal(code, WaitFor(string.Format(mapSql, id), code));
             // Back to the empty choice the screen was loaded with: the mapping goes.
             Ui.Pick(grid, Row(grid, 0, name), combo, "");
             for (int i = 0; i < 50 && Ui.Query(string.Format(mapSql, id)).Rows.Count > 0; i++) Thread.Sleep(100);
@@ -189,14 +189,15 @@ namespace LanneVia.Sync.WinForms.Tests
             grid.Rows.Cast<DataGridViewRow>().First(r => (column is int i ? r.Cells[i] : r.Cells[(string)column]).Value?.ToString() == value);
 
         /// <summary>
-        /// The first value of a query, waited for (the mappings are saved on a background thread).
+        /// The first value of a query, waited for (the mappings are saved on a background thread),
+        /// until it is the expected one when one is given.
         /// </summary>
-        static string WaitFor(string sql)
+        static string WaitFor(string sql, string expected = null)
         {
             for (int i = 0; i < 50; i++)
             {
                 DataTable table = Ui.Query(sql);
-                if (table.Rows.Count > 0) return table.Rows[0][0].ToString();
+                if (table.Rows.Count > 0 && (expected == null || table.Rows[0][0].ToString() == expected || i == 49)) return table.Rows[0][0].ToString();
                 Thread.Sleep(100);
                 Application.DoEvents();
             }

@@ -139,10 +139,11 @@ namespace LanneVia.Sync.WinForms.Sections.Administration
 
             // The three sources share the column names obj_type, obj_name and obj_script, which
             // buttonSubmit_Click reads back by name. Renaming an alias here breaks the file
-            // export.
-            string sql = "select obj_type = ROUTINE_TYPE,obj_name = ROUTINE_NAME,obj_script = ROUTINE_DEFINITION from INFORMATION_SCHEMA.ROUTINES" +
+            // export. The definitions come from OBJECT_DEFINITION: the INFORMATION_SCHEMA columns
+            // stop at 4000 characters.
+            string sql = "select obj_type = ROUTINE_TYPE,obj_name = ROUTINE_NAME,obj_script = OBJECT_DEFINITION(OBJECT_ID(QUOTENAME(ROUTINE_SCHEMA) + '.' + QUOTENAME(ROUTINE_NAME))) from INFORMATION_SCHEMA.ROUTINES" +
                             "\r\nunion all" +
-                            "\r\nselect obj_type = 'VIEW',obj_name = TABLE_NAME, obj_script = VIEW_DEFINITION  from INFORMATION_SCHEMA.VIEWS" +
+                            "\r\nselect obj_type = 'VIEW',obj_name = TABLE_NAME, obj_script = OBJECT_DEFINITION(OBJECT_ID(QUOTENAME(TABLE_SCHEMA) + '.' + QUOTENAME(TABLE_NAME)))  from INFORMATION_SCHEMA.VIEWS" +
                             "\r\nunion all" +
                             "\r\nselect obj_type = 'SYNC/'+s.EntitySoftwares,obj_name = s.[Table], obj_script = s.Script from Setting.vw_SyncScripts s";
 

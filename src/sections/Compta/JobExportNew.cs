@@ -25,16 +25,18 @@ namespace LanneVia.Sync.WinForms.Sections.Compta
         {
             formBuilder = new FormBuilder();
             // Style 103 gives dd/mm/yyyy, and RIGHT(...,7) keeps mm/yyyy; for example 15/03/2024
-            // becomes 03/2024. Only months that still hold unexported lines are listed.
+            // becomes 03/2024. Only months that still hold unexported lines are listed, in date
+            // order (style 112 gives yyyymmdd, cut to yyyymm).
             string sqlQuery = @"select distinct
 	[CODE] = RIGHT(CONVERT(VARCHAR(10), s.Date, 103), 7)
     ,[VALUE] = RIGHT(CONVERT(VARCHAR(10), s.Date, 103), 7)
+    ,[MONTH] = CONVERT(VARCHAR(6), s.Date, 112)
 from
 	[Book].vw_ComptaExternalGlobal s
 where
 	not exists (select 1 from [Book].ExportLines e where e.Journal = s.Journal and e.ExternalId = s.ExternalId and e.SourceId = s.SourceId)
 order by
-	RIGHT(CONVERT(VARCHAR(10), s.Date, 103), 7)";
+	[MONTH]";
             List<FormFieldDefinition> fields = new List<FormFieldDefinition>
             {
                 new FormFieldDefinition { Name = "OfficeCode", Label = "Bureau :", Type = FieldType.ComboBox, DataSource = StaticVar.queryComboOffice},

@@ -1,5 +1,6 @@
 // Stand-in for SQL Server (for tests/dev on Linux): DDL (CREATE SCHEMA/TABLE/VIEW/PROCEDURE/INDEX,
-// DROP) into SQLite plus the INFORMATION_SCHEMA tables, and the typing of values and result columns.
+// DROP) into SQLite plus the INFORMATION_SCHEMA tables and sys.sql_modules (the full definitions),
+// and the typing of values and result columns.
 using System.Globalization;
 using System.Security.Cryptography;
 using System.Text;

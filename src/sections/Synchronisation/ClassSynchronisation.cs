@@ -259,6 +259,7 @@ where CONSTRAINT_TYPE = 'UNIQUE'
             {
                 conn.Open();
 
+                int errorsBefore = nb_row_error + nb_row_error_fk;
                 // Utilisation de transactions pour les performances
                 using (SqlTransaction transaction = conn.BeginTransaction())
                 {
@@ -287,10 +288,11 @@ where CONSTRAINT_TYPE = 'UNIQUE'
                     }
                     catch (Exception ex)
                     {
-                        // Nothing of the batch is kept: its rows count as errors, not as written.
+                        // Nothing of the batch is kept: its rows are not written, and each one not
+                        // already counted as an error becomes one.
                         nb_row_added -= insertCommands.Count;
                         nb_row_updated -= updateCommands.Count;
-                        nb_row_error += insertCommands.Count + updateCommands.Count;
+                        nb_row_error += insertCommands.Count + updateCommands.Count - (nb_row_error + nb_row_error_fk - errorsBefore);
                         transaction.Rollback();
                         if (debug)
                             Console.WriteLine("Erreur batch SQL: " + ex.Message);

@@ -201,7 +201,7 @@ sealed partial class Engine
 
     bool DropObject(string kind, string schema, string name)
     {
-        Exec("DELETE FROM \"sys.sql_modules\" WHERE schema_name = @p0 AND name = @p1 AND @p2 <> 'TABLE'", schema, name, kind);
+        if (kind != "TABLE") Exec("DELETE FROM \"sys.sql_modules\" WHERE schema_name = @p0 AND name = @p1", schema, name);
         if (kind == "PROCEDURE")
         {
             Exec("DELETE FROM \"INFORMATION_SCHEMA.PARAMETERS\" WHERE SPECIFIC_SCHEMA = @p0 AND SPECIFIC_NAME = @p1", schema, name);

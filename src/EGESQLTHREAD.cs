@@ -14,7 +14,7 @@ namespace LanneVia.Sync.WinForms
         public string commandText;
         public CommandType commandType;
 
-        public void RunBackqgroundQuery()
+        public void RunBackgroundQuery()
         {
             ClassSqlHelper SH = new ClassSqlHelper() { debug = true };
             SH.ExecuteReader(StaticVar.sqlConnectionString, commandText, commandType, parameters.ToArray())?.Dispose();

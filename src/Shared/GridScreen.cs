@@ -20,7 +20,7 @@ namespace LanneVia.Sync.WinForms.Shared
         protected object id;
         private string tableName;
         private string query;
-        private ContextMenuStrip LeftClicMenu = new ContextMenuStrip();
+        private ContextMenuStrip RightClicMenu = new ContextMenuStrip();
 
         public abstract void BuildForm();
 
@@ -106,10 +106,10 @@ namespace LanneVia.Sync.WinForms.Shared
             {
                 try
                 {
-                    LeftClicMenu.Items.Clear();
-                    LeftClicMenu.Items.Add(menuText, null, (s, a) => rowAction(panelResult.dataGrid.Rows[panelResult.dataGrid.CurrentCell.RowIndex]));
+                    RightClicMenu.Items.Clear();
+                    RightClicMenu.Items.Add(menuText, null, (s, a) => rowAction(panelResult.dataGrid.Rows[panelResult.dataGrid.CurrentCell.RowIndex]));
                     grid.CurrentCell = grid.Rows[e.RowIndex].Cells[e.ColumnIndex];
-                    LeftClicMenu.Show(Cursor.Position);
+                    RightClicMenu.Show(Cursor.Position);
                 }
                 catch (Exception) { }
             }

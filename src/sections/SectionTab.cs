@@ -50,7 +50,7 @@ namespace LanneVia.Sync.WinForms.Sections
                     root.Nodes.Add(text, text).ForeColor = Color.DarkTurquoise;
                 }
                 root.Expand();
-                treeView.NodeMouseClick += treeView_AfterSelect;
+                treeView.NodeMouseClick += treeView_NodeMouseClick;
                 tabPage.Controls.Add(treeView);
             }
 
@@ -73,7 +73,7 @@ namespace LanneVia.Sync.WinForms.Sections
             (activeTabpage.Parent as TabControl)?.TabPages.Remove(activeTabpage);
         }
 
-        private void treeView_AfterSelect(object sender, TreeNodeMouseClickEventArgs e)
+        private void treeView_NodeMouseClick(object sender, TreeNodeMouseClickEventArgs e)
         {
             Cursor.Current = Cursors.WaitCursor;
 

@@ -108,7 +108,7 @@ namespace LanneVia.Sync.WinForms.Tests
 
             typeof(DataGridView).GetMethod("OnCellMouseDown", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(grid,
                 new object[] { new DataGridViewCellMouseEventArgs(0, row.Index, 0, 0, new MouseEventArgs(MouseButtons.Right, 1, 0, 0, 0)) });
-            var menu = (ContextMenuStrip)typeof(FormExternalAppToMap).GetField("LeftClicMenu", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(toMap);
+            var menu = (ContextMenuStrip)typeof(FormExternalAppToMap).GetField("RightClicMenu", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(toMap);
             var messages = new List<string>();
             Ui.Answering(() => menu.Items[0].PerformClick(), AnswerAppNew("NAPP3", "CHE", messages));
             menu.Close();

@@ -24,7 +24,7 @@ namespace LanneVia.Sync.WinForms.Sections.Administration
         private ClassFormStandard EGFormClass;
 
         private int dec = 2;
-        private ContextMenuStrip LeftClicMenu = new ContextMenuStrip();
+        private ContextMenuStrip RightClicMenu = new ContextMenuStrip();
 
         public void BuildForm()
         {

@@ -21,7 +21,7 @@ namespace LanneVia.Sync.WinForms.Sections.Administration
         private BindingSource bindingSource;
 
         private int dec = 2;
-        private ContextMenuStrip LeftClicMenu = new ContextMenuStrip();
+        private ContextMenuStrip RightClicMenu = new ContextMenuStrip();
 
         public void BuildForm()
         {
@@ -145,7 +145,7 @@ namespace LanneVia.Sync.WinForms.Sections.Administration
             dataGridResult.Size = new System.Drawing.Size(panelResult.Width - left * 2, panelResult.Height - top * 2 - 5 - spaceTextbox);
             // This runs on mouse down so the row is selected and the menu opens before
             // ClicDroit_Click reads CurrentCell.
-            dataGridResult.CellMouseDown += new DataGridViewCellMouseEventHandler(dataGridView_MouseUp);
+            dataGridResult.CellMouseDown += new DataGridViewCellMouseEventHandler(dataGridView_CellMouseDown);
             panelResult.Controls.Add(dataGridResult);
 
 
@@ -208,7 +208,7 @@ namespace LanneVia.Sync.WinForms.Sections.Administration
             }
         }
 
-        private void dataGridView_MouseUp(object sender, DataGridViewCellMouseEventArgs e)
+        private void dataGridView_CellMouseDown(object sender, DataGridViewCellMouseEventArgs e)
         {
             // Header cells have an index of -1 and are excluded, so the menu only opens on a data
             // cell.
@@ -219,12 +219,12 @@ namespace LanneVia.Sync.WinForms.Sections.Administration
                 {
                     // The menu is rebuilt on every right-click so the item and its handler are
                     // never added twice.
-                    LeftClicMenu.Items.Clear();
+                    RightClicMenu.Items.Clear();
 
-                    LeftClicMenu.Items.Add("Modifier cette ligne", null, new EventHandler(ClicDroit_Click));
+                    RightClicMenu.Items.Add("Modifier cette ligne", null, new EventHandler(ClicDroit_Click));
 
                     (sender as DataGridView).CurrentCell = (sender as DataGridView).Rows[e.RowIndex].Cells[e.ColumnIndex];
-                    LeftClicMenu.Show(Cursor.Position);
+                    RightClicMenu.Show(Cursor.Position);
                 }
                 catch (Exception) { }
 

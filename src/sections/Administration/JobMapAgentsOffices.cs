@@ -27,7 +27,7 @@ namespace LanneVia.Sync.WinForms.Sections.Administration
         private BindingSource bindingSource;
         private int dec = 2;
 
-        ContextMenuStrip LeftClicMenu = new ContextMenuStrip();
+        ContextMenuStrip RightClicMenu = new ContextMenuStrip();
 
         private string old_clumn_name;
         private string new_clumn_name;
@@ -306,7 +306,7 @@ namespace LanneVia.Sync.WinForms.Sections.Administration
                             new SqlParameter("@mprd_code", code_combo)
                         },
                         commandType = CommandType.StoredProcedure,
-                    }.RunBackqgroundQuery);
+                    }.RunBackgroundQuery);
                     thread.Name = "Mise a jour mapage du produit ";
 
                     // Creation de la collection

@@ -27,7 +27,7 @@ namespace LanneVia.Sync.WinForms.Sections.Administration
         private BindingSource bindingSource;
         private int dec = 2;
 
-        ContextMenuStrip LeftClicMenu = new ContextMenuStrip();
+        ContextMenuStrip RightClicMenu = new ContextMenuStrip();
 
         private string old_clumn_name;
         private string new_clumn_name;
@@ -290,7 +290,7 @@ namespace LanneVia.Sync.WinForms.Sections.Administration
                             new SqlParameter("@externalId", dataGridResult.Rows[e.RowIndex].Cells["CodeExterne"].Value.ToString())
                         },
                         commandType = CommandType.StoredProcedure,
-                    }.RunBackqgroundQuery);
+                    }.RunBackgroundQuery);
                     thread.Name = "Mise a jour mapage de la Apporteur ";
 
                     // Creation de la collection

@@ -30,7 +30,7 @@ namespace LanneVia.Sync.WinForms.Sections.Administration
         ClassMssqlLoader mssqlLoader;
         ClassFormStandard EGFormClass;
         private int dec = 2;
-        private ContextMenuStrip LeftClicMenu = new ContextMenuStrip();
+        private ContextMenuStrip RightClicMenu = new ContextMenuStrip();
 
 
         /// <summary>
@@ -278,7 +278,7 @@ namespace LanneVia.Sync.WinForms.Sections.Administration
                             new SqlParameter("@externalId", dataGridResult.Rows[e.RowIndex].Cells["CodeExterne"].Value?.ToString() ?? "")
                         },
                         commandType = CommandType.StoredProcedure
-                    }.RunBackqgroundQuery);
+                    }.RunBackgroundQuery);
                     //Donner un nom au thread
                     thread1.Name = "Mise a jour mapage de la compagnie " ;
                     //Créer un élément ThreadCollection

@@ -29,7 +29,7 @@ namespace LanneVia.Sync.WinForms.Sections.Administration
         ClassMssqlLoader mssqlLoader;
         ClassFormStandard EGFormClass;
         private int dec = 2;
-        private ContextMenuStrip LeftClicMenu = new ContextMenuStrip();
+        private ContextMenuStrip RightClicMenu = new ContextMenuStrip();
 
 
         public void BuildForm()
@@ -254,7 +254,7 @@ namespace LanneVia.Sync.WinForms.Sections.Administration
                             new SqlParameter("@mgar_code", new_code)
                         },
                         commandType = CommandType.StoredProcedure
-                    }.RunBackqgroundQuery);
+                    }.RunBackgroundQuery);
                     //Donner un nom au thread
                     thread1.Name = "Mise a jour mapage de la garantie " ;
                     //Créer un élément ThreadCollection

@@ -21,7 +21,7 @@ namespace LanneVia.Sync.WinForms.Sections.Administration
         private Button buttonCancel;
         private Button buttonSubmit;
 
-        private ContextMenuStrip LeftClicMenu = new ContextMenuStrip();
+        private ContextMenuStrip RightClicMenu = new ContextMenuStrip();
         private DataGridView dataGridResult;
         private DataTable dataTable;
         private DataSet dataSet;
@@ -275,7 +275,7 @@ order by
                             ,new SqlParameter("@mprd_code"   ,newvalue)
                         }
                         ,commandType    = CommandType.StoredProcedure
-                    }.RunBackqgroundQuery);
+                    }.RunBackgroundQuery);
 
                     ThreadBase.Name         = "Mise a jour mapage du produit ";
                     ThreadCollection tc     = new ThreadCollection();

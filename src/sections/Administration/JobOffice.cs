@@ -23,7 +23,7 @@ namespace LanneVia.Sync.WinForms.Sections.Administration
 
         private Button buttonShow;
 
-        private ContextMenuStrip LeftClicMenu = new ContextMenuStrip();
+        private ContextMenuStrip RightClicMenu = new ContextMenuStrip();
         private DataGridView dataGridResult;
         private DataTable dataTable;
         private DataSet dataSet;
@@ -160,9 +160,9 @@ namespace LanneVia.Sync.WinForms.Sections.Administration
             dataGridResult.AllowUserToAddRows       = false;
             dataGridResult.Location                 = new System.Drawing.Point(left, top);
             dataGridResult.Size                     = new System.Drawing.Size(Panel_pan1.Width - left * 2, Panel_pan1.Height - top * 2 - 5 - hauteurBtn);
-            // Right-click selection is bound to CellMouseDown despite the handler's name, so the
-            // current cell moves before the menu opens.
-            dataGridResult.CellMouseDown            += new DataGridViewCellMouseEventHandler(dataGridView_MouseUp);
+            // Right-click selection is bound to CellMouseDown, so the current cell moves before the
+            // menu opens.
+            dataGridResult.CellMouseDown            += new DataGridViewCellMouseEventHandler(dataGridView_CellMouseDown);
             Panel_pan1.Controls.Add(dataGridResult);
 
             var exportBtn = new PictureBox();
@@ -224,7 +224,7 @@ namespace LanneVia.Sync.WinForms.Sections.Administration
             }
         }
 
-        private void dataGridView_MouseUp(object sender, DataGridViewCellMouseEventArgs e)
+        private void dataGridView_CellMouseDown(object sender, DataGridViewCellMouseEventArgs e)
         {
             if (e.Button == MouseButtons.Right &&
                 e.RowIndex >= 0 && e.ColumnIndex >= 0)
@@ -233,11 +233,11 @@ namespace LanneVia.Sync.WinForms.Sections.Administration
                 {
                     // The menu is rebuilt on each right-click so ClicDroit_Click is attached only
                     // once.
-                    LeftClicMenu.Items.Clear();
-                    LeftClicMenu.Items.Add("Modifier cette ligne", null, new EventHandler(ClicDroit_Click));
+                    RightClicMenu.Items.Clear();
+                    RightClicMenu.Items.Add("Modifier cette ligne", null, new EventHandler(ClicDroit_Click));
 
                     (sender as DataGridView).CurrentCell = (sender as DataGridView).Rows[e.RowIndex].Cells[e.ColumnIndex];
-                    LeftClicMenu.Show(Cursor.Position);
+                    RightClicMenu.Show(Cursor.Position);
                 }
                 catch (Exception)
                 {

@@ -50,10 +50,10 @@ namespace LanneVia.Sync.WinForms.Sections.Administration
             tabpage.Controls.Add(pb);
 
             // -----------------------------------------------------
-            try { tv.NodeMouseClick -= new TreeNodeMouseClickEventHandler(this.treeView_AfterSelect); } catch { }
+            try { tv.NodeMouseClick -= new TreeNodeMouseClickEventHandler(this.treeView_NodeMouseClick); } catch { }
             // NodeMouseClick fires on every click, including a click on the node already selected,
             // so the same screen is rebuilt each time it is clicked.
-            tv.NodeMouseClick += new TreeNodeMouseClickEventHandler(this.treeView_AfterSelect);
+            tv.NodeMouseClick += new TreeNodeMouseClickEventHandler(this.treeView_NodeMouseClick);
             // -----------------------------------------------------
 
             return tabpage;
@@ -81,7 +81,7 @@ namespace LanneVia.Sync.WinForms.Sections.Administration
 
             // ------------------------------------------------------
             TreeNode backupNode = new TreeNode();
-            // Each Name is the key that treeView_AfterSelect compares against. A rename here must
+            // Each Name is the key that treeView_NodeMouseClick compares against. A rename here must
             // be matched there, or the node will open nothing.
             backupNode.Name = "backup";
             backupNode.Text = "Sauvegarde des scripts";
@@ -206,7 +206,7 @@ namespace LanneVia.Sync.WinForms.Sections.Administration
         /// Opens the screen for the clicked node inside StaticVar.tabpageActive. Node names are
         /// unique, so at most one branch runs.
         /// </summary>
-        public void treeView_AfterSelect(object sender, TreeNodeMouseClickEventArgs e)
+        public void treeView_NodeMouseClick(object sender, TreeNodeMouseClickEventArgs e)
         {
             // A right-click, or a click on a group node or its expand glyph, opens nothing and
             // keeps the open screen.

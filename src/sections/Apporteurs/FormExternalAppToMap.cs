@@ -15,7 +15,7 @@ namespace LanneVia.Sync.WinForms.Sections.Apporteurs
         private BindingSource bindingSource;
 
         int dec = 2; // Number of decimals
-        ContextMenuStrip LeftClicMenu = new System.Windows.Forms.ContextMenuStrip();
+        ContextMenuStrip RightClicMenu = new System.Windows.Forms.ContextMenuStrip();
 
         /// <summary>
         /// Lists the external introducers not yet mapped, from Core.vw_IntroducerExternalToMap. The
@@ -46,7 +46,7 @@ namespace LanneVia.Sync.WinForms.Sections.Apporteurs
             dataGridResult.AutoSizeColumnsMode = DataGridViewAutoSizeColumnsMode.AllCells;
 
             // Hooked to CellMouseDown, so the clicked cell becomes current before the menu opens.
-            dataGridResult.CellMouseDown += dataGridView_MouseUp;
+            dataGridResult.CellMouseDown += dataGridView_CellMouseDown;
 
         }
 
@@ -60,7 +60,7 @@ namespace LanneVia.Sync.WinForms.Sections.Apporteurs
 
         #region RightClick
 
-        private void dataGridView_MouseUp(object? sender, DataGridViewCellMouseEventArgs e)
+        private void dataGridView_CellMouseDown(object? sender, DataGridViewCellMouseEventArgs e)
         {
            
             // Header cells report index -1, so only right-clicks on data cells open the menu.
@@ -69,8 +69,8 @@ namespace LanneVia.Sync.WinForms.Sections.Apporteurs
                 try
                 {
                     // The menu is rebuilt on each click, so it holds one item with one handler.
-                    LeftClicMenu.Items.Clear();
-                    LeftClicMenu.Items.Add("Créer une Apporteurs avec ces items ?", null, ClicCreateCie_Click);
+                    RightClicMenu.Items.Clear();
+                    RightClicMenu.Items.Add("Créer une Apporteurs avec ces items ?", null, ClicCreateCie_Click);
                     if (sender is DataGridView dgv)
                     {
                         DataGridViewCell clickedCell = dgv.Rows[e.RowIndex].Cells[e.ColumnIndex];
@@ -78,7 +78,7 @@ namespace LanneVia.Sync.WinForms.Sections.Apporteurs
                         // current row, while the mappings below use every selected row.
                         dgv.CurrentCell = clickedCell;
                     }
-                    LeftClicMenu.Show(System.Windows.Forms.Cursor.Position);
+                    RightClicMenu.Show(System.Windows.Forms.Cursor.Position);
                 }
                 catch (Exception)
                 {

@@ -42,10 +42,10 @@ namespace LanneVia.Sync.WinForms.Sections.Compagnies
             tabPage.Controls.Add(CloseButton);
 
             // Supprimer puis ajouter l'événement NodeMouseClick
-            try { treeView.NodeMouseClick -= treeView_AfterSelect; } catch { }
+            try { treeView.NodeMouseClick -= treeView_NodeMouseClick; } catch { }
             // NodeMouseClick fires on every click, including a click on the node that is already
             // selected, so the form is rebuilt each time.
-            treeView.NodeMouseClick += treeView_AfterSelect;
+            treeView.NodeMouseClick += treeView_NodeMouseClick;
 
             return tabPage;
         }
@@ -102,7 +102,7 @@ namespace LanneVia.Sync.WinForms.Sections.Compagnies
         /// The page is cleared for any node clicked. Clicking "Annuaire" leaves it empty, because
         /// no job matches that node.
         /// </summary>
-        public void treeView_AfterSelect(object sender, TreeNodeMouseClickEventArgs e)
+        public void treeView_NodeMouseClick(object sender, TreeNodeMouseClickEventArgs e)
         {
             System.Windows.Forms.Cursor.Current = Cursors.WaitCursor;
 

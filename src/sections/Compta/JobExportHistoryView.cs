@@ -123,41 +123,40 @@ namespace LanneVia.Sync.WinForms.Sections.Compta
             bindingSource = new BindingSource();
             bindingSource.DataSource = dataTable;
 
-            var dgv = new ClassDatagridviewTools();
-            dgv.bindingsource_to_advanceddatagridview(panelResult.dataGrid, bindingSource, dec);
+            var datagridTools = new ClassDatagridviewTools();
+            datagridTools.bindingsource_to_advanceddatagridview(panelResult.dataGrid, bindingSource, dec);
             panelResult.dataGrid.AutoSizeColumnsMode = DataGridViewAutoSizeColumnsMode.AllCells;
             panelResult.dataGrid.AllowUserToOrderColumns = true;
             panelResult.dataGrid.AllowUserToResizeColumns = true;
             // The handler is attached each time showData runs, so calling it again on the same
             // grid would fire the menu once per call.
-            panelResult.dataGrid.CellMouseDown += new System.Windows.Forms.DataGridViewCellMouseEventHandler(ShowLeftClicMenu);
+            panelResult.dataGrid.CellMouseDown += new System.Windows.Forms.DataGridViewCellMouseEventHandler(ShowRightClicMenu);
             Cursor.Current = Cursors.Default;
         }
 
         private int dec = 2;
 
-        ContextMenuStrip LeftClicMenu = new ContextMenuStrip();
+        ContextMenuStrip RightClicMenu = new ContextMenuStrip();
         /// <summary>
-        /// Despite its name, this menu opens on a right click, and only on a data cell, not on a
-        /// header.
+        /// The menu opens on a right click, and only on a data cell, not on a header.
         /// </summary>
-        private void ShowLeftClicMenu(object sender, DataGridViewCellMouseEventArgs e)
+        private void ShowRightClicMenu(object sender, DataGridViewCellMouseEventArgs e)
         {
             if (e.Button == MouseButtons.Right && e.RowIndex >= 0 && e.ColumnIndex >= 0)
             {
                 try
                 {
-                    LeftClicMenu.Items.Clear();
-                    LeftClicMenu.Items.Add("Valider la transmission de l'export", null, LeftClic_ShowExport);
+                    RightClicMenu.Items.Clear();
+                    RightClicMenu.Items.Add("Valider la transmission de l'export", null, RightClic_ShowExport);
                     ((DataGridView)sender).CurrentCell = ((DataGridView)sender).Rows[e.RowIndex].Cells[e.ColumnIndex];
-                    LeftClicMenu.Show(Cursor.Position);
+                    RightClicMenu.Show(Cursor.Position);
                 }
                 catch (Exception)
                 {
                 }
             }
         }
-        private void LeftClic_ShowExport(object sender, EventArgs e)
+        private void RightClic_ShowExport(object sender, EventArgs e)
         {
             if (panelResult.dataGrid.CurrentCell.RowIndex >= 0)
             {
@@ -178,8 +177,7 @@ namespace LanneVia.Sync.WinForms.Sections.Compta
                 MessageBox.Show("Aucune donnée à exporter. Veuillez d'abord afficher les données.");
                 return;
             }
-            MessageBoxButtons buttons = MessageBoxButtons.YesNo;
-            DialogResult result = MessageBox.Show("Êtes-vous certain de valider la transmission cet export ? (Cette action est définitive)", "Confirmation de transmission", buttons);
+            DialogResult result = MessageBox.Show("Êtes-vous certain de valider la transmission cet export ? (Cette action est définitive)", "Confirmation de transmission", MessageBoxButtons.YesNo);
             if (result == DialogResult.Yes)
             {
                 // CurrentCell is null when the grid has no current cell; the update itself depends

@@ -122,9 +122,8 @@ namespace LanneVia.Sync.WinForms.Sections.Compta
             dataGridResult.AllowUserToAddRows = false;
             dataGridResult.Location = new Point(left, top);
             dataGridResult.Size = new Size(((panel1.Width) - (left * 2)), ((panel1.Height) - (top * 2) - 5 - hauteurBoutons));
-            // Despite its name, this handler is wired to CellMouseDown, so the menu opens on the
-            // press.
-            dataGridResult.CellMouseDown += dataGridView_MouseUp;
+            // This handler is wired to CellMouseDown, so the menu opens on the press.
+            dataGridResult.CellMouseDown += dataGridView_CellMouseDown;
             panel1.Controls.Add(dataGridResult);
 
             var buttonExcelExport = new PictureBox();
@@ -162,7 +161,7 @@ namespace LanneVia.Sync.WinForms.Sections.Compta
             svcExport.datatable_to_xlsx(dataTable);
         }
 
-        ContextMenuStrip LeftClicMenu = new ContextMenuStrip();
+        ContextMenuStrip RightClicMenu = new ContextMenuStrip();
 
 
         /// <summary>
@@ -188,7 +187,7 @@ namespace LanneVia.Sync.WinForms.Sections.Compta
 
             }
         }
-        private void dataGridView_MouseUp(object? sender, DataGridViewCellMouseEventArgs e)
+        private void dataGridView_CellMouseDown(object? sender, DataGridViewCellMouseEventArgs e)
         {
             // Forcing the current cell to the clicked cell makes the detail open for the row under
             // the cursor, not the previously selected one.
@@ -196,10 +195,10 @@ namespace LanneVia.Sync.WinForms.Sections.Compta
             {
                 try
                 {
-                    LeftClicMenu.Items.Clear();
-                    LeftClicMenu.Items.Add("Voir le détail", null, ClicDroit_Click);
+                    RightClicMenu.Items.Clear();
+                    RightClicMenu.Items.Add("Voir le détail", null, ClicDroit_Click);
                     (sender as DataGridView).CurrentCell = (sender as DataGridView).Rows[e.RowIndex].Cells[e.ColumnIndex];
-                    LeftClicMenu.Show(Cursor.Position);
+                    RightClicMenu.Show(Cursor.Position);
                 }
                 catch (Exception) {; }
             }

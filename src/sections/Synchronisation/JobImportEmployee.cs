@@ -36,7 +36,7 @@ namespace LanneVia.Sync.WinForms.Sections.Synchronisation
         private Panel PannelReport;
         private int syncjob_id;
         private int dec = 2;
-        private ContextMenuStrip LeftClicMenu = new ContextMenuStrip();
+        private ContextMenuStrip RightClicMenu = new ContextMenuStrip();
 
         public void BuildForm()
         {
@@ -148,7 +148,7 @@ namespace LanneVia.Sync.WinForms.Sections.Synchronisation
             dataGridResult.Size = new Size(panel.Width - leftresult * 2, panel.Height - topresult * 2 - 5 - BottomToolsheight);
             // The handler is hooked to CellMouseDown so the right-clicked cell becomes current
             // before the menu opens.
-            dataGridResult.CellMouseDown += new DataGridViewCellMouseEventHandler(dataGridView_MouseUp);
+            dataGridResult.CellMouseDown += new DataGridViewCellMouseEventHandler(dataGridView_CellMouseDown);
             panel.Controls.Add(dataGridResult);
 
             PictureBox buttonExport = new PictureBox();
@@ -199,12 +199,12 @@ namespace LanneVia.Sync.WinForms.Sections.Synchronisation
             Cursor.Current = Cursors.Default;
         }
 
-        private void dataGridView_MouseUp(Object sender, DataGridViewCellMouseEventArgs e)
+        private void dataGridView_CellMouseDown(Object sender, DataGridViewCellMouseEventArgs e)
         {
             // The menu is rebuilt on every mouse press, so its single entry never piles up across
             // clicks.
-            LeftClicMenu.Items.Clear();
-            LeftClicMenu.Items.Add("Modifier cette ligne", null, new EventHandler(ClicDroit_Click));
+            RightClicMenu.Items.Clear();
+            RightClicMenu.Items.Add("Modifier cette ligne", null, new EventHandler(ClicDroit_Click));
             if (e.Button == MouseButtons.Right)
             {
                 try
@@ -214,11 +214,11 @@ namespace LanneVia.Sync.WinForms.Sections.Synchronisation
                     DataGridViewCell c = (sender as DataGridView).Rows[e.RowIndex].Cells[e.ColumnIndex];
                     dataGridResult.CurrentCell = c;
                     System.Drawing.Point p = dataGridResult.PointToClient(System.Windows.Forms.Cursor.Position);
-                    LeftClicMenu.Show(dataGridResult, p);
+                    RightClicMenu.Show(dataGridResult, p);
                 }
                 catch { }
             }
-            LeftClicMenu.Items.Clear();
+            RightClicMenu.Items.Clear();
         }
 
         private void buttonCancel_Click(object sender, EventArgs e)

@@ -31,7 +31,7 @@ namespace LanneVia.Sync.WinForms.Sections.Synchronisation
         private Panel PannelReport;
         private int syncjob_id;
         private int dec = 2;
-        private ContextMenuStrip LeftClicMenu = new ContextMenuStrip();
+        private ContextMenuStrip RightClicMenu = new ContextMenuStrip();
 
         public void BuildForm()
         {

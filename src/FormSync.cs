@@ -343,7 +343,7 @@ order by
 
                     // Each row gets its own ClassSynchronisation along with that row's result
                     // cells. Tables are synced one after another in grid order.
-                    sections.Synchronisation.ClassSynchronisation cs = new sections.Synchronisation.ClassSynchronisation();
+                    Sections.Synchronisation.ClassSynchronisation cs = new Sections.Synchronisation.ClassSynchronisation();
                     cs.id_log_lot = idheader;
                     cs.cell_nb_destination = dataGridResult.Rows[row.Index].Cells["nb_destination"];
                     cs.cell_nb_destination_wait = dataGridResult.Rows[row.Index].Cells["nb_destination_wait"];

@@ -8,7 +8,7 @@ using LanneVia.Sync.WinForms.Shared;
 
 // Synchronisation optimisée
 
-namespace LanneVia.Sync.WinForms.sections.Synchronisation
+namespace LanneVia.Sync.WinForms.Sections.Synchronisation
 {
     internal class ClassSynchronisation
     {

@@ -37,7 +37,7 @@ namespace LanneVia.Sync.WinForms
 
                     if (c.Value != null)
                     {
-                        string type = c.Value.GetType().Name.ToString();
+                        string type = c.Value.GetType().Name;
                         if (type == "Decimal")
                         {
                             dataGridView.Columns[c.ColumnIndex].DefaultCellStyle.Format = "N" + dec.ToString();
@@ -70,7 +70,7 @@ namespace LanneVia.Sync.WinForms
 
                     if (c.Value != null)
                     {
-                        string type = c.Value.GetType().Name.ToString();
+                        string type = c.Value.GetType().Name;
                         if (type == "Decimal")
                         {
                             dataGridView.Columns[c.ColumnIndex].DefaultCellStyle.Format = "N" + dec.ToString();

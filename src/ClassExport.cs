@@ -101,7 +101,7 @@ namespace LanneVia.Sync.WinForms
 
         public void TextToSQLFile(string text, string? folderPath = null)
         {
-            string FullPaht;
+            string fullPath;
 
             if (folderPath == null)
             {
@@ -119,7 +119,7 @@ namespace LanneVia.Sync.WinForms
 
                 if (save_file_dialog.FileName != "")
                 {
-                    FullPaht = save_file_dialog.FileName;
+                    fullPath = save_file_dialog.FileName;
                     folderPath = System.IO.Path.GetFullPath(save_file_dialog.FileName);
                 }
                 else
@@ -129,10 +129,10 @@ namespace LanneVia.Sync.WinForms
             }
             else
             {
-                FullPaht = System.IO.Path.Combine(folderPath, FileName);
+                fullPath = System.IO.Path.Combine(folderPath, FileName);
             }
 
-            using (StreamWriter file = new StreamWriter(FullPaht))
+            using (StreamWriter file = new StreamWriter(fullPath))
             {
                 file.WriteLine(text);
             }

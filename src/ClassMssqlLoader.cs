@@ -20,7 +20,7 @@ namespace LanneVia.Sync.WinForms
 
         public bool TestSqlConnection(string connect)
         {
-            bool co = false;
+            bool isConnected = false;
 
             try
             {
@@ -31,26 +31,26 @@ namespace LanneVia.Sync.WinForms
                         conn.Open();
                         if (conn.State == System.Data.ConnectionState.Open)
                         {
-                            co = true;
+                            isConnected = true;
                         }
                         else
                         {
-                            co = false;
+                            isConnected = false;
                         }
                     }
                     catch (SqlException ex)
                     {
                         if(debug) MessageBox.Show(ex.ToString());
-                        co = false;
+                        isConnected = false;
                     }
                 }
             }
             catch
             {
-                co = false;
+                isConnected = false;
             }
 
-            return co;
+            return isConnected;
         }
 
         /// <summary>  
@@ -104,9 +104,9 @@ namespace LanneVia.Sync.WinForms
             using (SqlConnection conn = new SqlConnection(connect))
             {
                 // Create a SqlCommand
-                using (SqlCommand cmd_select_adsearch = new SqlCommand(sqlquery, conn))
+                using (SqlCommand selectCommand = new SqlCommand(sqlquery, conn))
                 {
-                    cmd_select_adsearch.CommandTimeout = 0;
+                    selectCommand.CommandTimeout = 0;
 
                     try
                     {
@@ -114,7 +114,7 @@ namespace LanneVia.Sync.WinForms
                         conn.Open();
 
                         // 1. Instantiate a new DataAdapter.
-                        SqlDataAdapter da = new SqlDataAdapter(cmd_select_adsearch);
+                        SqlDataAdapter da = new SqlDataAdapter(selectCommand);
                         // 2. Instantiate a new command builder
                         SqlCommandBuilder cb = new SqlCommandBuilder(da);
                         // 3. adds rows in the dataset "data_set_temp"
@@ -147,15 +147,15 @@ namespace LanneVia.Sync.WinForms
             using (SqlConnection conn = new SqlConnection(connect))
             {
                 // Create a SqlCommand
-                using (SqlCommand cmd_select_adsearch = new SqlCommand(sqlquery, conn))
+                using (SqlCommand selectCommand = new SqlCommand(sqlquery, conn))
                 {
-                    cmd_select_adsearch.CommandTimeout = 0;
-                    cmd_select_adsearch.CommandType = commandType; // Ajout du type de commande
+                    selectCommand.CommandTimeout = 0;
+                    selectCommand.CommandType = commandType; // Ajout du type de commande
 
                     // Ajout des paramètres
                     if (parameters != null)
                     {
-                        cmd_select_adsearch.Parameters.AddRange(parameters);
+                        selectCommand.Parameters.AddRange(parameters);
                     }
 
                     try
@@ -164,7 +164,7 @@ namespace LanneVia.Sync.WinForms
                         conn.Open();
 
                         // 1. Instantiate a new DataAdapter.
-                        SqlDataAdapter da = new SqlDataAdapter(cmd_select_adsearch);
+                        SqlDataAdapter da = new SqlDataAdapter(selectCommand);
                         // 2. Instantiate a new command builder
                         SqlCommandBuilder cb = new SqlCommandBuilder(da);
                         // 3. adds rows in the dataset "data_set_temp"
@@ -285,7 +285,7 @@ namespace LanneVia.Sync.WinForms
                 comboItems = new List<KeyValuePair<string, string>>();
                 // An empty name, not null: Mono's combo shows the pair itself for a null name.
                 comboItems.Add(new KeyValuePair<string, string>("", ""));
-            };
+            }
 
             using (SqlConnection myconn = new SqlConnection(connect))
             {
@@ -304,7 +304,7 @@ namespace LanneVia.Sync.WinForms
                                 comboItems.Add(new KeyValuePair<string, string>(data["CODE"].ToString(), data["VALUE"].ToString()));
                             }
                         }
-                    };
+                    }
 
                     myconn.Close();
                 }

@@ -29,8 +29,8 @@ namespace LanneVia.Sync.WinForms
 
         public void run_office()
         {
-            var newnewnewprocess = new Thread(() => { OpenFormSync(CancellationToken); }) { Name = officesoftware.ToString(), IsBackground = true };
-            newnewnewprocess.Start();
+            var syncThread = new Thread(() => { OpenFormSync(CancellationToken); }) { Name = officesoftware.ToString(), IsBackground = true };
+            syncThread.Start();
         }
 
         public void OpenFormSync(CancellationToken cancellationToken = default)

@@ -46,16 +46,16 @@ namespace LanneVia.Sync.WinForms
                 p_header.BorderStyle = BorderStyle.FixedSingle;
                 this.Controls.Add(p_header);
 
-                ClassMssqlLoader scriptlist = new ClassMssqlLoader();
-                DataTable dt = scriptlist.sql_to_dataset("Header", sqlheader, connect).Tables["Header"];
+                ClassMssqlLoader headerLoader = new ClassMssqlLoader();
+                DataTable dt = headerLoader.sql_to_dataset("Header", sqlheader, connect).Tables["Header"];
                 if (dt != null)
                 {
                     foreach (DataRow dr in dt.Rows)
                     {
                         foreach (DataColumn column in dt.Columns)
                         {
-                            Label lab1 = new Label();
-                            lab1.Location = new System.Drawing.Point(left, top);
+                            Label headerLabel = new Label();
+                            headerLabel.Location = new System.Drawing.Point(left, top);
                             string text = dr[column].ToString();
                             // Decimals are grouped by three digits with spaces and keep at most
                             // two decimals. The decimal separator follows the current culture.
@@ -63,9 +63,9 @@ namespace LanneVia.Sync.WinForms
                             {
                                 text = string.Format("{0:### ### ### ###.##}", dr[column]);
                             }                                    
-                            lab1.Text = column.ColumnName + " : " +  text;
-                            lab1.AutoSize = true;
-                            p_header.Controls.Add(lab1);
+                            headerLabel.Text = column.ColumnName + " : " +  text;
+                            headerLabel.AutoSize = true;
+                            p_header.Controls.Add(headerLabel);
 
                             left += 220;
                             if (left > 640)
@@ -99,15 +99,15 @@ namespace LanneVia.Sync.WinForms
 
             Cursor.Current = Cursors.WaitCursor;
 
-            ClassMssqlLoader scriptlist2 = new ClassMssqlLoader();
-            dataSet = scriptlist2.sql_to_dataset(FileName, sqlqueryscript, connect);
+            ClassMssqlLoader resultLoader = new ClassMssqlLoader();
+            dataSet = resultLoader.sql_to_dataset(FileName, sqlqueryscript, connect);
             dataTable = dataSet.Tables[FileName];
 
             bindingSource = new BindingSource();
             bindingSource.DataSource = dataTable;
 
-            ClassDatagridviewTools rr = new ClassDatagridviewTools();
-            rr.bindingsource_to_advanceddatagridview(dataGridResult, bindingSource, 2);
+            ClassDatagridviewTools gridTools = new ClassDatagridviewTools();
+            gridTools.bindingsource_to_advanceddatagridview(dataGridResult, bindingSource, 2);
 
             //Cellules de renseignée
             dataGridResult.ReadOnly = false;
@@ -123,7 +123,7 @@ namespace LanneVia.Sync.WinForms
             if(Mystoredprocedure != null){
                 // This is attached only when a procedure is given, and only after the grid is
                 // bound, so loading the data does not raise it.
-                dataGridResult.CellValueChanged += new DataGridViewCellEventHandler(DataGridViewCellOnEnter);
+                dataGridResult.CellValueChanged += new DataGridViewCellEventHandler(DataGridViewCellValueChanged);
             }
             
                        
@@ -141,7 +141,7 @@ namespace LanneVia.Sync.WinForms
         /// column name, with its value as text, so the procedure's parameters must match the grid
         /// column names.
         /// </summary>
-        private void DataGridViewCellOnEnter(object sender, DataGridViewCellEventArgs e)
+        private void DataGridViewCellValueChanged(object sender, DataGridViewCellEventArgs e)
         {
             Cursor.Current = Cursors.WaitCursor;
 
@@ -173,14 +173,13 @@ namespace LanneVia.Sync.WinForms
                 }
 
                 //Met à jour
-                string mystoredprocedure = Mystoredprocedure;
                 {
                     ClassSqlHelper ClassSqlHelper = new ClassSqlHelper();
                     ClassSqlHelper.debug = true;                    
 
                     // The reader is opened and disposed without reading, so any result from the
                     // procedure is ignored.
-                    using (SqlDataReader reader = ClassSqlHelper.ExecuteReader(StaticVar.sqlConnectionString, mystoredprocedure, CommandType.StoredProcedure, param.ToArray()))
+                    using (SqlDataReader reader = ClassSqlHelper.ExecuteReader(StaticVar.sqlConnectionString, Mystoredprocedure, CommandType.StoredProcedure, param.ToArray()))
                     {
                     }
 

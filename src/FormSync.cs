@@ -34,8 +34,6 @@ namespace LanneVia.Sync.WinForms
         /// </summary>
         public FormSync(string id, int type, bool debugfromform)
         {
-            debug = true;
-            // The parameter always overrides the line above.
             debug = debugfromform;
 
             //Prépare l'ui
@@ -338,7 +336,7 @@ order by
                 foreach (DataGridViewRow row in dataGridResult.Rows)
                 {
                     // Int32.Parse throws if SyncScriptId is not numeric.
-                    int synscriptid = Int32.Parse(dataGridResult.Rows[row.Index].Cells["SyncScriptId"].Value.ToString());
+                    int syncScriptId = Int32.Parse(dataGridResult.Rows[row.Index].Cells["SyncScriptId"].Value.ToString());
                     string mytable = dataGridResult.Rows[row.Index].Cells["SyncTable"].Value.ToString();
 
                     // Each row gets its own ClassSynchronisation along with that row's result
@@ -359,7 +357,7 @@ order by
                     cs.formulaire = dataGridResult;
                     cs.form = this;
                     cs.debug = false;
-                    cs.syncdata(synscriptid);
+                    cs.syncdata(syncScriptId);
 
                 }
 

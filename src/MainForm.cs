@@ -54,10 +54,10 @@ public partial class MainForm : Form
 		TabPage tabHomePage = tabHome.tabPage();
 		tabControlHome.TabPages.Add(tabHomePage);
 		StaticVar.tabcontrolHome = tabControlHome;
-		tabControlHome.Selected += new TabControlEventHandler(tabControlHome_Selecting);
+		tabControlHome.Selected += new TabControlEventHandler(tabControlHome_Selected);
 	}
 
-	private void tabControlHome_Selecting(object sender, TabControlEventArgs e)
+	private void tabControlHome_Selected(object sender, TabControlEventArgs e)
 	{
 
 		// Reacts only when the selected page actually changed; tabpageActive remembers the last
@@ -65,11 +65,6 @@ public partial class MainForm : Form
 		if (StaticVar.tabpageActive != (sender as TabControl).SelectedTab)
 		{
 			StaticVar.tabpageActive = (sender as TabControl).SelectedTab;
-			foreach (TabPage tabitem in tabControlHome.TabPages)
-			{
-				var reportpage = tabitem;
-				Sections.ClassFormStandard classFormStandard = new Sections.ClassFormStandard();
-			}
 		}
 	}
 
@@ -92,7 +87,7 @@ public partial class MainForm : Form
 
 				// On définit un temps limite pour arrêter les threads
 				TimeSpan timeoutShutdown = TimeSpan.FromSeconds(10);
-				Stopwatch stopwatchShuteDown = Stopwatch.StartNew();
+				Stopwatch stopwatchShutdown = Stopwatch.StartNew();
 
 				// Give threads 10 seconds to complete gracefully, then interrupt
 				foreach (var thread in StaticVar.threadCollections.ToList())
@@ -116,7 +111,7 @@ public partial class MainForm : Form
 					}
 
 					// Sortir de la boucle si on a dépassé le temps limite
-					if (stopwatchShuteDown.Elapsed > timeoutShutdown)
+					if (stopwatchShutdown.Elapsed > timeoutShutdown)
 					{
 						break;
 					}
@@ -143,7 +138,7 @@ public partial class MainForm : Form
 					}
 
 					// Sortir de la boucle si on a dépassé le temps limite
-					if (stopwatchShuteDown.Elapsed > timeoutShutdown)
+					if (stopwatchShutdown.Elapsed > timeoutShutdown)
 					{
 						break;
 					}

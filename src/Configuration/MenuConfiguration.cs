@@ -122,8 +122,8 @@ namespace LanneVia.Sync.WinForms.Configuration
         {
             // Each call creates and adds a new page. Opening the same module twice gives two
             // separate tabs.
-            var TabControl = new Sections.Apporteurs.Tab();
-            TabPage tab = TabControl.tabPage();
+            var sectionTab = new Sections.Apporteurs.Tab();
+            TabPage tab = sectionTab.tabPage();
 
             // The page is added before it is selected, because SelectedTab only accepts a page
             // already in the collection.
@@ -133,8 +133,8 @@ namespace LanneVia.Sync.WinForms.Configuration
 
         private static void OpenCompagnies()
         {
-            var TabControl = new Sections.Compagnies.Tab();
-            TabPage tab = TabControl.tabPage();
+            var sectionTab = new Sections.Compagnies.Tab();
+            TabPage tab = sectionTab.tabPage();
 
             MainForm.tabControl.TabPages.Add(tab);
             MainForm.tabControl.SelectedTab = tab;
@@ -142,8 +142,8 @@ namespace LanneVia.Sync.WinForms.Configuration
 
         private static void OpenAdministration()
         {
-            var TabControl = new Sections.Administration.Tab();
-            TabPage tab = TabControl.tabPage();
+            var sectionTab = new Sections.Administration.Tab();
+            TabPage tab = sectionTab.tabPage();
 
             MainForm.tabControl.TabPages.Add(tab);
             MainForm.tabControl.SelectedTab = tab;
@@ -151,8 +151,8 @@ namespace LanneVia.Sync.WinForms.Configuration
 
         private static void OpenComptabilite()
         {
-            var TabControl = new Sections.Compta.Tab();
-            TabPage tab = TabControl.tabPage();
+            var sectionTab = new Sections.Compta.Tab();
+            TabPage tab = sectionTab.tabPage();
 
             MainForm.tabControl.TabPages.Add(tab);
             MainForm.tabControl.SelectedTab = tab;
@@ -160,8 +160,8 @@ namespace LanneVia.Sync.WinForms.Configuration
 
         private static void OpenSynchronisation()
         {
-            var TabControl = new Sections.Synchronisation.Tab();
-            TabPage tab = TabControl.tabPage();
+            var sectionTab = new Sections.Synchronisation.Tab();
+            TabPage tab = sectionTab.tabPage();
 
             MainForm.tabControl.TabPages.Add(tab);
             MainForm.tabControl.SelectedTab = tab;
@@ -169,8 +169,8 @@ namespace LanneVia.Sync.WinForms.Configuration
 
         private static void OpenLogs()
         {
-            var TabControl = new Sections.Spy.JobLog();
-            TabPage tab = TabControl.tabPage();
+            var jobLog = new Sections.Spy.JobLog();
+            TabPage tab = jobLog.tabPage();
 
             MainForm.tabControl.TabPages.Add(tab);
             MainForm.tabControl.SelectedTab = tab;
@@ -180,8 +180,8 @@ namespace LanneVia.Sync.WinForms.Configuration
             // returned by tabPage().
             Sections.ClassFormStandard CFS = new Sections.ClassFormStandard();
             CFS.ClearParent(StaticVar.tabpageActive);
-            TabControl.parent = StaticVar.tabpageActive;
-            TabControl.BuildForm();
+            jobLog.parent = StaticVar.tabpageActive;
+            jobLog.BuildForm();
 
         }
     }

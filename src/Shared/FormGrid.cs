@@ -45,8 +45,8 @@ namespace LanneVia.Sync.WinForms.Shared
             bindingSource = new BindingSource();
             bindingSource.DataSource = dataTable;
 
-            ClassDatagridviewTools datagridParam = new ClassDatagridviewTools();
-            datagridParam.bindingsource_to_advanceddatagridview(dataGridResult, bindingSource, dec);
+            ClassDatagridviewTools datagridTools = new ClassDatagridviewTools();
+            datagridTools.bindingsource_to_advanceddatagridview(dataGridResult, bindingSource, dec);
             // Set once shown: Mono binds the columns when the grid's handle is created and, in
             // AllCells, measures each column before its cells exist. AllCells measures every row,
             // so very large results slow down.

@@ -90,8 +90,8 @@ namespace LanneVia.Sync.WinForms.Shared
         {
             Cursor.Current = Cursors.WaitCursor;
 
-            ClassSqlHelper SqlHelper1 = new ClassSqlHelper();
-            using (var reader = SqlHelper1.ExecuteReader(StaticVar.sqlConnectionString, procedure, CommandType.StoredProcedure, parameters))
+            ClassSqlHelper sqlHelper = new ClassSqlHelper();
+            using (var reader = sqlHelper.ExecuteReader(StaticVar.sqlConnectionString, procedure, CommandType.StoredProcedure, parameters))
             {
             }
 

@@ -28,7 +28,7 @@ namespace LanneVia.Sync.WinForms.Shared
             int proHeight = parent.Height - proTop - 10;
 
             int padding = 5;
-            int raduis = 30;
+            int buttonRowHeight = 30;
 
             Panel panel = new Panel
             {
@@ -52,7 +52,7 @@ namespace LanneVia.Sync.WinForms.Shared
                 ReadOnly = true,
                 AllowUserToAddRows = false,
                 Location = new Point(proLeft, proTop),
-                Size = new Size(panel.Width - proLeft * 2, panel.Height - proTop * 2 - padding - raduis)
+                Size = new Size(panel.Width - proLeft * 2, panel.Height - proTop * 2 - padding - buttonRowHeight)
             };
             
             panel.Controls.Add(dataGrid);

@@ -33,12 +33,12 @@ namespace LanneVia.Sync.WinForms.Sections
         {
             int spaceTextbox = 10;
 
-            Label label1 = new Label();
-            label1.Location = new System.Drawing.Point(left, top + 2);
-            label1.Text = label;
-            label1.AutoSize = true;
-            label1.Width = 200;
-            left = left + label1.Width + spaceTextbox;
+            Label labelControl = new Label();
+            labelControl.Location = new System.Drawing.Point(left, top + 2);
+            labelControl.Text = label;
+            labelControl.AutoSize = true;
+            labelControl.Width = 200;
+            left = left + labelControl.Width + spaceTextbox;
 
             control.Location = new System.Drawing.Point(left, top);
             control.Width = 400;
@@ -46,7 +46,7 @@ namespace LanneVia.Sync.WinForms.Sections
             {
                 textBox.MaxLength = maxlen;
             }
-            parent.Controls.Add(label1);
+            parent.Controls.Add(labelControl);
             parent.Controls.Add(control);
 
             return control.Top + control.Height + spaceTextbox;

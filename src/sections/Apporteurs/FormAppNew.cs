@@ -38,42 +38,40 @@ namespace LanneVia.Sync.WinForms.Sections.Apporteurs
             EGFormClass = new ClassFormStandard();
 
             int eGLocationTop = 10;
-            // eGLocationTop2 is the shared left edge for labels and the button. eGLocationTop is
+            // eGLocationLeft is the shared left edge for labels and the button. eGLocationTop is
             // the running top, which each placement call advances and returns.
-            int eGLocationTop2 = 10;
-            eGLocationTop2 = 10;
+            int eGLocationLeft = 10;
 
             textBoxCode = new TextBox();
             // MaxLength caps the code at 10 characters.
-            eGLocationTop = M_TextBox(this, textBoxCode, "Code (XXXX) :", 10, eGLocationTop, eGLocationTop2);
+            eGLocationTop = M_TextBox(this, textBoxCode, "Code (XXXX) :", 10, eGLocationTop, eGLocationLeft);
 
             textBoxName = new TextBox();
-            eGLocationTop = M_TextBox(this, textBoxName, "Nom :", 100, eGLocationTop, eGLocationTop2);
+            eGLocationTop = M_TextBox(this, textBoxName, "Nom :", 100, eGLocationTop, eGLocationLeft);
             textBoxName.Text = NomDefauts;
 
             textBoxAddress = new TextBox();
-            eGLocationTop = M_TextBox(this, textBoxAddress, "Adresse :", 100, eGLocationTop, eGLocationTop2);
+            eGLocationTop = M_TextBox(this, textBoxAddress, "Adresse :", 100, eGLocationTop, eGLocationLeft);
             textBoxZipCode = new TextBox();
-            eGLocationTop = M_TextBox(this, textBoxZipCode, "Code postal :", 100, eGLocationTop, eGLocationTop2);
+            eGLocationTop = M_TextBox(this, textBoxZipCode, "Code postal :", 100, eGLocationTop, eGLocationLeft);
 
             comboBoxCountryCode = new System.Windows.Forms.ComboBox();
-            string queryCountry = StaticVar.queryComboCountries;
             // The list comes from StaticVar.queryComboCountries. An item whose Key is "%" counts
             // as no country chosen when the form is submitted.
-            mssqlLoader.eg_combo_load_sql(comboBoxCountryCode, queryCountry, StaticVar.sqlConnectionString);
-            eGLocationTop = EGFormClass.EGSetControlPlace(this, comboBoxCountryCode, "Pays :", 100, eGLocationTop, eGLocationTop2);
+            mssqlLoader.eg_combo_load_sql(comboBoxCountryCode, StaticVar.queryComboCountries, StaticVar.sqlConnectionString);
+            eGLocationTop = EGFormClass.EGSetControlPlace(this, comboBoxCountryCode, "Pays :", 100, eGLocationTop, eGLocationLeft);
 
             textBoxDescription = new TextBox();
-            eGLocationTop = M_TextBox(this, textBoxDescription, "Descritpion :", 100, eGLocationTop, eGLocationTop2);
+            eGLocationTop = M_TextBox(this, textBoxDescription, "Descritpion :", 100, eGLocationTop, eGLocationLeft);
 
             textBoxAuxiliaryCode = new TextBox();
             // The auxiliary code is capped at 50 characters.
-            eGLocationTop = M_TextBox(this, textBoxAuxiliaryCode, "Code auxiliarisation :", 50, eGLocationTop, eGLocationTop2);
+            eGLocationTop = M_TextBox(this, textBoxAuxiliaryCode, "Code auxiliarisation :", 50, eGLocationTop, eGLocationLeft);
 
             // Submit button
             buttonSubmit = new Button();
             // The button sits at the next free row, 1px higher, aligned with the labels.
-            buttonSubmit.Location = new Point(eGLocationTop2, eGLocationTop - 1);
+            buttonSubmit.Location = new Point(eGLocationLeft, eGLocationTop - 1);
             buttonSubmit.Size = new Size(120, 27);
             buttonSubmit.Text = "Valider";
             buttonSubmit.UseVisualStyleBackColor = true;
@@ -134,7 +132,7 @@ namespace LanneVia.Sync.WinForms.Sections.Apporteurs
             parent.Controls.Add(labelControl);
             parent.Controls.Add(textBox);
 
-            return top = textBox.Top + textBox.Height + margin;
+            return textBox.Top + textBox.Height + margin;
         }
     }
 }

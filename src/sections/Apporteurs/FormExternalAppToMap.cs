@@ -20,7 +20,7 @@ namespace LanneVia.Sync.WinForms.Sections.Apporteurs
         /// <summary>
         /// Lists the external introducers not yet mapped, from Core.vw_IntroducerExternalToMap. The
         /// grid must expose the columns Apporteur, CodeApporteur and SourceId, which
-        /// ClicCreateCie_Click reads.
+        /// ClicCreateApp_Click reads.
         /// </summary>
         public FormExternalAppToMap()
         {
@@ -70,7 +70,7 @@ namespace LanneVia.Sync.WinForms.Sections.Apporteurs
                 {
                     // The menu is rebuilt on each click, so it holds one item with one handler.
                     RightClicMenu.Items.Clear();
-                    RightClicMenu.Items.Add("Créer une Apporteurs avec ces items ?", null, ClicCreateCie_Click);
+                    RightClicMenu.Items.Add("Créer une Apporteurs avec ces items ?", null, ClicCreateApp_Click);
                     if (sender is DataGridView dgv)
                     {
                         DataGridViewCell clickedCell = dgv.Rows[e.RowIndex].Cells[e.ColumnIndex];
@@ -86,7 +86,7 @@ namespace LanneVia.Sync.WinForms.Sections.Apporteurs
                 }
             }
         }
-        private void ClicCreateCie_Click(object sender, EventArgs e)
+        private void ClicCreateApp_Click(object sender, EventArgs e)
         {
             if (dataGridResult.CurrentCell.RowIndex >= 0)
             {

@@ -27,7 +27,7 @@ namespace LanneVia.Sync.WinForms.Sections.Compagnies
             tabPage.Text = "Compagnies d'assurance & Grossistes";
 
             System.Windows.Forms.PictureBox CloseButton = new System.Windows.Forms.PictureBox();
-            CloseButton.Anchor = (AnchorStyles)(AnchorStyles.Right | AnchorStyles.Top);
+            CloseButton.Anchor = AnchorStyles.Right | AnchorStyles.Top;
             CloseButton.BackgroundImage = global::LanneVia.Sync.WinForms.Properties.Resources.close_button;
             CloseButton.Cursor = Cursors.Hand;
             // 746 + 16 = 762, which leaves the icon 6px from the right edge of the 768px page. The

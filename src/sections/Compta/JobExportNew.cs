@@ -79,8 +79,8 @@ order by
             bindingSource = new BindingSource();
             bindingSource.DataSource = dataTable;
 
-            var dgv = new ClassDatagridviewTools();
-            dgv.bindingsource_to_advanceddatagridview(panelResult.dataGrid, bindingSource, dec);
+            var datagridTools = new ClassDatagridviewTools();
+            datagridTools.bindingsource_to_advanceddatagridview(panelResult.dataGrid, bindingSource, dec);
             panelResult.dataGrid.AutoSizeColumnsMode = DataGridViewAutoSizeColumnsMode.AllCells;
             panelResult.dataGrid.AllowUserToOrderColumns = true;
             panelResult.dataGrid.AllowUserToResizeColumns = true;

@@ -39,30 +39,30 @@ namespace LanneVia.Sync.WinForms.Sections.Compta
             // before the parent's right edge.
             int maxWidth = parent.Width - 266;
 
-            Panel panel1 = new Panel();
-            panel1.Anchor = (AnchorStyles.Top | AnchorStyles.Left | AnchorStyles.Right);
-            panel1.BackColor = SystemColors.ActiveCaption;
-            panel1.Location = new Point(263, 3);
-            panel1.Size = new Size(maxWidth, 105);
-            panel1.Font = new Font("Segoe UI", 10F, FontStyle.Regular, GraphicsUnit.Point, 0);
+            Panel panel = new Panel();
+            panel.Anchor = (AnchorStyles.Top | AnchorStyles.Left | AnchorStyles.Right);
+            panel.BackColor = SystemColors.ActiveCaption;
+            panel.Location = new Point(263, 3);
+            panel.Size = new Size(maxWidth, 105);
+            panel.Font = new Font("Segoe UI", 10F, FontStyle.Regular, GraphicsUnit.Point, 0);
 
             int top = 10;
             int left = 10;
             int spacing = 10;
 
 
-            var label1 = new Label();
-            label1.Location = new Point(left, top + 2);
-            label1.Font = new Font(label1.Font, FontStyle.Bold);
-            label1.Text = "Visualisation des balances compagnies par mois";
-            label1.AutoSize = true;
-            label1.Width = 200;
-            panel1.Controls.Add(label1);
+            var titleLabel = new Label();
+            titleLabel.Location = new Point(left, top + 2);
+            titleLabel.Font = new Font(titleLabel.Font, FontStyle.Bold);
+            titleLabel.Text = "Visualisation des balances compagnies par mois";
+            titleLabel.AutoSize = true;
+            titleLabel.Width = 200;
+            panel.Controls.Add(titleLabel);
 
             // The panel height is recomputed after each row so that panelResult can stack directly
             // under its final height.
-            panel1.Height = top + label1.Height + 10;
-            top = panel1.Top + panel1.Height + spacing;
+            panel.Height = top + titleLabel.Height + 10;
+            top = panel.Top + panel.Height + spacing;
 
 
             ComboBoxQuery = new ComboBox();
@@ -70,16 +70,16 @@ namespace LanneVia.Sync.WinForms.Sections.Compta
             // display name without its vw_ prefix.
             string sqlRequest = $@"select CODE = concat(TABLE_SCHEMA,'.',TABLE_NAME),[VALUE] = replace(TABLE_NAME,'vw_','')  from INFORMATION_SCHEMA.TABLES where TABLE_TYPE = 'VIEW' and TABLE_NAME like 'vw_ExternalBalanceCie%' and TABLE_SCHEMA = 'Book'";
             mssqlLoader.eg_combo_load_sql(ComboBoxQuery, sqlRequest, StaticVar.sqlConnectionString);
-            top = EGFormClass.EGSetControlPlace(panel1, ComboBoxQuery, "Modèle de requête :", 100, top, left);
+            top = EGFormClass.EGSetControlPlace(panel, ComboBoxQuery, "Modèle de requête :", 100, top, left);
             // The handler is attached after the combo is loaded, so filling the combo does not
             // trigger a query.
             ComboBoxQuery.SelectedIndexChanged += ComboBoxQuery_SelectedIndexChanged;
 
-            panel1.Height = top + ComboBoxQuery.Height + 10;
-            top = panel1.Top + panel1.Height + spacing;
+            panel.Height = top + ComboBoxQuery.Height + 10;
+            top = panel.Top + panel.Height + spacing;
 
 
-            return panel1;
+            return panel;
         }
 
         private void ComboBoxQuery_SelectedIndexChanged(object? sender, EventArgs e)
@@ -102,12 +102,12 @@ namespace LanneVia.Sync.WinForms.Sections.Compta
             int maxHeight = parent.Height - top - 10;
             int hauteurBoutons = 30;
 
-            Panel panel1 = new Panel();
-            panel1.Anchor = (AnchorStyles.Top | AnchorStyles.Bottom | AnchorStyles.Left | AnchorStyles.Right);
-            panel1.BackColor = SystemColors.ActiveCaption;
-            panel1.Location = new Point(left, top);
-            panel1.Size = new Size(maxWidth, maxHeight);
-            panel1.Font = new Font("Segoe UI", 10F, FontStyle.Regular, GraphicsUnit.Point, 0);
+            Panel panel = new Panel();
+            panel.Anchor = (AnchorStyles.Top | AnchorStyles.Bottom | AnchorStyles.Left | AnchorStyles.Right);
+            panel.BackColor = SystemColors.ActiveCaption;
+            panel.Location = new Point(left, top);
+            panel.Size = new Size(maxWidth, maxHeight);
+            panel.Font = new Font("Segoe UI", 10F, FontStyle.Regular, GraphicsUnit.Point, 0);
 
             //conteneur grid
             top = 5;
@@ -121,16 +121,16 @@ namespace LanneVia.Sync.WinForms.Sections.Compta
             dataGridResult.ReadOnly = true;
             dataGridResult.AllowUserToAddRows = false;
             dataGridResult.Location = new Point(left, top);
-            dataGridResult.Size = new Size(((panel1.Width) - (left * 2)), ((panel1.Height) - (top * 2) - 5 - hauteurBoutons));
+            dataGridResult.Size = new Size(((panel.Width) - (left * 2)), ((panel.Height) - (top * 2) - 5 - hauteurBoutons));
             // This handler is wired to CellMouseDown, so the menu opens on the press.
             dataGridResult.CellMouseDown += dataGridView_CellMouseDown;
-            panel1.Controls.Add(dataGridResult);
+            panel.Controls.Add(dataGridResult);
 
             var buttonExcelExport = new PictureBox();
             ClassFormStandard formClass = new ClassFormStandard();
-            formClass.AddExportTool(buttonExcelExport, panel1, dataGridResult);
+            formClass.AddExportTool(buttonExcelExport, panel, dataGridResult);
             buttonExcelExport.Click += buttonExport_Click;
-            return panel1;
+            return panel;
         }
 
         private int dec = 2;
@@ -145,8 +145,8 @@ namespace LanneVia.Sync.WinForms.Sections.Compta
             bindingSource = new BindingSource();
             bindingSource.DataSource = dataTable;
 
-            var dgv = new ClassDatagridviewTools();
-            dgv.bindingsource_to_advanceddatagridview(dataGridResult, bindingSource, dec);
+            var datagridTools = new ClassDatagridviewTools();
+            datagridTools.bindingsource_to_advanceddatagridview(dataGridResult, bindingSource, dec);
 
             dataGridResult.AutoSizeColumnsMode = DataGridViewAutoSizeColumnsMode.AllCells;
             dataGridResult.AllowUserToOrderColumns = true;
@@ -172,15 +172,15 @@ namespace LanneVia.Sync.WinForms.Sections.Compta
         {
             if (dataGridResult.CurrentCell.RowIndex >= 0)
             {
-                int iJournal = (int)dataGridResult.Rows[dataGridResult.CurrentCell.RowIndex].Cells["SourceId"].Value;
-                string iCode = dataGridResult.Rows[dataGridResult.CurrentCell.RowIndex].Cells["TiersCode"].Value.ToString();
+                int sourceId = (int)dataGridResult.Rows[dataGridResult.CurrentCell.RowIndex].Cells["SourceId"].Value;
+                string tiersCode = dataGridResult.Rows[dataGridResult.CurrentCell.RowIndex].Cells["TiersCode"].Value.ToString();
                 DateTime dDate = (DateTime)dataGridResult.Rows[dataGridResult.CurrentCell.RowIndex].Cells["Date"].Value;
 
                 List<SqlParameter> parameters = new List<SqlParameter>();
                 parameters.Add(new SqlParameter("@date", dDate));
                 // TiersCode is passed as @cie_id.
-                parameters.Add(new SqlParameter("@cie_id", iCode));
-                parameters.Add(new SqlParameter("@source_id", iJournal));
+                parameters.Add(new SqlParameter("@cie_id", tiersCode));
+                parameters.Add(new SqlParameter("@source_id", sourceId));
 
                 var form = new FormGrid("Balance_Cie_Detail", "Book.sp_ExternalBalanceCieDetails", parameters, CommandType.StoredProcedure);
                 form.ShowDialog();
@@ -200,7 +200,7 @@ namespace LanneVia.Sync.WinForms.Sections.Compta
                     (sender as DataGridView).CurrentCell = (sender as DataGridView).Rows[e.RowIndex].Cells[e.ColumnIndex];
                     RightClicMenu.Show(Cursor.Position);
                 }
-                catch (Exception) {; }
+                catch (Exception) { }
             }
         }
     }

@@ -182,12 +182,12 @@ namespace LanneVia.Sync.WinForms.Sections.Administration
                     // A DBNull cell turns into an empty string here, so a routine with no readable
                     // definition still produces a file.
                     string objType = dataGridResult.Rows[row.Index].Cells["obj_type"].Value.ToString();
-                    string objNane = dataGridResult.Rows[row.Index].Cells["obj_name"].Value.ToString();
+                    string objName = dataGridResult.Rows[row.Index].Cells["obj_name"].Value.ToString();
                     string objScript = dataGridResult.Rows[row.Index].Cells["obj_script"].Value.ToString();
                     // obj_type becomes the folder name. For sync rows it holds a slash, which
                     // nests the folder as SYNC/<software>.
                     string bkPath = path + "/" + objType;
-                    string bkFile = objNane + ".sql";
+                    string bkFile = objName + ".sql";
                     // CreateDirectory also builds any missing parent folders, which the nested
                     // SYNC path needs.
                     if (!System.IO.Directory.Exists(bkPath))

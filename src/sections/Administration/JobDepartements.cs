@@ -93,20 +93,20 @@ namespace LanneVia.Sync.WinForms.Sections.Administration
             int spaceTextbox = 10;
 
             // label with : /////////////////////////////////////////////////////////////
-            Label label1 = new Label();
-            label1.Location = new System.Drawing.Point(left, top + 2);
-            label1.Text = label;
-            label1.AutoSize = true;
-            label1.Width = 200;
+            Label labelCaption = new Label();
+            labelCaption.Location = new System.Drawing.Point(left, top + 2);
+            labelCaption.Text = label;
+            labelCaption.AutoSize = true;
+            labelCaption.Width = 200;
             // The text box starts at a fixed 210 px past the label's left edge, whatever the
             // label's text, so all rows line up.
-            left = left + label1.Width + spaceTextbox;
+            left = left + labelCaption.Width + spaceTextbox;
             // textbox ///////////////////////////////////////////////////////////////////
             textBox.Location = new System.Drawing.Point(left, top);
             textBox.AutoSize = true;
             textBox.Width = 400;
             textBox.MaxLength = maxlen;
-            parent.Controls.Add(label1);
+            parent.Controls.Add(labelCaption);
             parent.Controls.Add(textBox);
 
             // The next row starts 10 px below this text box.
@@ -150,8 +150,8 @@ namespace LanneVia.Sync.WinForms.Sections.Administration
 
 
             PictureBox export1 = new PictureBox();
-            ClassFormStandard EGFormClass1 = new ClassFormStandard();
-            EGFormClass1.AddExportTool(export1, panelResult, dataGridResult);
+            ClassFormStandard EGFormClass = new ClassFormStandard();
+            EGFormClass.AddExportTool(export1, panelResult, dataGridResult);
 
             export1.Click += new EventHandler(this.buttonExport_Click);
 
@@ -197,8 +197,8 @@ namespace LanneVia.Sync.WinForms.Sections.Administration
                 var CellCode = dataGridResult.Rows[dataGridResult.CurrentCell.RowIndex].Cells["Code"];
                 var CellName = dataGridResult.Rows[dataGridResult.CurrentCell.RowIndex].Cells["Name"];
 
-                string code = (string)CellCode.Value.ToString();
-                string name = (string)CellName.Value.ToString();
+                string code = CellCode.Value.ToString();
+                string name = CellName.Value.ToString();
 
                 textBoxCode.Text = code;
                 textBoxName.Text = name;
@@ -242,11 +242,11 @@ namespace LanneVia.Sync.WinForms.Sections.Administration
 
             string SQLReq = "Setting.sp_Departments_upd";
 
-            ClassSqlHelper SqlHelper1 = new ClassSqlHelper();
+            ClassSqlHelper sqlHelper = new ClassSqlHelper();
 
             // The reader is opened only so the procedure runs. It is disposed at once without
             // reading any rows.
-            using (var reader = SqlHelper1.ExecuteReader(StaticVar.sqlConnectionString, SQLReq, System.Data.CommandType.StoredProcedure, parameters.ToArray()))
+            using (var reader = sqlHelper.ExecuteReader(StaticVar.sqlConnectionString, SQLReq, System.Data.CommandType.StoredProcedure, parameters.ToArray()))
             {
             }
 

@@ -29,8 +29,8 @@ namespace LanneVia.Sync.WinForms.Sections.Administration
 
         ContextMenuStrip RightClicMenu = new ContextMenuStrip();
 
-        private string old_clumn_name;
-        private string new_clumn_name;
+        private string old_column_name;
+        private string new_column_name;
         DataGridViewComboBoxColumn comboBoxColumn;
 
         private ClassEGControls eGControls;
@@ -96,7 +96,7 @@ namespace LanneVia.Sync.WinForms.Sections.Administration
         public Panel panelResult(Control predecesseur)
         {
             // On récupère la position de la précedente zone
-            int width = predecesseur.Left;
+            int pos_next_left = predecesseur.Left;
             int pos_next_top = (predecesseur.Top + predecesseur.Height + 10);
             int largeur = predecesseur.Width;
             // Height fills the parent below the filter panel, minus a 10-pixel bottom margin.
@@ -107,13 +107,13 @@ namespace LanneVia.Sync.WinForms.Sections.Administration
             Panel panel_result = new Panel();
             panel_result.Anchor = (AnchorStyles.Left | AnchorStyles.Right | AnchorStyles.Top | AnchorStyles.Bottom);
             panel_result.BackColor = SystemColors.ActiveCaption;
-            panel_result.Location = new Point(width, pos_next_top);
+            panel_result.Location = new Point(pos_next_left, pos_next_top);
             panel_result.Size = new Size(largeur, hauteur);
             panel_result.Font = new Font("Segoe UI", 10f, FontStyle.Regular, GraphicsUnit.Point, 0);
 
             // On remet les position a 0
             pos_next_top = 5;
-            width = 5;
+            pos_next_left = 5;
 
             // DataGrid
             dataGridResult = new DataGridView();
@@ -123,10 +123,10 @@ namespace LanneVia.Sync.WinForms.Sections.Administration
             dataGridResult.ColumnHeadersHeightSizeMode = DataGridViewColumnHeadersHeightSizeMode.AutoSize;
             dataGridResult.ReadOnly = true;
             dataGridResult.AllowUserToAddRows = false;
-            dataGridResult.Location = new System.Drawing.Point(width, pos_next_top);
+            dataGridResult.Location = new System.Drawing.Point(pos_next_left, pos_next_top);
             // Leaves 5-pixel margins and 30 pixels at the bottom for the export icon placed by
             // AddExportTool.
-            dataGridResult.Size = new Size(panel_result.Width - (width * 2), (panel_result.Height - pos_next_top * 2 - 5 - placeBouton));
+            dataGridResult.Size = new Size(panel_result.Width - (pos_next_left * 2), (panel_result.Height - pos_next_top * 2 - 5 - placeBouton));
             panel_result.Controls.Add(dataGridResult);
 
             PictureBox pictureBox1 = new PictureBox();
@@ -188,8 +188,8 @@ namespace LanneVia.Sync.WinForms.Sections.Administration
 
             // Column produit mappée
 
-            old_clumn_name = "produit_code";
-            new_clumn_name = "produit_code_combo";
+            old_column_name = "produit_code";
+            new_column_name = "produit_code_combo";
             comboBoxColumn = new DataGridViewComboBoxColumn();
             // The combo column must be in the grid before refreshComboGrid, which looks it up by
             // name to set each row.
@@ -198,12 +198,12 @@ namespace LanneVia.Sync.WinForms.Sections.Administration
             refreshComboGrid(comboBoxColumn, StaticVar.queryComboProduits);
 
             // Creation d'un nouveau produit
-            DataGridViewButtonColumn buttonColumnApporteur = new DataGridViewButtonColumn();
-            buttonColumnApporteur.HeaderText = "";
-            buttonColumnApporteur.Name = "AddItemProduit";
-            buttonColumnApporteur.Text = "Ajouter";
-            buttonColumnApporteur.UseColumnTextForButtonValue = true;
-            dataGridResult.Columns.Add(buttonColumnApporteur);
+            DataGridViewButtonColumn buttonColumnProduit = new DataGridViewButtonColumn();
+            buttonColumnProduit.HeaderText = "";
+            buttonColumnProduit.Name = "AddItemProduit";
+            buttonColumnProduit.Text = "Ajouter";
+            buttonColumnProduit.UseColumnTextForButtonValue = true;
+            dataGridResult.Columns.Add(buttonColumnProduit);
 
             dataGridResult.CellClick += new DataGridViewCellEventHandler(dataGridView1_CellClick);
 
@@ -214,9 +214,9 @@ namespace LanneVia.Sync.WinForms.Sections.Administration
             Cursor.Current = Cursors.WaitCursor;
 
             // Items are reloaded on each call, so products added through the list form show up.
-            mssqlLoader.eg_datagridcombo_load_sql(combocolumn, query, StaticVar.sqlConnectionString, dataGridResult.Columns[old_clumn_name]);
+            mssqlLoader.eg_datagridcombo_load_sql(combocolumn, query, StaticVar.sqlConnectionString, dataGridResult.Columns[old_column_name]);
             comboBoxColumn.HeaderText = "Produit mappée";
-            comboBoxColumn.Name = new_clumn_name;
+            comboBoxColumn.Name = new_column_name;
             comboBoxColumn.Width = 300;
             comboBoxColumn.DropDownWidth = 260;
             comboBoxColumn.MaxDropDownItems = 10;
@@ -238,12 +238,12 @@ namespace LanneVia.Sync.WinForms.Sections.Administration
             foreach (DataGridViewRow row in dataGridResult.Rows)
             {
                 // Rows with an empty saved code keep a blank drop-down.
-                string product_code = row.Cells[old_clumn_name].Value.ToString();
+                string product_code = row.Cells[old_column_name].Value.ToString();
                 if (product_code != "")
                 {
                     try
                     {
-                        DataGridViewComboBoxCell cell_combo = (DataGridViewComboBoxCell)dataGridResult.Rows[row.Index].Cells[new_clumn_name];
+                        DataGridViewComboBoxCell cell_combo = (DataGridViewComboBoxCell)dataGridResult.Rows[row.Index].Cells[new_column_name];
                         // The loader fills the column's DataSource; its Items collection stays empty.
                         foreach (KeyValuePair<string, string> cle in (List<KeyValuePair<string, string>>)comboBoxColumn.DataSource)
                         {
@@ -281,21 +281,21 @@ namespace LanneVia.Sync.WinForms.Sections.Administration
             {
                 // The saved code is compared with the chosen one, so an edit that leaves the same
                 // code saves nothing. Each save makes the chosen code the saved one.
-                string test = dataGridResult.Rows[e.RowIndex].Cells[old_clumn_name].Value.ToString();
+                string old_code = dataGridResult.Rows[e.RowIndex].Cells[old_column_name].Value.ToString();
                 string code_combo = "";
                 try
                 {
-                    DataGridViewComboBoxColumn cell_combo = (DataGridViewComboBoxColumn)dataGridResult.Columns[new_clumn_name];
+                    DataGridViewComboBoxColumn combo_column = (DataGridViewComboBoxColumn)dataGridResult.Columns[new_column_name];
                     // A cleared drop-down leaves code_combo empty, which is sent as the new
                     // mapping.
-                    code_combo = dataGridResult.Rows[e.RowIndex].Cells[cell_combo.Index].Value.ToString();
+                    code_combo = dataGridResult.Rows[e.RowIndex].Cells[combo_column.Index].Value.ToString();
                 }
                 catch
                 {
 
                 }
 
-                if (test != code_combo)
+                if (old_code != code_combo)
                 {
                     // Initialisation du thread
                     Thread thread = new Thread(new EGESQLTHREAD
@@ -319,7 +319,7 @@ namespace LanneVia.Sync.WinForms.Sections.Administration
                     // Start
                     thread.Start();
                     // The chosen code is now the saved one, for the next change and the next refresh.
-                    dataGridResult.Rows[e.RowIndex].Cells[old_clumn_name].Value = code_combo;
+                    dataGridResult.Rows[e.RowIndex].Cells[old_column_name].Value = code_combo;
                 }
             }
             catch
@@ -336,9 +336,9 @@ namespace LanneVia.Sync.WinForms.Sections.Administration
                 if (e.ColumnIndex == dataGridResult.Columns["AddItemProduit"].Index)
                 {
                     // Appel du form de liste
-                    FormList formVille = new FormList("Liste des produits", "", "select * from produits", StaticVar.sqlConnectionString, "produits", "sp_produits");
-                    formVille.ShowDialog();
-                    formVille.Dispose();
+                    FormList formList = new FormList("Liste des produits", "", "select * from produits", StaticVar.sqlConnectionString, "produits", "sp_produits");
+                    formList.ShowDialog();
+                    formList.Dispose();
                     // On quitte
                     refreshComboGrid(comboBoxColumn, StaticVar.queryComboProduits);
                 }

@@ -29,8 +29,8 @@ namespace LanneVia.Sync.WinForms.Sections.Administration
 
         ContextMenuStrip RightClicMenu = new ContextMenuStrip();
 
-        private string old_clumn_name;
-        private string new_clumn_name;
+        private string old_column_name;
+        private string new_column_name;
         DataGridViewComboBoxColumn comboBoxColumn;
 
         private ClassEGControls eGControls;
@@ -94,7 +94,7 @@ namespace LanneVia.Sync.WinForms.Sections.Administration
         public Panel panelResult(Control predecesseur)
         {
             // On récupère la position de la précedente zone
-            int width = predecesseur.Left;
+            int pos_next_left = predecesseur.Left;
             int pos_next_top = (predecesseur.Top + predecesseur.Height + 10);
             int largeur = predecesseur.Width;
             // Fills the parent below the filter panel, minus a 10-pixel bottom margin.
@@ -105,13 +105,13 @@ namespace LanneVia.Sync.WinForms.Sections.Administration
             Panel panel_result = new Panel();
             panel_result.Anchor = (AnchorStyles.Left | AnchorStyles.Right | AnchorStyles.Top | AnchorStyles.Bottom);
             panel_result.BackColor = SystemColors.ActiveCaption;
-            panel_result.Location = new Point(width, pos_next_top);
+            panel_result.Location = new Point(pos_next_left, pos_next_top);
             panel_result.Size = new Size(largeur, hauteur);
             panel_result.Font = new Font("Segoe UI", 10f, FontStyle.Regular, GraphicsUnit.Point, 0);
 
             // On remet les position a 0
             pos_next_top = 5;
-            width = 5;
+            pos_next_left = 5;
 
             // DataGrid
             dataGridResult = new DataGridView();
@@ -121,9 +121,9 @@ namespace LanneVia.Sync.WinForms.Sections.Administration
             dataGridResult.ColumnHeadersHeightSizeMode = DataGridViewColumnHeadersHeightSizeMode.AutoSize;
             dataGridResult.ReadOnly = true;
             dataGridResult.AllowUserToAddRows = false;
-            dataGridResult.Location = new System.Drawing.Point(width, pos_next_top);
+            dataGridResult.Location = new System.Drawing.Point(pos_next_left, pos_next_top);
             // Leaves 5-pixel margins and 30 pixels at the bottom for the export icon.
-            dataGridResult.Size = new Size(panel_result.Width - (width * 2), (panel_result.Height - pos_next_top * 2 - 5 - placeBouton));
+            dataGridResult.Size = new Size(panel_result.Width - (pos_next_left * 2), (panel_result.Height - pos_next_top * 2 - 5 - placeBouton));
             panel_result.Controls.Add(dataGridResult);
 
             PictureBox pictureBox1 = new PictureBox();
@@ -176,8 +176,8 @@ namespace LanneVia.Sync.WinForms.Sections.Administration
             // Column apporteur mappée
 
 
-            old_clumn_name = "CodeInterne";
-            new_clumn_name = "Apporteur_code_combo";
+            old_column_name = "CodeInterne";
+            new_column_name = "Apporteur_code_combo";
             comboBoxColumn = new DataGridViewComboBoxColumn();
             dataGridResult.Columns.Add(comboBoxColumn);
 
@@ -202,9 +202,9 @@ namespace LanneVia.Sync.WinForms.Sections.Administration
             Cursor.Current = Cursors.WaitCursor;
 
             // Items are reloaded on each call, so a newly created introducer is listed.
-            mssqlLoader.eg_datagridcombo_load_sql(combocolumn, query, StaticVar.sqlConnectionString, dataGridResult.Columns[old_clumn_name]);
+            mssqlLoader.eg_datagridcombo_load_sql(combocolumn, query, StaticVar.sqlConnectionString, dataGridResult.Columns[old_column_name]);
             comboBoxColumn.HeaderText = "Apporteur mappée";
-            comboBoxColumn.Name = new_clumn_name;
+            comboBoxColumn.Name = new_column_name;
             comboBoxColumn.Width = 300;
             comboBoxColumn.DropDownWidth = 260;
             comboBoxColumn.MaxDropDownItems = 10;
@@ -224,12 +224,12 @@ namespace LanneVia.Sync.WinForms.Sections.Administration
             foreach (DataGridViewRow row in dataGridResult.Rows)
             {
                 // Rows with no saved code keep a blank drop-down.
-                string value = row.Cells[old_clumn_name].Value.ToString();
+                string value = row.Cells[old_column_name].Value.ToString();
                 if (value != "")
                 {
                     try
                     {
-                        DataGridViewComboBoxCell cell_combo = (DataGridViewComboBoxCell)dataGridResult.Rows[row.Index].Cells[new_clumn_name];
+                        DataGridViewComboBoxCell cell_combo = (DataGridViewComboBoxCell)dataGridResult.Rows[row.Index].Cells[new_column_name];
                         // The loader fills the column's DataSource; its Items collection stays empty.
                         foreach (KeyValuePair<string, string> cle in (List<KeyValuePair<string, string>>)comboBoxColumn.DataSource)
                         {
@@ -266,19 +266,19 @@ namespace LanneVia.Sync.WinForms.Sections.Administration
             try
             {
                 // Nothing is saved when the chosen code equals the saved one.
-                string test = dataGridResult.Rows[e.RowIndex].Cells[old_clumn_name].Value.ToString();
+                string old_code = dataGridResult.Rows[e.RowIndex].Cells[old_column_name].Value.ToString();
                 string code_combo = "";
                 try
                 {
-                    DataGridViewComboBoxColumn cell_combo = (DataGridViewComboBoxColumn)dataGridResult.Columns[new_clumn_name];
-                    code_combo = dataGridResult.Rows[e.RowIndex].Cells[cell_combo.Index].Value.ToString();
+                    DataGridViewComboBoxColumn combo_column = (DataGridViewComboBoxColumn)dataGridResult.Columns[new_column_name];
+                    code_combo = dataGridResult.Rows[e.RowIndex].Cells[combo_column.Index].Value.ToString();
                 }
                 catch
                 {
 
                 }
 
-                if (test != code_combo)
+                if (old_code != code_combo)
                 {
                     // Initialisation du thread
                     Thread thread = new Thread(new EGESQLTHREAD
@@ -302,7 +302,7 @@ namespace LanneVia.Sync.WinForms.Sections.Administration
                     // Start
                     thread.Start();
                     // The chosen code is now the saved one, for the next change and the next refresh.
-                    dataGridResult.Rows[e.RowIndex].Cells[old_clumn_name].Value = code_combo;
+                    dataGridResult.Rows[e.RowIndex].Cells[old_column_name].Value = code_combo;
                 }
             }
             catch

@@ -23,8 +23,8 @@ namespace LanneVia.Sync.WinForms.Sections.Administration
         DataTable dataTable;
         DataSet dataSet;
         BindingSource bindingSource;
-        string old_clumn_name;
-        string new_clumn_name;
+        string old_column_name;
+        string new_column_name;
         DataGridViewComboBoxColumn comboBoxColumn;
         ClassEGControls eGControls;
         ClassMssqlLoader mssqlLoader;
@@ -63,7 +63,7 @@ namespace LanneVia.Sync.WinForms.Sections.Administration
             
             int top = 10;
             int left = 10;
-            int threshold = 10;
+            int spacing = 10;
 
             Label title = new Label();
             title.Location = new Point(left, top + 2); //Ajout de 2 pour que la police soit centrée verticalement
@@ -73,11 +73,11 @@ namespace LanneVia.Sync.WinForms.Sections.Administration
             title.Width = 200;
             filtre.Controls.Add(title);
             // The panel height shrinks to fit the title: 10 top margin + title height + 10 gap.
-            top += title.Height + threshold;
+            top += title.Height + spacing;
             left = 10;
 
             filtre.Height = top;
-            top = filtre.Top + filtre.Height + threshold;
+            top = filtre.Top + filtre.Height + spacing;
             return filtre;
         }
 
@@ -89,7 +89,7 @@ namespace LanneVia.Sync.WinForms.Sections.Administration
             // The result panel fills the space below the filter panel, less a 10 px bottom margin;
             // with a parent 600 high, filter top 3 and height 40, top is 53 and height is 537.
             int height = parent.Height - top - 10;
-            int thresholdY = 30;
+            int exportSpace = 30;
 
             Panel panelResult = new Panel();
 
@@ -113,7 +113,7 @@ namespace LanneVia.Sync.WinForms.Sections.Administration
             dataGridResult.Location = new Point(left, top);
             // The grid leaves 5 px on each side and 30 px plus 5 px at the bottom, which leaves
             // room for the export tool added just below it.
-            dataGridResult.Size = new Size(panelResult.Width - left * 2, panelResult.Height - top * 2 - 5 - thresholdY);
+            dataGridResult.Size = new Size(panelResult.Width - left * 2, panelResult.Height - top * 2 - 5 - exportSpace);
             panelResult.Controls.Add(dataGridResult);
 
             //Export Excel
@@ -159,8 +159,8 @@ namespace LanneVia.Sync.WinForms.Sections.Administration
             }
 
             //Mise en place de la colonne combo
-            old_clumn_name = "CodeInterne";
-            new_clumn_name = "compagnie_code_combo";
+            old_column_name = "CodeInterne";
+            new_column_name = "compagnie_code_combo";
             comboBoxColumn = new DataGridViewComboBoxColumn();
             dataGridResult.Columns.Add(comboBoxColumn);
             // The combo is filled from the CodeInterne column, which must already be bound; that
@@ -185,11 +185,11 @@ namespace LanneVia.Sync.WinForms.Sections.Administration
         private void refreshComboGrid(DataGridViewComboBoxColumn combocolumn, string query)
         {
             Cursor.Current = Cursors.WaitCursor;
-            // The column named by old_clumn_name must exist in the loaded view, because the
+            // The column named by old_column_name must exist in the loaded view, because the
             // null-forgiving operator hides a missing column here.
-            mssqlLoader.eg_datagridcombo_load_sql(combocolumn, query, StaticVar.sqlConnectionString, dataGridResult.Columns[old_clumn_name]!);
+            mssqlLoader.eg_datagridcombo_load_sql(combocolumn, query, StaticVar.sqlConnectionString, dataGridResult.Columns[old_column_name]!);
             combocolumn.HeaderText = "Compagnie mappée";
-            combocolumn.Name = new_clumn_name;
+            combocolumn.Name = new_column_name;
             combocolumn.Width = 300;
             combocolumn.DropDownWidth = 260;
             combocolumn.MaxDropDownItems = 10;
@@ -207,13 +207,13 @@ namespace LanneVia.Sync.WinForms.Sections.Administration
             foreach (DataGridViewRow row in dataGridResult.Rows)
             {
                 // Rows with no internal code are left with an empty combo.
-                string value = row.Cells[old_clumn_name].Value?.ToString() ?? "";
+                string value = row.Cells[old_column_name].Value?.ToString() ?? "";
 
                 if (value != "")
                 {
                     try
                     {
-                        DataGridViewComboBoxCell cell = (DataGridViewComboBoxCell)dataGridResult.Rows[row.Index].Cells[new_clumn_name];
+                        DataGridViewComboBoxCell cell = (DataGridViewComboBoxCell)dataGridResult.Rows[row.Index].Cells[new_column_name];
                         // The loader fills the column's DataSource; its Items collection stays empty.
                         foreach (KeyValuePair<string, string> item in (List<KeyValuePair<string, string>>)comboBoxColumn.DataSource)
                         {
@@ -252,12 +252,12 @@ namespace LanneVia.Sync.WinForms.Sections.Administration
             {
                 // The old code is read from the bound CodeInterne column; a combo that still shows
                 // that code does not save.
-                string old_value = dataGridResult.Rows[e.RowIndex].Cells[old_clumn_name].Value?.ToString() ?? "";
+                string old_value = dataGridResult.Rows[e.RowIndex].Cells[old_column_name].Value?.ToString() ?? "";
                 string new_code = "";
 
                 try
                 {
-                    DataGridViewComboBoxColumn combo = (DataGridViewComboBoxColumn)dataGridResult.Columns[new_clumn_name]!;
+                    DataGridViewComboBoxColumn combo = (DataGridViewComboBoxColumn)dataGridResult.Columns[new_column_name]!;
                     new_code = dataGridResult.Rows[e.RowIndex].Cells[combo.Index].Value?.ToString() ?? "";
                 }
                 catch (Exception) { }
@@ -267,7 +267,7 @@ namespace LanneVia.Sync.WinForms.Sections.Administration
                 if (old_value != new_code)
                 {
                     //Créer un thread
-                    Thread thread1 = new Thread(
+                    Thread thread = new Thread(
                     new EGESQLTHREAD
                     {
                         commandText = "[Core].[sp_InsurerExternalMapsWithCode]",
@@ -280,17 +280,17 @@ namespace LanneVia.Sync.WinForms.Sections.Administration
                         commandType = CommandType.StoredProcedure
                     }.RunBackgroundQuery);
                     //Donner un nom au thread
-                    thread1.Name = "Mise a jour mapage de la compagnie " ;
+                    thread.Name = "Mise a jour mapage de la compagnie " ;
                     //Créer un élément ThreadCollection
                     ThreadCollection threadCollection = new ThreadCollection();
                     //Assigner le thread 
-                    threadCollection.thread = thread1;
+                    threadCollection.thread = thread;
                     //Ajouter l'élément à la liste
                     StaticVar.threadCollections.Add(threadCollection);
                     //Démarrer le thread
-                    thread1.Start();
+                    thread.Start();
                     // The chosen code is now the saved one, for the next change and the next refresh.
-                    dataGridResult.Rows[e.RowIndex].Cells[old_clumn_name].Value = new_code;
+                    dataGridResult.Rows[e.RowIndex].Cells[old_column_name].Value = new_code;
                 }
 
             }

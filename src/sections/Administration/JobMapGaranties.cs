@@ -22,8 +22,8 @@ namespace LanneVia.Sync.WinForms.Sections.Administration
         DataTable dataTable;
         DataSet dataSet;
         BindingSource bindingSource;
-        string old_clumn_name;
-        string new_clumn_name;
+        string old_column_name;
+        string new_column_name;
         DataGridViewComboBoxColumn comboBoxColumn;
         ClassEGControls eGControls;
         ClassMssqlLoader mssqlLoader;
@@ -58,7 +58,7 @@ namespace LanneVia.Sync.WinForms.Sections.Administration
             
             int top = 10;
             int left = 10;
-            int threshold = 10;
+            int spacing = 10;
 
             Label title = new Label();
             title.Location = new Point(left, top + 2);
@@ -68,11 +68,11 @@ namespace LanneVia.Sync.WinForms.Sections.Administration
             title.Width = 200;
             filtre.Controls.Add(title);
             // The panel height shrinks to fit the title: 10 top margin + title height + 10 gap.
-            top += title.Height + threshold;
+            top += title.Height + spacing;
             left = 10;
 
             filtre.Height = top;
-            top = filtre.Top + filtre.Height + threshold;
+            top = filtre.Top + filtre.Height + spacing;
             return filtre;
         }
 
@@ -82,7 +82,7 @@ namespace LanneVia.Sync.WinForms.Sections.Administration
             int top = predecesseur.Top + predecesseur.Height + 10;
             int width = predecesseur.Width;
             int height = parent.Height - top - 10;
-            int thresholdY = 30;
+            int exportSpace = 30;
 
             Panel panelResult = new Panel();
 
@@ -106,7 +106,7 @@ namespace LanneVia.Sync.WinForms.Sections.Administration
             dataGridResult.Location = new Point(left, top);
             // The grid leaves 5 px on each side and 30 px plus 5 px at the bottom, which leaves
             // room for the export tool.
-            dataGridResult.Size = new Size(panelResult.Width - left * 2, panelResult.Height - top * 2 - 5 - thresholdY);
+            dataGridResult.Size = new Size(panelResult.Width - left * 2, panelResult.Height - top * 2 - 5 - exportSpace);
             panelResult.Controls.Add(dataGridResult);
 
             //Export Excel
@@ -147,8 +147,8 @@ namespace LanneVia.Sync.WinForms.Sections.Administration
             }
 
             //Mise en place de la colonne combo
-            old_clumn_name = "garantie_code";
-            new_clumn_name = "garantie_code_combo";
+            old_column_name = "garantie_code";
+            new_column_name = "garantie_code_combo";
             comboBoxColumn = new DataGridViewComboBoxColumn();
             dataGridResult.Columns.Add(comboBoxColumn);
             // The combo is filled from the bound garantie_code column, so it must be created after
@@ -172,9 +172,9 @@ namespace LanneVia.Sync.WinForms.Sections.Administration
         private void refreshComboGrid(DataGridViewComboBoxColumn combocolumn, string query)
         {
             Cursor.Current = Cursors.WaitCursor;
-            mssqlLoader.eg_datagridcombo_load_sql(combocolumn, query, StaticVar.sqlConnectionString, dataGridResult.Columns[old_clumn_name]!);
+            mssqlLoader.eg_datagridcombo_load_sql(combocolumn, query, StaticVar.sqlConnectionString, dataGridResult.Columns[old_column_name]!);
             combocolumn.HeaderText = "Garantie mappée";
-            combocolumn.Name = new_clumn_name;
+            combocolumn.Name = new_column_name;
             combocolumn.Width = 300;
             combocolumn.DropDownWidth = 260;
             combocolumn.MaxDropDownItems = 10;
@@ -191,13 +191,13 @@ namespace LanneVia.Sync.WinForms.Sections.Administration
             }
             foreach (DataGridViewRow row in dataGridResult.Rows)
             {
-                string value = row.Cells[old_clumn_name].Value?.ToString() ?? "";
+                string value = row.Cells[old_column_name].Value?.ToString() ?? "";
 
                 if (value != "")
                 {
                     try
                     {
-                        DataGridViewComboBoxCell cell = (DataGridViewComboBoxCell)dataGridResult.Rows[row.Index].Cells[new_clumn_name];
+                        DataGridViewComboBoxCell cell = (DataGridViewComboBoxCell)dataGridResult.Rows[row.Index].Cells[new_column_name];
                         // The loader fills the column's DataSource; its Items collection stays empty.
                         foreach (KeyValuePair<string, string> item in (List<KeyValuePair<string, string>>)comboBoxColumn.DataSource)
                         {
@@ -231,12 +231,12 @@ namespace LanneVia.Sync.WinForms.Sections.Administration
             {
                 // The old code comes from the bound garantie_code column; a combo left on that
                 // code does not save.
-                string old_value = dataGridResult.Rows[e.RowIndex].Cells[old_clumn_name].Value?.ToString() ?? "";
+                string old_value = dataGridResult.Rows[e.RowIndex].Cells[old_column_name].Value?.ToString() ?? "";
                 string new_code = "";
 
                 try
                 {
-                    DataGridViewComboBoxColumn combo = (DataGridViewComboBoxColumn)dataGridResult.Columns[new_clumn_name]!;
+                    DataGridViewComboBoxColumn combo = (DataGridViewComboBoxColumn)dataGridResult.Columns[new_column_name]!;
                     new_code = dataGridResult.Rows[e.RowIndex].Cells[combo.Index].Value?.ToString() ?? "";
                 }
                 catch (Exception) { }
@@ -244,7 +244,7 @@ namespace LanneVia.Sync.WinForms.Sections.Administration
                 if (old_value != new_code)
                 {
                     //Créer un thread
-                    Thread thread1 = new Thread(
+                    Thread thread = new Thread(
                     new EGESQLTHREAD
                     {
                         commandText = "sp_garantie_map_simple",
@@ -256,17 +256,17 @@ namespace LanneVia.Sync.WinForms.Sections.Administration
                         commandType = CommandType.StoredProcedure
                     }.RunBackgroundQuery);
                     //Donner un nom au thread
-                    thread1.Name = "Mise a jour mapage de la garantie " ;
+                    thread.Name = "Mise a jour mapage de la garantie " ;
                     //Créer un élément ThreadCollection
                     ThreadCollection threadCollection = new ThreadCollection();
                     //Assigner le thread 
-                    threadCollection.thread = thread1;
+                    threadCollection.thread = thread;
                     //Ajouter l'élément à la liste
                     StaticVar.threadCollections.Add(threadCollection);
                     //Démarrer le thread
-                    thread1.Start();
+                    thread.Start();
                     // The chosen code is now the saved one, for the next change and the next refresh.
-                    dataGridResult.Rows[e.RowIndex].Cells[old_clumn_name].Value = new_code;
+                    dataGridResult.Rows[e.RowIndex].Cells[old_column_name].Value = new_code;
                 }
 
             }

@@ -26,8 +26,8 @@ namespace LanneVia.Sync.WinForms.Sections.Administration
         private DataTable dataTable;
         private DataSet dataSet;
         private BindingSource bindingSource;
-        private string old_clumn_name;
-        private string new_clumn_name;
+        private string old_column_name;
+        private string new_column_name;
         private DataGridViewComboBoxColumn comboBoxColumn;
         private ClassEGControls eGControls;
         private ClassMssqlLoader mssqlLoader;
@@ -54,14 +54,14 @@ namespace LanneVia.Sync.WinForms.Sections.Administration
         public Panel panelFiltre()
         {
             //Locations
-            var X = parent.Width - 266;
+            var width = parent.Width - 266;
 
             //Apply
             var Panel_pan1          = new Panel();
             Panel_pan1.Anchor       = AnchorStyles.Top | AnchorStyles.Left | AnchorStyles.Right;
             Panel_pan1.BackColor    = SystemColors.ActiveCaption;
             Panel_pan1.Location     = new Point(263, 3);
-            Panel_pan1.Size         = new Size(X, 105);
+            Panel_pan1.Size         = new Size(width, 105);
             Panel_pan1.Font         = new Font("Segoe UI", 10F, FontStyle.Regular, GraphicsUnit.Point, 0);
 
             //for placement
@@ -69,14 +69,14 @@ namespace LanneVia.Sync.WinForms.Sections.Administration
             var labelLeft = 10;
             var ecart = 10;
 
-            var LabelHoldProfilTitle = new Label();
-            LabelHoldProfilTitle.Location = new Point(labelLeft, labelTop + 2);
-            LabelHoldProfilTitle.Font = new Font(LabelHoldProfilTitle.Font, FontStyle.Bold);
-            LabelHoldProfilTitle.Text = "Paramétrage du mappage des produits";
-            LabelHoldProfilTitle.AutoSize = true;
-            LabelHoldProfilTitle.Width = 200;
-            Panel_pan1.Controls.Add(LabelHoldProfilTitle);
-            labelTop = labelTop + LabelHoldProfilTitle.Height + ecart;
+            var labelTitle = new Label();
+            labelTitle.Location = new Point(labelLeft, labelTop + 2);
+            labelTitle.Font = new Font(labelTitle.Font, FontStyle.Bold);
+            labelTitle.Text = "Paramétrage du mappage des produits";
+            labelTitle.AutoSize = true;
+            labelTitle.Width = 200;
+            Panel_pan1.Controls.Add(labelTitle);
+            labelTop = labelTop + labelTitle.Height + ecart;
 
 
             labelLeft = 10;
@@ -175,8 +175,8 @@ order by
 
             // The combo column is keyed on the bound produit_code column: its values pick the
             // initial selection and are compared with the new choice on change.
-            old_clumn_name  = "produit_code";
-            new_clumn_name  = "produit_code_combo";
+            old_column_name  = "produit_code";
+            new_column_name  = "produit_code_combo";
 
             comboBoxColumn  = new DataGridViewComboBoxColumn();
             dataGridResult.Columns.Add(comboBoxColumn);
@@ -199,9 +199,9 @@ order by
             System.Windows.Forms.Cursor.Current = System.Windows.Forms.Cursors.WaitCursor;
             // Reloading the combo rebuilds its items, so the selected values are set again below
             // after each reload, e.g. after products are added through the popup.
-            mssqlLoader.eg_datagridcombo_load_sql(combocolumn, query, StaticVar.sqlConnectionString, dataGridResult.Columns[old_clumn_name], null);
+            mssqlLoader.eg_datagridcombo_load_sql(combocolumn, query, StaticVar.sqlConnectionString, dataGridResult.Columns[old_column_name], null);
             combocolumn.HeaderText       = "Produit mappée";
-            combocolumn.Name             = new_clumn_name;
+            combocolumn.Name             = new_column_name;
             combocolumn.Width            = 300;
             combocolumn.DropDownWidth    = 260;
             combocolumn.MaxDropDownItems = 10;
@@ -215,19 +215,19 @@ order by
             {
                 // Rows with no current mapping keep an empty combo; a null cell here throws before
                 // the try block.
-                var oldvalue = row.Cells[old_clumn_name].Value.ToString();
+                var oldvalue = row.Cells[old_column_name].Value.ToString();
                 if (oldvalue != "")
                 {
                     try
                     {
-                        var item = (DataGridViewComboBoxCell)dataGridResult.Rows[row.Index].Cells[new_clumn_name];
+                        var cell = (DataGridViewComboBoxCell)dataGridResult.Rows[row.Index].Cells[new_column_name];
                         // The loader fills the column's DataSource (its Items stay empty); a cell is
                         // selected only when its key equals the existing produit_code.
                         foreach (KeyValuePair<string, string> element in (List<KeyValuePair<string, string>>)combocolumn.DataSource)
                         {
                             if (element.Key.ToString() == oldvalue)
                             {
-                                item.Value = element.Key;
+                                cell.Value = element.Key;
                             }
                         }
                     }
@@ -252,12 +252,12 @@ order by
         {
             try
             {
-                var oldvalue    = dataGridResult.Rows[e.RowIndex].Cells[old_clumn_name].Value.ToString();
+                var oldvalue    = dataGridResult.Rows[e.RowIndex].Cells[old_column_name].Value.ToString();
                 var newvalue    = "";
                 try
                 {
-                    var c       = (DataGridViewComboBoxColumn)dataGridResult.Columns[new_clumn_name];
-                    newvalue    = dataGridResult.Rows[e.RowIndex].Cells[c.Index].Value.ToString();
+                    var combo   = (DataGridViewComboBoxColumn)dataGridResult.Columns[new_column_name];
+                    newvalue    = dataGridResult.Rows[e.RowIndex].Cells[combo.Index].Value.ToString();
                 }
                 catch { }
 
@@ -266,7 +266,7 @@ order by
                     // The mapping is written on a background thread registered in
                     // StaticVar.threadCollections, so the grid is not blocked. The row is matched
                     // by product name, not by id.
-                    Thread ThreadBase       = new Thread(new EGESQLTHREAD
+                    Thread thread           = new Thread(new EGESQLTHREAD
                     {
                         commandText     = "sp_produit_map_simple"
                         ,parameters     =
@@ -277,13 +277,13 @@ order by
                         ,commandType    = CommandType.StoredProcedure
                     }.RunBackgroundQuery);
 
-                    ThreadBase.Name         = "Mise a jour mapage du produit ";
+                    thread.Name             = "Mise a jour mapage du produit ";
                     ThreadCollection tc     = new ThreadCollection();
-                    tc.thread               = ThreadBase;
+                    tc.thread               = thread;
                     StaticVar.threadCollections.Add(tc);
-                    ThreadBase.Start();
+                    thread.Start();
                     // The chosen code is now the saved one, for the next change and the next refresh.
-                    dataGridResult.Rows[e.RowIndex].Cells[old_clumn_name].Value = newvalue;
+                    dataGridResult.Rows[e.RowIndex].Cells[old_column_name].Value = newvalue;
                 }
             }
             catch

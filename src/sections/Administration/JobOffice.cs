@@ -49,14 +49,14 @@ namespace LanneVia.Sync.WinForms.Sections.Administration
         public Panel panelFiltre()
         {
             //Locations
-            var X = parent.Width - 266;
+            var width = parent.Width - 266;
 
             //Apply
             var Panel_pan1          = new Panel();
             Panel_pan1.Anchor       = AnchorStyles.Top | AnchorStyles.Left | AnchorStyles.Right;
             Panel_pan1.BackColor    = SystemColors.ActiveCaption;
             Panel_pan1.Location     = new Point(263, 3);
-            Panel_pan1.Size         = new Size(X, 105);
+            Panel_pan1.Size         = new Size(width, 105);
             Panel_pan1.Font         = new Font("Segoe UI", 10F, FontStyle.Regular, GraphicsUnit.Point, 0);
 
             //for placement
@@ -64,14 +64,14 @@ namespace LanneVia.Sync.WinForms.Sections.Administration
             var labelLeft = 10;
             var ecart = 10;
 
-            var LabelHoldProfilTitle = new Label();
-            LabelHoldProfilTitle.Location = new Point(labelLeft, labelTop + 2);
-            LabelHoldProfilTitle.Font = new Font(LabelHoldProfilTitle.Font, FontStyle.Bold);
-            LabelHoldProfilTitle.Text = "Paramétrage des Bureaux";
-            LabelHoldProfilTitle.AutoSize = true;
-            LabelHoldProfilTitle.Width = 200;
-            Panel_pan1.Controls.Add(LabelHoldProfilTitle);
-            labelTop = labelTop + LabelHoldProfilTitle.Height + ecart;
+            var labelTitle = new Label();
+            labelTitle.Location = new Point(labelLeft, labelTop + 2);
+            labelTitle.Font = new Font(labelTitle.Font, FontStyle.Bold);
+            labelTitle.Text = "Paramétrage des Bureaux";
+            labelTitle.AutoSize = true;
+            labelTitle.Width = 200;
+            Panel_pan1.Controls.Add(labelTitle);
+            labelTop = labelTop + labelTitle.Height + ecart;
 
 
             labelLeft = 10;
@@ -84,11 +84,10 @@ namespace LanneVia.Sync.WinForms.Sections.Administration
             labelTop = this.M_TextBox(Panel_pan1, this.textBoxName, "Bureau :", 100, labelTop, labelLeft);
 
             this.comboBoxCurrency = new ComboBox();
-            var q = StaticVar.queryComboCurrency;
 
             // Currency items must be loaded before the combo is placed, so a row can be selected
             // later through ComboSetValue.
-            mssqlLoader.eg_combo_load_sql(this.comboBoxCurrency, q, StaticVar.sqlConnectionString);
+            mssqlLoader.eg_combo_load_sql(this.comboBoxCurrency, StaticVar.queryComboCurrency, StaticVar.sqlConnectionString);
             labelTop = EGFormClass.EGSetControlPlace(Panel_pan1, this.comboBoxCurrency, "Devise :", 100, labelTop, labelLeft);
 
             this.buttonShow = new Button();
@@ -111,19 +110,19 @@ namespace LanneVia.Sync.WinForms.Sections.Administration
         {
             var espaceX = 10;
 
-            var LabelFirstName          = new Label();
-            LabelFirstName.Location     = new Point(left, top + 2);
-            LabelFirstName.Text         = label;
-            LabelFirstName.AutoSize     = true;
-            LabelFirstName.Width        = 200;
-            left                        = left + LabelFirstName.Width + espaceX;
+            var labelCaption            = new Label();
+            labelCaption.Location       = new Point(left, top + 2);
+            labelCaption.Text           = label;
+            labelCaption.AutoSize       = true;
+            labelCaption.Width          = 200;
+            left                        = left + labelCaption.Width + espaceX;
 
             textBox.Location            = new Point(left, top);
             textBox.AutoSize            = true;
             textBox.Width               = 400;
             textBox.MaxLength           = maxlen;
 
-            parent.Controls.Add(LabelFirstName);
+            parent.Controls.Add(labelCaption);
             parent.Controls.Add(textBox);
 
             // Returns the next row's top: text box bottom plus 10 px.
@@ -253,16 +252,16 @@ namespace LanneVia.Sync.WinForms.Sections.Administration
         {
             System.Windows.Forms.Cursor.Current = System.Windows.Forms.Cursors.WaitCursor;
 
-            var paramtocks = new List<SqlParameter>();
-            paramtocks.Add(new SqlParameter("@code", this.textBoxCode.Text));
-            paramtocks.Add(new SqlParameter("@name", this.textBoxName.Text));
-            paramtocks.Add(new SqlParameter("@currencyCode", (this.comboBoxCurrency.SelectedItem as ClassComboItems)?.Key));
+            var parameters = new List<SqlParameter>();
+            parameters.Add(new SqlParameter("@code", this.textBoxCode.Text));
+            parameters.Add(new SqlParameter("@name", this.textBoxName.Text));
+            parameters.Add(new SqlParameter("@currencyCode", (this.comboBoxCurrency.SelectedItem as ClassComboItems)?.Key));
             string storedprocedure = "Setting.sp_Entities_upd";
 
             ClassSqlHelper sqlHelper = new ClassSqlHelper();
             // The reader is opened only to run the procedure and is disposed at once; no result is
             // read.
-            using (sqlHelper.ExecuteReader(StaticVar.sqlConnectionString, storedprocedure, System.Data.CommandType.StoredProcedure, paramtocks.ToArray()))
+            using (sqlHelper.ExecuteReader(StaticVar.sqlConnectionString, storedprocedure, System.Data.CommandType.StoredProcedure, parameters.ToArray()))
             { }
             this.textBoxCode.Clear();
             this.textBoxCode.Enabled = true;

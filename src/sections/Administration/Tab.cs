@@ -35,19 +35,19 @@ namespace LanneVia.Sync.WinForms.Sections.Administration
             tabpage.TabIndex = 0;
             tabpage.Text = "Administration";
 
-            PictureBox pb = new PictureBox();
+            PictureBox closeButton = new PictureBox();
             // Anchored top-right so the button stays in the corner when the page is resized. 746 =
             // 768 page width - 16 button width - 6 margin.
-            pb.Anchor = AnchorStyles.Top | AnchorStyles.Right;
-            pb.BackgroundImage = global::LanneVia.Sync.WinForms.Properties.Resources.close_button;
-            pb.Cursor = System.Windows.Forms.Cursors.Hand;
-            pb.Location = new System.Drawing.Point(746, 6);
-            pb.Name = "CloseButton";
-            pb.Size = new System.Drawing.Size(16, 16);
-            pb.TabIndex = 1;
-            pb.TabStop = false;
-            pb.Click += new System.EventHandler(this.CloseButton_Click);
-            tabpage.Controls.Add(pb);
+            closeButton.Anchor = AnchorStyles.Top | AnchorStyles.Right;
+            closeButton.BackgroundImage = global::LanneVia.Sync.WinForms.Properties.Resources.close_button;
+            closeButton.Cursor = System.Windows.Forms.Cursors.Hand;
+            closeButton.Location = new System.Drawing.Point(746, 6);
+            closeButton.Name = "CloseButton";
+            closeButton.Size = new System.Drawing.Size(16, 16);
+            closeButton.TabIndex = 1;
+            closeButton.TabStop = false;
+            closeButton.Click += new System.EventHandler(this.CloseButton_Click);
+            tabpage.Controls.Add(closeButton);
 
             // -----------------------------------------------------
             try { tv.NodeMouseClick -= new TreeNodeMouseClickEventHandler(this.treeView_NodeMouseClick); } catch { }
@@ -216,9 +216,9 @@ namespace LanneVia.Sync.WinForms.Sections.Administration
             // BuildForm skips the reset.
             Cursor.Current = Cursors.WaitCursor;
 
-            ClassFormStandard CFS = new ClassFormStandard();
+            ClassFormStandard formStandard = new ClassFormStandard();
             // The panel is cleared before any name is checked.
-            CFS.ClearParent(StaticVar.tabpageActive);
+            formStandard.ClearParent(StaticVar.tabpageActive);
 
             if (e.Node.Name == "backup")
             {

@@ -878,9 +878,9 @@ where
 	and TC.TABLE_SCHEMA = 'External'
 	and TC.TABLE_NAME = @TableName
 ";
-            ClassSqlHelper sql1 = new ClassSqlHelper();
+            ClassSqlHelper sqlKeys = new ClassSqlHelper();
             SqlParameter[] keyParameters = new SqlParameter[] { new SqlParameter("@TableName", destination_table) };
-            using (SqlDataReader rsc = sql1.ExecuteReader(StaticVar.sqlConnectionString, sqlscriptcle, CommandType.Text, keyParameters))
+            using (SqlDataReader rsc = sqlKeys.ExecuteReader(StaticVar.sqlConnectionString, sqlscriptcle, CommandType.Text, keyParameters))
 
             {
                 while (rsc.Read())
@@ -893,15 +893,15 @@ where
             string Filter = FilterExpression(row, ChampsCle, filterParameters);
 
             string sqlscriptdelete = "delete from [External]." + destination_table + " where " + Filter;
-            ClassSqlHelper sql2 = new ClassSqlHelper();
-            sql2.debug = debug;
-            using (var reader = sql2.ExecuteReader(StaticVar.sqlConnectionString, sqlscriptdelete, CommandType.Text, filterParameters.ToArray()))
+            ClassSqlHelper sqlDelete = new ClassSqlHelper();
+            sqlDelete.debug = debug;
+            using (var reader = sqlDelete.ExecuteReader(StaticVar.sqlConnectionString, sqlscriptdelete, CommandType.Text, filterParameters.ToArray()))
 
             {
-                string error = sql2.error;
+                string error = sqlDelete.error;
 
                 // Any error text is logged as "DELETE"; the statement itself goes into Parameters.
-                if (sql2.error != "")
+                if (sqlDelete.error != "")
                 {
                     nb_row_error++;
                     error = "DELETE";
@@ -912,17 +912,17 @@ where
                     nb_row_deleted++;
                 }
 
-                if (sql2.error != "")
+                if (sqlDelete.error != "")
                 {
                     string sqlscripterror =
                         "insert into [Spy].[SyncErrors] ([SyncTableId],[Parameters],[ErrorMessage]) values(@log_id,@log_params,@log_error)";
 
-                    ClassSqlHelper sqlscriptwhereclause = new ClassSqlHelper();
+                    ClassSqlHelper sqlErrorLog = new ClassSqlHelper();
                     List<SqlParameter> insertParameters = new List<SqlParameter>();
                     insertParameters.Add(new SqlParameter("@log_id", id_log));
                     insertParameters.Add(new SqlParameter("@log_params", sqlscriptdelete));
                     insertParameters.Add(new SqlParameter("@log_error", error));
-                    using (var readererror = sqlscriptwhereclause.ExecuteReader(StaticVar.sqlConnectionString,
+                    using (var readererror = sqlErrorLog.ExecuteReader(StaticVar.sqlConnectionString,
                                sqlscripterror, CommandType.Text, insertParameters.ToArray()))
                     {
                     }

@@ -33,7 +33,7 @@ namespace LanneVia.Sync.WinForms.Sections.Synchronisation
         private ClassMssqlLoader mssqlLoader;
         private ClassFormStandard EGFormClass;
         private string sqlconnsource;
-        private Panel PannelReport;
+        private Panel PanelReport;
         private int syncjob_id;
         private int dec = 2;
         private ContextMenuStrip RightClicMenu = new ContextMenuStrip();
@@ -59,7 +59,7 @@ namespace LanneVia.Sync.WinForms.Sections.Synchronisation
             int widthfiltre = parent.Width - 266;
 
             Panel panel = new Panel();
-            PannelReport = panel;
+            PanelReport = panel;
             panel.Anchor = AnchorStyles.Left | AnchorStyles.Right | AnchorStyles.Top;
             panel.BackColor = SystemColors.ActiveCaption;
             panel.Location = new Point(263, 3);
@@ -152,8 +152,8 @@ namespace LanneVia.Sync.WinForms.Sections.Synchronisation
             panel.Controls.Add(dataGridResult);
 
             PictureBox buttonExport = new PictureBox();
-            ClassFormStandard f = new ClassFormStandard();
-            f.AddExportTool(buttonExport, panel, dataGridResult);
+            ClassFormStandard formStandard = new ClassFormStandard();
+            formStandard.AddExportTool(buttonExport, panel, dataGridResult);
             buttonExport.Click += new EventHandler(this.buttonExport_Click);
 
             return panel;

@@ -28,7 +28,7 @@ namespace LanneVia.Sync.WinForms.Sections.Synchronisation
         private ClassMssqlLoader mssqlLoader;
         private ClassFormStandard EGFormClass;
         private string sqlconnsource;
-        private Panel PannelReport;
+        private Panel PanelReport;
         private int syncjob_id;
         private int dec = 2;
         private ContextMenuStrip RightClicMenu = new ContextMenuStrip();
@@ -50,7 +50,7 @@ namespace LanneVia.Sync.WinForms.Sections.Synchronisation
             int widthfiltre = parent.Width - 266;
 
             Panel panel = new Panel();
-            PannelReport = panel;
+            PanelReport = panel;
             panel.Anchor = AnchorStyles.Left | AnchorStyles.Right | AnchorStyles.Top;
             panel.BackColor = SystemColors.ActiveCaption;
             panel.Location = new Point(263, 3);
@@ -171,7 +171,7 @@ namespace LanneVia.Sync.WinForms.Sections.Synchronisation
         /// </summary>
         private void buttonSubmit_Click(object sender, EventArgs e)
         {
-            ClassSyncTheads t = new ClassSyncTheads
+            ClassSyncTheads sync = new ClassSyncTheads
             {
                 type = 3,
                 id = null
@@ -182,7 +182,7 @@ namespace LanneVia.Sync.WinForms.Sections.Synchronisation
             // after the main window closes.
             Thread thread = new Thread(() =>
             {
-                t.OpenFormSync();
+                sync.OpenFormSync();
                 if (!button.IsDisposed) button.BeginInvoke(new Action(() => button.Enabled = true));
             }) { IsBackground = true };
             thread.Start();

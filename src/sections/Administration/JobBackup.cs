@@ -123,12 +123,12 @@ namespace LanneVia.Sync.WinForms.Sections.Administration
             panelResult.Controls.Add(dataGridResult);
 
 
-            PictureBox export1 = new PictureBox();
+            PictureBox buttonExport = new PictureBox();
             // The export icon is wired to buttonExport_Click, which writes the DataTable, not the
             // grid view, to a spreadsheet.
-            this.EGFormClass.AddExportTool(export1, panelResult, dataGridResult);
+            this.EGFormClass.AddExportTool(buttonExport, panelResult, dataGridResult);
 
-            export1.Click += new EventHandler(this.buttonExport_Click);
+            buttonExport.Click += new EventHandler(this.buttonExport_Click);
 
             return panelResult;
         }

@@ -149,11 +149,11 @@ namespace LanneVia.Sync.WinForms.Sections.Administration
             panelResult.Controls.Add(dataGridResult);
 
 
-            PictureBox export1 = new PictureBox();
+            PictureBox buttonExport = new PictureBox();
             ClassFormStandard EGFormClass = new ClassFormStandard();
-            EGFormClass.AddExportTool(export1, panelResult, dataGridResult);
+            EGFormClass.AddExportTool(buttonExport, panelResult, dataGridResult);
 
-            export1.Click += new EventHandler(this.buttonExport_Click);
+            buttonExport.Click += new EventHandler(this.buttonExport_Click);
 
             return panelResult;
         }

@@ -129,10 +129,10 @@ namespace LanneVia.Sync.WinForms.Sections.Administration
             dataGridResult.Size = new Size(panel_result.Width - (pos_next_left * 2), (panel_result.Height - pos_next_top * 2 - 5 - placeBouton));
             panel_result.Controls.Add(dataGridResult);
 
-            PictureBox pictureBox1 = new PictureBox();
-            EGFormClass.AddExportTool(pictureBox1, panel_result, dataGridResult);
+            PictureBox buttonExport = new PictureBox();
+            EGFormClass.AddExportTool(buttonExport, panel_result, dataGridResult);
 
-            pictureBox1.Click += buttonExport_Click;
+            buttonExport.Click += buttonExport_Click;
 
             return panel_result;
         }

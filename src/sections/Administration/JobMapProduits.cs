@@ -57,12 +57,12 @@ namespace LanneVia.Sync.WinForms.Sections.Administration
             var width = parent.Width - 266;
 
             //Apply
-            var Panel_pan1          = new Panel();
-            Panel_pan1.Anchor       = AnchorStyles.Top | AnchorStyles.Left | AnchorStyles.Right;
-            Panel_pan1.BackColor    = SystemColors.ActiveCaption;
-            Panel_pan1.Location     = new Point(263, 3);
-            Panel_pan1.Size         = new Size(width, 105);
-            Panel_pan1.Font         = new Font("Segoe UI", 10F, FontStyle.Regular, GraphicsUnit.Point, 0);
+            var panel               = new Panel();
+            panel.Anchor            = AnchorStyles.Top | AnchorStyles.Left | AnchorStyles.Right;
+            panel.BackColor         = SystemColors.ActiveCaption;
+            panel.Location          = new Point(263, 3);
+            panel.Size              = new Size(width, 105);
+            panel.Font              = new Font("Segoe UI", 10F, FontStyle.Regular, GraphicsUnit.Point, 0);
 
             //for placement
             var labelTop = 10;
@@ -75,15 +75,15 @@ namespace LanneVia.Sync.WinForms.Sections.Administration
             labelTitle.Text = "Paramétrage du mappage des produits";
             labelTitle.AutoSize = true;
             labelTitle.Width = 200;
-            Panel_pan1.Controls.Add(labelTitle);
+            panel.Controls.Add(labelTitle);
             labelTop = labelTop + labelTitle.Height + ecart;
 
 
             labelLeft = 10;
             // The panel shrinks to just the title: 10 + title height + 10.
-            Panel_pan1.Height = labelTop;
-            labelTop = Panel_pan1.Top + Panel_pan1.Height + ecart;
-            return Panel_pan1;
+            panel.Height = labelTop;
+            labelTop = panel.Top + panel.Height + ecart;
+            return panel;
         }
 
         public Panel panelResult(Control predecesseur)
@@ -98,12 +98,12 @@ namespace LanneVia.Sync.WinForms.Sections.Administration
             var hauteurBtn  = 30;
 
             //Apply
-            var Panel_pan1          = new Panel();
-            Panel_pan1.Anchor       = AnchorStyles.Top | AnchorStyles.Bottom | AnchorStyles.Left | AnchorStyles.Right;
-            Panel_pan1.BackColor    = SystemColors.ActiveCaption;
-            Panel_pan1.Location     = new Point(top, left);
-            Panel_pan1.Size         = new Size(width, height);
-            Panel_pan1.Font         = new Font("Segoe UI", 10F, FontStyle.Regular, GraphicsUnit.Point, 0);
+            var panel               = new Panel();
+            panel.Anchor            = AnchorStyles.Top | AnchorStyles.Bottom | AnchorStyles.Left | AnchorStyles.Right;
+            panel.BackColor         = SystemColors.ActiveCaption;
+            panel.Location          = new Point(top, left);
+            panel.Size              = new Size(width, height);
+            panel.Font              = new Font("Segoe UI", 10F, FontStyle.Regular, GraphicsUnit.Point, 0);
 
 
             left                                    = 5;
@@ -118,14 +118,14 @@ namespace LanneVia.Sync.WinForms.Sections.Administration
             dataGridResult.Location                 = new System.Drawing.Point(left, top);
             // Leaves room at the bottom for the export tool: for a 400 px panel the grid is 400 -
             // 10 - 5 - 30 = 355 px high.
-            dataGridResult.Size                     = new System.Drawing.Size(Panel_pan1.Width - left * 2, Panel_pan1.Height - top * 2 - 5 - hauteurBtn);
-            Panel_pan1.Controls.Add(dataGridResult);
+            dataGridResult.Size                     = new System.Drawing.Size(panel.Width - left * 2, panel.Height - top * 2 - 5 - hauteurBtn);
+            panel.Controls.Add(dataGridResult);
 
             var exportBtn = new PictureBox();
-            EGFormClass.AddExportTool(exportBtn, Panel_pan1, dataGridResult);
+            EGFormClass.AddExportTool(exportBtn, panel, dataGridResult);
             exportBtn.Click += buttonExport_Click;
 
-            return Panel_pan1;
+            return panel;
         }
 
 		public void Show()

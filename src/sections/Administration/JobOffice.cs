@@ -52,12 +52,12 @@ namespace LanneVia.Sync.WinForms.Sections.Administration
             var width = parent.Width - 266;
 
             //Apply
-            var Panel_pan1          = new Panel();
-            Panel_pan1.Anchor       = AnchorStyles.Top | AnchorStyles.Left | AnchorStyles.Right;
-            Panel_pan1.BackColor    = SystemColors.ActiveCaption;
-            Panel_pan1.Location     = new Point(263, 3);
-            Panel_pan1.Size         = new Size(width, 105);
-            Panel_pan1.Font         = new Font("Segoe UI", 10F, FontStyle.Regular, GraphicsUnit.Point, 0);
+            var panel               = new Panel();
+            panel.Anchor            = AnchorStyles.Top | AnchorStyles.Left | AnchorStyles.Right;
+            panel.BackColor         = SystemColors.ActiveCaption;
+            panel.Location          = new Point(263, 3);
+            panel.Size              = new Size(width, 105);
+            panel.Font              = new Font("Segoe UI", 10F, FontStyle.Regular, GraphicsUnit.Point, 0);
 
             //for placement
             var labelTop = 10;
@@ -70,7 +70,7 @@ namespace LanneVia.Sync.WinForms.Sections.Administration
             labelTitle.Text = "Paramétrage des Bureaux";
             labelTitle.AutoSize = true;
             labelTitle.Width = 200;
-            Panel_pan1.Controls.Add(labelTitle);
+            panel.Controls.Add(labelTitle);
             labelTop = labelTop + labelTitle.Height + ecart;
 
 
@@ -78,17 +78,17 @@ namespace LanneVia.Sync.WinForms.Sections.Administration
             this.textBoxCode = new TextBox();
             // Code is limited to 10 characters and name to 100 by the text boxes, not by this
             // form's logic.
-            labelTop = this.M_TextBox(Panel_pan1, this.textBoxCode, "Code Bureau (XXXX) :", 10, labelTop, labelLeft);
+            labelTop = this.M_TextBox(panel, this.textBoxCode, "Code Bureau (XXXX) :", 10, labelTop, labelLeft);
 
             this.textBoxName = new TextBox();
-            labelTop = this.M_TextBox(Panel_pan1, this.textBoxName, "Bureau :", 100, labelTop, labelLeft);
+            labelTop = this.M_TextBox(panel, this.textBoxName, "Bureau :", 100, labelTop, labelLeft);
 
             this.comboBoxCurrency = new ComboBox();
 
             // Currency items must be loaded before the combo is placed, so a row can be selected
             // later through ComboSetValue.
             mssqlLoader.eg_combo_load_sql(this.comboBoxCurrency, StaticVar.queryComboCurrency, StaticVar.sqlConnectionString);
-            labelTop = EGFormClass.EGSetControlPlace(Panel_pan1, this.comboBoxCurrency, "Devise :", 100, labelTop, labelLeft);
+            labelTop = EGFormClass.EGSetControlPlace(panel, this.comboBoxCurrency, "Devise :", 100, labelTop, labelLeft);
 
             this.buttonShow = new Button();
             this.buttonShow.Location = new Point(labelLeft, labelTop-1);
@@ -98,12 +98,12 @@ namespace LanneVia.Sync.WinForms.Sections.Administration
             this.buttonShow.TabIndex = 6;
             this.buttonShow.Click += new EventHandler(this.buttonShow_Click);
             labelLeft = labelLeft + buttonShow.Width + ecart;
-            Panel_pan1.Controls.Add(this.buttonShow);
+            panel.Controls.Add(this.buttonShow);
 
             //added space for validate button
-            Panel_pan1.Height = labelTop + buttonShow.Height + 10;
-            labelTop = Panel_pan1.Top + Panel_pan1.Height + ecart;
-            return Panel_pan1;
+            panel.Height = labelTop + buttonShow.Height + 10;
+            labelTop = panel.Top + panel.Height + ecart;
+            return panel;
         }
 
         private int M_TextBox(Control parent, TextBox textBox, string label, int maxlen, int top, int left)
@@ -140,12 +140,12 @@ namespace LanneVia.Sync.WinForms.Sections.Administration
             var hauteurBtn  = 30;
 
             //Apply
-            var Panel_pan1          = new Panel();
-            Panel_pan1.Anchor       = AnchorStyles.Top | AnchorStyles.Bottom | AnchorStyles.Left | AnchorStyles.Right;
-            Panel_pan1.BackColor    = SystemColors.ActiveCaption;
-            Panel_pan1.Location     = new Point(top, left);
-            Panel_pan1.Size         = new Size(width, height);
-            Panel_pan1.Font         = new Font("Segoe UI", 10F, FontStyle.Regular, GraphicsUnit.Point, 0);
+            var panel               = new Panel();
+            panel.Anchor            = AnchorStyles.Top | AnchorStyles.Bottom | AnchorStyles.Left | AnchorStyles.Right;
+            panel.BackColor         = SystemColors.ActiveCaption;
+            panel.Location          = new Point(top, left);
+            panel.Size              = new Size(width, height);
+            panel.Font              = new Font("Segoe UI", 10F, FontStyle.Regular, GraphicsUnit.Point, 0);
 
 
             left                                    = 5;
@@ -158,18 +158,18 @@ namespace LanneVia.Sync.WinForms.Sections.Administration
             dataGridResult.ReadOnly                 = true;
             dataGridResult.AllowUserToAddRows       = false;
             dataGridResult.Location                 = new System.Drawing.Point(left, top);
-            dataGridResult.Size                     = new System.Drawing.Size(Panel_pan1.Width - left * 2, Panel_pan1.Height - top * 2 - 5 - hauteurBtn);
+            dataGridResult.Size                     = new System.Drawing.Size(panel.Width - left * 2, panel.Height - top * 2 - 5 - hauteurBtn);
             // Right-click selection is bound to CellMouseDown, so the current cell moves before the
             // menu opens.
             dataGridResult.CellMouseDown            += new DataGridViewCellMouseEventHandler(dataGridView_CellMouseDown);
-            Panel_pan1.Controls.Add(dataGridResult);
+            panel.Controls.Add(dataGridResult);
 
             var exportBtn = new PictureBox();
             var EGFormClass = new ClassFormStandard();
-            EGFormClass.AddExportTool(exportBtn, Panel_pan1, dataGridResult);
+            EGFormClass.AddExportTool(exportBtn, panel, dataGridResult);
             exportBtn.Click += buttonExport_Click;
 
-            return Panel_pan1;
+            return panel;
         }
 
 		public void Show()
